@@ -7,6 +7,7 @@ using com.pelvania.common.localization;
 using com.pelvania.common.server;
 using com.pelvania.common.utils;
 using UnityEngine.XR.ARFoundation;
+using ARSession = UnityEngine.XR.ARFoundation.ARSession;
 using UnityEngine.Video;
 using System;
 using UnityEngine.Events;

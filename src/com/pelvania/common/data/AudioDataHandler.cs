@@ -27,7 +27,7 @@ namespace com.pelvania.common.data
                 {
                     if (sender != null)
                     {
-                        NextElement.GetComponent<ElementDataHandler>().OnMarkerRepeated(sender, "SetLoop", value);
+                        NextElement.GetComponent<ElementDataHandler>().OnMarkerRepeated(sender, "SetLoop", new object[] { value });
                     }
                 });
             }

@@ -37,7 +37,7 @@ namespace com.pelvania.common.data
                 {
                     if (sender != null)
                     {
-                        NextElement.GetComponent<ElementDataHandler>().OnMarkerRepeated(sender, "SetLoopAnimations", value);
+                        NextElement.GetComponent<ElementDataHandler>().OnMarkerRepeated(sender, "SetLoopAnimations", new object[] { value });
                     }
                 });
             }
@@ -54,7 +54,7 @@ namespace com.pelvania.common.data
                 {
                     if (sender != null)
                     {
-                        NextElement.GetComponent<ElementDataHandler>().OnMarkerRepeated(sender, "SetLoopAudios", value);
+                        NextElement.GetComponent<ElementDataHandler>().OnMarkerRepeated(sender, "SetLoopAudios", new object[] { value });
                     }
                 });
             }
@@ -72,7 +72,7 @@ namespace com.pelvania.common.data
                 {
                     if (sender != null)
                     {
-                        NextElement.GetComponent<ElementDataHandler>().OnMarkerRepeated(sender, "SetAnimations", value);
+                        NextElement.GetComponent<ElementDataHandler>().OnMarkerRepeated(sender, "SetAnimations", new object[] { value });
                     }
                 });
             }
@@ -88,7 +88,7 @@ namespace com.pelvania.common.data
                 {
                     if (sender != null)
                     {
-                        NextElement.GetComponent<ElementDataHandler>().OnMarkerRepeated(sender, "SetTalkAudios", value);
+                        NextElement.GetComponent<ElementDataHandler>().OnMarkerRepeated(sender, "SetTalkAudios", new object[] { value });
                     }
                 });
             }

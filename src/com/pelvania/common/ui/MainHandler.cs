@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using com.pelvania.common.data;
 using com.pelvania.common.utils;
 
-namespace com.pelvania.common.ui
+namespace com.pelvania
 {
     /// <summary>
     /// Has no members, so it adds no behavior to its object.

@@ -1,0 +1,88 @@
+// The start's scene table, by build index, as the Unity scenes hold them: root objects, their
+// scripts, and only the children, names and wiring that the code looks up or that a job needs.
+// Texts named after a localization key are translated when the scene loads.
+using com.pelvania.home;
+using com.pelvania.settings;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using static Player.Build;
+
+namespace Player
+{
+    static class Scenes
+    {
+        public static void Register()
+        {
+            SceneManager.Table[0] = ("Home", Home);
+            SceneManager.Table[6] = ("Settings", Settings);
+        }
+
+        static void Home()
+        {
+            Common();
+            var main = Obj("Main").AddComponent<HMainHandler>();
+            var view = Ui("View", null, typeof(Canvas)).AddComponent<HViewHandler>();
+            main.viewHandler = view;
+            var v = view.transform;
+
+            Text("home_title", v);
+            view.infoPanel = (RectTransform)Ui("InfoPanel", v).transform;
+            Button("LogoButton", v, main, "OnLogoClick");
+            Button("InventorButton", v, view, "LoadScene", 2, "projects");
+            Button("ViewerButton", v, view, "LoadScene", 1, "viewer");
+            Button("MultimediaButton", v, view, "LoadScene", 5, "multimedia");
+            Button("SettingsButton", v, view, "LoadScene", 6, "settings");
+            Button("ScanButton", v, main, "ScanProjects", null, "scan_projects");
+            Button("AvatarButton", v, main, "OnCreateAvatarClicked", null, "create_avatar");
+            view.exitButton = Button("ExitButton", v, main, "Exit", null, "exit").gameObject;
+
+            // Licence panel: the code field, validate, guest.
+            view.loginPanel = Panel("LoginPanel", v);
+            var login = view.loginPanel.AddComponent<CodeValidator>();
+            Text("code_title", view.loginPanel.transform);
+            var code = Input("CodeInput", view.loginPanel.transform, "code_placeholder");
+            code.onValueChanged.AddPersistentListener(login, "SetCode", code);
+            login.codeIF = code.gameObject;
+            login.validateButton = Button("ValidateButton", view.loginPanel.transform, login, "ValidateCode", null, "validate");
+            login.error_text = Text("ErrorText", view.loginPanel.transform);
+            Button("GuestButton", view.loginPanel.transform, login, "EnterAsGuest", null, "enter_guest");
+
+            view.versionPanel = Panel("VersionPanel", v, false);
+            Text("version_news", view.versionPanel.transform);
+            Button("VersionCloseButton", view.versionPanel.transform, view.versionPanel, "SetActive", false, "close");
+
+            view.buyProBanner = Button("BuyProBanner", v, main, "Unlock", null, "buy_pro").gameObject;
+            view.trialBanner = Button("TrialBanner", v, main, "AppsAndPricing", null, "trial").gameObject;
+            view.trialBanner.SetActive(false);
+            view.releaseCodeBanner = Button("ReleaseCodeButton", v, main, "ReleaseCode", null, "release_code").gameObject;
+
+            for (int i = 0; i < 3; i++)
+                Button("Banner" + i, v, main, "OnBannerClicked", i);
+            Button("UnlockButton", v, main, "Unlock", null, "unlock");
+            Button("PricingButton", v, main, "AppsAndPricing", null, "apps_pricing");
+            Button("WindowsButton", v, main, "GetWindows", null, "get_windows");
+            Button("AndroidButton", v, main, "GetAndroid", null, "get_android");
+            Button("ContactButton", v, main, "ContactUs", null, "contact_us");
+            Button("ExamplesButton", v, main, "DownloadExamples", null, "examples");
+            Button("InAppsButton", v, main, "OnInAppsClicked", null, "in_apps");
+
+            Button("SocialButton", v, view, "ShowHideSocialPanel", null, "social");
+            view.socialPanel = Panel("SocialPanel", v, false);
+            string[] links = { "Facebook", "YouTube", "Twitter", "Instagram", "LinkedIn", "Mail" };
+            for (int i = 0; i < links.Length; i++)
+                Button(links[i] + "Button", view.socialPanel.transform, main, "OpenLink", i);
+        }
+
+        static void Settings()
+        {
+            Common();
+            var main = Obj("Main").AddComponent<SMainHandler>();
+            var view = Ui("View", null, typeof(Canvas)).AddComponent<SViewHandler>();
+            main.viewHandler = view;
+            Text("settings", view.transform);
+            view.settingsButton = Button("SettingsTab", view.transform, null, null, null, "settings").gameObject;
+            Button("BackButton", view.transform, view, "LoadScene", 0, "back");
+        }
+    }
+}

@@ -1,0 +1,547 @@
+// Stand-in for Unity's rendering and physics types, written for this project. Textures hold real
+// pixels (PNG/JPG/GIF decoded with StbImageSharp, encoded with StbImageWriteSharp); meshes hold
+// real vertices and bounds; cameras draw nothing, and a screenshot is a blank picture of the
+// screen's size; ray tests run against collider bounds.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14, RGBAFloat = 20 }
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, Default = 7 }
+    public enum CubemapFace { Unknown = -1, PositiveX, NegativeX, PositiveY, NegativeY, PositiveZ, NegativeZ }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; set; }
+        public virtual int height { get; set; }
+        public FilterMode filterMode { get; set; }
+        public TextureWrapMode wrapMode { get; set; }
+        public int anisoLevel { get; set; }
+    }
+
+    public class Texture2D : Texture
+    {
+        Color32[] pixels;
+        public TextureFormat format { get; private set; }
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        {
+            format = textureFormat;
+            Resize(width, height);
+        }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
+
+        public bool Resize(int w, int h) { this.width = w; this.height = h; pixels = new Color32[w * h]; return true; }
+        public bool Reinitialize(int w, int h) { return Resize(w, h); }
+
+        public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
+        public Color[] GetPixels() { return pixels.Select(p => (Color)p).ToArray(); }
+        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+        {
+            var result = new Color[blockWidth * blockHeight];
+            for (int j = 0; j < blockHeight; j++)
+                for (int i = 0; i < blockWidth; i++)
+                    result[j * blockWidth + i] = pixels[(y + j) * width + x + i];
+            return result;
+        }
+        public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
+        public Color GetPixelBilinear(float u, float v) { return GetPixel((int)(u * (width - 1)), (int)(v * (height - 1))); }
+        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
+        public void SetPixels(Color[] colors) { for (int i = 0; i < pixels.Length && i < colors.Length; i++) pixels[i] = colors[i]; }
+        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
+        {
+            for (int j = 0; j < blockHeight; j++)
+                for (int i = 0; i < blockWidth; i++)
+                    SetPixel(x + i, y + j, colors[j * blockWidth + i]);
+        }
+        public void SetPixels32(Color32[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
+        public void Apply() { }
+        public void Apply(bool updateMipmaps) { }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
+        public byte[] GetRawTextureData() { return Bytes(); }
+        public void LoadRawTextureData(byte[] data)
+        {
+            for (int i = 0; i < pixels.Length && i * 4 + 3 < data.Length; i++) pixels[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]);
+        }
+
+        /// <summary>Reads from the active RenderTexture, which is blank here.</summary>
+        public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, false); }
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
+        {
+            var from = RenderTexture.active != null ? RenderTexture.active.pixels : null;
+            for (int j = 0; j < (int)source.height; j++)
+                for (int i = 0; i < (int)source.width; i++)
+                    SetPixel(destX + i, destY + j, from != null ? from.GetPixel((int)source.x + i, (int)source.y + j) : Color.black);
+        }
+
+        // Unity keeps row 0 at the bottom; image files keep it at the top.
+        byte[] Bytes()
+        {
+            var data = new byte[width * height * 4];
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                {
+                    var p = pixels[(height - 1 - y) * width + x];
+                    int i = (y * width + x) * 4;
+                    data[i] = p.r; data[i + 1] = p.g; data[i + 2] = p.b; data[i + 3] = p.a;
+                }
+            return data;
+        }
+
+        public bool LoadImage(byte[] data) { return LoadImage(data, false); }
+        public bool LoadImage(byte[] data, bool markNonReadable)
+        {
+            StbImageSharp.ImageResult image;
+            try { image = StbImageSharp.ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha); }
+            catch (Exception) { Resize(8, 8); SetPixels(Enumerable.Repeat(new Color(1, 0, 1), 64).ToArray()); return false; }
+            Resize(image.Width, image.Height);
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                {
+                    int i = (y * width + x) * 4;
+                    pixels[(height - 1 - y) * width + x] = new Color32(image.Data[i], image.Data[i + 1], image.Data[i + 2], image.Data[i + 3]);
+                }
+            return true;
+        }
+
+        public byte[] EncodeToPNG()
+        {
+            using (var stream = new MemoryStream())
+            {
+                new StbImageWriteSharp.ImageWriter().WritePng(Bytes(), width, height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream);
+                return stream.ToArray();
+            }
+        }
+        public byte[] EncodeToJPG() { return EncodeToJPG(75); }
+        public byte[] EncodeToJPG(int quality)
+        {
+            using (var stream = new MemoryStream())
+            {
+                new StbImageWriteSharp.ImageWriter().WriteJpg(Bytes(), width, height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream, quality);
+                return stream.ToArray();
+            }
+        }
+
+        public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); t.SetPixels(Enumerable.Repeat(Color.white, 16).ToArray()); return t; } }
+        public static Texture2D blackTexture { get { var t = new Texture2D(4, 4); t.SetPixels(Enumerable.Repeat(Color.black, 16).ToArray()); return t; } }
+    }
+
+    public static class ImageConversion
+    {
+        public static bool LoadImage(Texture2D tex, byte[] data) { return tex.LoadImage(data); }
+        public static byte[] EncodeToPNG(Texture2D tex) { return tex.EncodeToPNG(); }
+        public static byte[] EncodeToJPG(Texture2D tex) { return tex.EncodeToJPG(); }
+    }
+
+    public class RenderTexture : Texture
+    {
+        internal Texture2D pixels;
+        public static RenderTexture active { get; set; }
+        public int depth { get; set; }
+        public RenderTextureFormat format { get; set; }
+        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; pixels = new Texture2D(width, height); }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
+        public bool Create() { return true; }
+        public void Release() { }
+        public bool IsCreated() { return true; }
+        public static RenderTexture GetTemporary(int width, int height, int depth = 0) { return new RenderTexture(width, height, depth); }
+        public static void ReleaseTemporary(RenderTexture temp) { }
+    }
+
+    public sealed class Cubemap : Texture
+    {
+        readonly Dictionary<CubemapFace, Color[]> faces = new Dictionary<CubemapFace, Color[]>();
+        public Cubemap(int width, TextureFormat format, bool mipChain) { this.width = width; height = width; }
+        public void SetPixels(Color[] colors, CubemapFace face) { faces[face] = colors; }
+        public Color[] GetPixels(CubemapFace face) { return faces.TryGetValue(face, out var c) ? c : new Color[width * height]; }
+        public void Apply() { }
+    }
+
+    public static class Graphics
+    {
+        public static void Blit(Texture source, RenderTexture dest)
+        {
+            if (dest == null) return;
+            if (source is Texture2D t) dest.pixels = t;
+            else if (source is RenderTexture r) dest.pixels = r.pixels;
+        }
+        public static void Blit(Texture source, RenderTexture dest, Material mat) { Blit(source, dest); }
+        public static void CopyTexture(Texture src, Texture dst) { }
+    }
+
+    public static class ScreenCapture
+    {
+        public static Texture2D CaptureScreenshotAsTexture() { return new Texture2D(Screen.width, Screen.height, TextureFormat.RGBA32, false); }
+        public static void CaptureScreenshot(string filename) { File.WriteAllBytes(filename, CaptureScreenshotAsTexture().EncodeToPNG()); }
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Vector2 pivot { get; private set; }
+        public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width / 100f, rect.height / 100f, 0)); } }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture, rect = rect, pivot = pivot }; }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) { return Create(texture, rect, pivot); }
+    }
+
+    public class Shader : Object
+    {
+        static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
+        public static Shader Find(string name) { if (!shaders.TryGetValue(name, out var s)) shaders[name] = s = new Shader { name = name }; return s; }
+        public static int PropertyToID(string name) { return name.GetHashCode(); }
+        public int renderQueue { get; set; } = 2000;
+    }
+
+    public class Material : Object
+    {
+        readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+        readonly HashSet<string> keywords = new HashSet<string>();
+        public Shader shader { get; set; }
+        public int renderQueue { get; set; } = 2000;
+        public Material(Shader shader) { this.shader = shader; name = shader?.name; }
+        public Material(Material source) { shader = source.shader; name = source.name; properties = new Dictionary<string, object>(source.properties); renderQueue = source.renderQueue; }
+        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+        public Vector2 mainTextureScale { get; set; } = Vector2.one;
+        public Vector2 mainTextureOffset { get; set; }
+        public bool HasProperty(string name) { return true; }
+        public void SetFloat(string name, float value) { properties[name] = value; }
+        public void SetFloat(int nameID, float value) { properties["#" + nameID] = value; }
+        public void SetColor(int nameID, Color value) { properties["#" + nameID] = value; }
+        public float GetFloat(string name) { return properties.TryGetValue(name, out var v) ? (float)v : 0; }
+        public void SetInt(string name, int value) { properties[name] = (float)value; }
+        public int GetInt(string name) { return (int)GetFloat(name); }
+        public void SetColor(string name, Color value) { properties[name] = value; }
+        public Color GetColor(string name) { return properties.TryGetValue(name, out var v) ? (Color)v : Color.white; }
+        public void SetTexture(string name, Texture value) { properties[name] = value; }
+        public Texture GetTexture(string name) { return properties.TryGetValue(name, out var v) ? v as Texture : null; }
+        public void SetVector(string name, Vector4 value) { properties[name] = value; }
+        public void EnableKeyword(string keyword) { keywords.Add(keyword); }
+        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
+        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
+        public void SetOverrideTag(string tag, string value) { properties["tag:" + tag] = value; }
+        internal override Object CloneAsset() { return new Material(this); }
+    }
+
+    public class Mesh : Object
+    {
+        public Vector3[] vertices { get; set; } = new Vector3[0];
+        public Vector3[] normals { get; set; } = new Vector3[0];
+        public Vector4[] tangents { get; set; } = new Vector4[0];
+        public Vector2[] uv { get; set; } = new Vector2[0];
+        public Color[] colors { get; set; } = new Color[0];
+        public Color32[] colors32 { get; set; } = new Color32[0];
+        public int[] triangles { get; set; } = new int[0];
+        public Bounds bounds { get; set; }
+        public int vertexCount { get { return vertices.Length; } }
+        public int subMeshCount { get; set; } = 1;
+        public Rendering.IndexFormat indexFormat { get; set; }
+        public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; colors = new Color[0]; }
+        public void SetVertices(List<Vector3> v) { vertices = v.ToArray(); }
+        public void SetNormals(List<Vector3> n) { normals = n.ToArray(); }
+        public void SetTriangles(List<int> t, int submesh) { triangles = t.ToArray(); }
+        public void SetTriangles(int[] t, int submesh) { triangles = t; }
+        public void SetColors(List<Color> c) { colors = c.ToArray(); }
+        public void SetUVs(int channel, List<Vector2> uvs) { uv = uvs.ToArray(); }
+        public int[] GetTriangles(int submesh) { return triangles; }
+        public MeshTopology topology { get; private set; } = MeshTopology.Triangles;
+        public void SetIndices(int[] indices, MeshTopology topology, int submesh) { triangles = indices; this.topology = topology; }
+        public int[] GetIndices(int submesh) { return triangles; }
+        /// <summary>Merges the meshes, each moved by its matrix, into this one.</summary>
+        public void CombineMeshes(CombineInstance[] combine)
+        {
+            var v = new List<Vector3>(); var n = new List<Vector3>(); var c = new List<Color>(); var t = new List<int>();
+            foreach (var ci in combine)
+            {
+                if (ci.mesh == null) continue;
+                int offset = v.Count;
+                v.AddRange(ci.mesh.vertices.Select(x => ci.transform.MultiplyPoint3x4(x)));
+                n.AddRange(ci.mesh.normals.Select(x => ci.transform.MultiplyVector(x).normalized));
+                c.AddRange(ci.mesh.colors);
+                t.AddRange(ci.mesh.triangles.Select(i => i + offset));
+            }
+            vertices = v.ToArray(); normals = n.ToArray(); colors = c.ToArray(); triangles = t.ToArray();
+            RecalculateBounds();
+        }
+        public void RecalculateBounds()
+        {
+            if (vertices.Length == 0) { bounds = new Bounds(); return; }
+            var b = new Bounds(vertices[0], Vector3.zero);
+            foreach (var v in vertices) b.Encapsulate(v);
+            bounds = b;
+        }
+        public void RecalculateNormals()
+        {
+            var n = new Vector3[vertices.Length];
+            for (int i = 0; i + 2 < triangles.Length; i += 3)
+            {
+                var f = Vector3.Cross(vertices[triangles[i + 1]] - vertices[triangles[i]], vertices[triangles[i + 2]] - vertices[triangles[i]]);
+                n[triangles[i]] += f; n[triangles[i + 1]] += f; n[triangles[i + 2]] += f;
+            }
+            normals = n.Select(v => v.normalized).ToArray();
+        }
+        public void RecalculateTangents() { tangents = new Vector4[vertices.Length]; }
+        public void Optimize() { }
+        public void UploadMeshData(bool markNoLongerReadable) { }
+        internal override Object CloneAsset()
+        {
+            return new Mesh { name = name, vertices = (Vector3[])vertices.Clone(), normals = (Vector3[])normals.Clone(), tangents = (Vector4[])tangents.Clone(), uv = (Vector2[])uv.Clone(), colors = (Color[])colors.Clone(), triangles = (int[])triangles.Clone(), bounds = bounds };
+        }
+
+        /// <summary>A unit cube (every primitive is a cube here, with the primitive's size).</summary>
+        internal static Mesh Primitive(PrimitiveType type)
+        {
+            var v = new List<Vector3>();
+            for (int i = 0; i < 8; i++) v.Add(new Vector3((i & 1) - 0.5f, ((i >> 1) & 1) - 0.5f, ((i >> 2) & 1) - 0.5f));
+            var m = new Mesh { name = type.ToString(), vertices = v.ToArray(), triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 } };
+            m.RecalculateBounds();
+            return m;
+        }
+    }
+
+    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
+    public struct CombineInstance
+    {
+        public Mesh mesh { get; set; }
+        public int subMeshIndex { get; set; }
+        public Matrix4x4 transform { get; set; }
+    }
+
+    public class MeshFilter : Component
+    {
+        Mesh meshValue;
+        public Mesh sharedMesh { get { return meshValue; } set { meshValue = value; } }
+        public Mesh mesh { get { return meshValue; } set { meshValue = value; } }
+    }
+
+    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public class Renderer : Component
+    {
+        bool enabledValue = true;
+        Material[] materialsValue = new Material[0];
+        public bool enabled { get { return enabledValue; } set { enabledValue = value; } }
+        public bool isVisible { get { return enabledValue && gameObject.activeInHierarchy; } }
+        public Material material
+        {
+            get { if (materialsValue.Length == 0) materialsValue = new[] { new Material(Shader.Find("Standard")) }; return materialsValue[0]; }
+            set { if (materialsValue.Length == 0) materialsValue = new[] { value }; else materialsValue[0] = value; }
+        }
+        public Material sharedMaterial { get { return materialsValue.Length > 0 ? materialsValue[0] : null; } set { material = value; } }
+        public Material[] materials { get { return materialsValue; } set { materialsValue = value ?? new Material[0]; } }
+        public Material[] sharedMaterials { get { return materialsValue; } set { materials = value; } }
+        public int sortingOrder { get; set; }
+        public ShadowCastingMode shadowCastingMode { get; set; }
+        public bool receiveShadows { get; set; }
+        /// <summary>World-space bounds of the mesh this renderer draws.</summary>
+        public virtual Bounds bounds { get { return Physics.WorldBounds(transform, LocalMesh()?.bounds ?? new Bounds()); } }
+        internal virtual Mesh LocalMesh() { return GetComponent<MeshFilter>()?.sharedMesh; }
+    }
+    public class MeshRenderer : Renderer { }
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Mesh sharedMesh { get; set; }
+        public Transform rootBone { get; set; }
+        public Transform[] bones { get; set; } = new Transform[0];
+        public Bounds localBounds { get; set; }
+        public void BakeMesh(Mesh mesh) { if (sharedMesh != null) { mesh.vertices = sharedMesh.vertices; mesh.triangles = sharedMesh.triangles; mesh.RecalculateBounds(); } }
+        internal override Mesh LocalMesh() { return sharedMesh; }
+    }
+    public class LineRenderer : Renderer
+    {
+        public int positionCount { get; set; }
+        public float startWidth { get; set; }
+        public float endWidth { get; set; }
+        public bool useWorldSpace { get; set; }
+        public void SetPosition(int index, Vector3 position) { }
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        internal virtual Bounds LocalBounds() { return new Bounds(); }
+        public Bounds bounds { get { return Physics.WorldBounds(transform, LocalBounds()); } }
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = default(RaycastHit);
+            if (!enabled || !bounds.IntersectRay(ray, out float d) || d > maxDistance) return false;
+            hitInfo = new RaycastHit { point = ray.GetPoint(d), distance = d, collider = this };
+            return true;
+        }
+        public Vector3 ClosestPoint(Vector3 position) { var b = bounds; return Vector3.Max(b.min, Vector3.Min(b.max, position)); }
+    }
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+        internal override Bounds LocalBounds() { return new Bounds(center, size); }
+    }
+    public class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        internal override Bounds LocalBounds() { return new Bounds(center, Vector3.one * radius * 2); }
+    }
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2;
+        internal override Bounds LocalBounds() { return new Bounds(center, new Vector3(radius * 2, height, radius * 2)); }
+    }
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+        public bool convex { get; set; }
+        internal override Bounds LocalBounds() { return sharedMesh?.bounds ?? new Bounds(); }
+    }
+    public class Rigidbody : Component
+    {
+        public bool isKinematic { get; set; }
+        public bool useGravity { get; set; } = true;
+        public Vector3 velocity { get; set; }
+    }
+
+    public struct RaycastHit
+    {
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Collider collider { get; set; }
+        public Transform transform { get { return collider?.transform; } }
+        public Rigidbody rigidbody { get { return collider?.GetComponent<Rigidbody>(); } }
+    }
+
+    /// <summary>Ray tests against the world bounds of the enabled colliders of active objects.</summary>
+    public static class Physics
+    {
+        public const int DefaultRaycastLayers = -5;
+        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
+
+        internal static Bounds WorldBounds(Transform t, Bounds local)
+        {
+            var m = t.localToWorldMatrix;
+            var b = new Bounds(m.MultiplyPoint3x4(local.center), Vector3.zero);
+            var e = local.extents;
+            for (int i = 0; i < 8; i++)
+                b.Encapsulate(m.MultiplyPoint3x4(local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
+            return b;
+        }
+
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            var hits = new List<RaycastHit>();
+            foreach (Collider c in Runtime.FindObjects(typeof(Collider), false))
+                if (c.gameObject.activeInHierarchy && (layerMask & (1 << c.gameObject.layer)) != 0 && c.Raycast(ray, out var hit, maxDistance)) hits.Add(hit);
+            return hits.OrderBy(h => h.distance).ToArray();
+        }
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return RaycastAll(new Ray(origin, direction), maxDistance, layerMask); }
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, Mathf.Infinity); }
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { return Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers); }
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            var hits = RaycastAll(ray, maxDistance, layerMask);
+            hitInfo = hits.FirstOrDefault();
+            return hits.Length > 0;
+        }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity) { return Raycast(new Ray(origin, direction), out hitInfo, maxDistance); }
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity) { return Raycast(new Ray(origin, direction), out _, maxDistance); }
+    }
+
+    public struct LayerMask
+    {
+        public int value;
+        public static implicit operator int(LayerMask mask) { return mask.value; }
+        public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
+        public static int GetMask(params string[] names) { return -1; }
+        public static int NameToLayer(string name) { return 0; }
+    }
+
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public class Camera : Behaviour
+    {
+        public static Camera main { get { var go = GameObject.FindGameObjectWithTag("MainCamera"); return go != null ? go.GetComponent<Camera>() : null; } }
+        public static Camera current { get { return main; } }
+        public static Camera[] allCameras { get { return FindObjectsOfType<Camera>(); } }
+        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0);
+        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
+        public float fieldOfView = 60;
+        public float nearClipPlane = 0.3f, farClipPlane = 1000;
+        public bool orthographic;
+        public float orthographicSize = 5;
+        public int cullingMask = -1;
+        public float depth;
+        public Rect rect = new Rect(0, 0, 1, 1);
+        public RenderTexture targetTexture;
+        public float aspect { get { return (float)Screen.width / Screen.height; } }
+        public int pixelWidth { get { return Screen.width; } }
+        public int pixelHeight { get { return Screen.height; } }
+        public void Render() { }
+
+        /// <summary>A ray from the camera through a screen point (pixels, origin at the bottom left).</summary>
+        public Ray ScreenPointToRay(Vector3 pos)
+        {
+            float y = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            var dir = new Vector3((pos.x / Screen.width * 2 - 1) * y * aspect, (pos.y / Screen.height * 2 - 1) * y, 1);
+            return new Ray(transform.position, transform.TransformDirection(dir).normalized);
+        }
+        public Ray ViewportPointToRay(Vector3 pos) { return ScreenPointToRay(new Vector3(pos.x * Screen.width, pos.y * Screen.height, pos.z)); }
+        public Vector3 WorldToScreenPoint(Vector3 world)
+        {
+            var local = transform.InverseTransformPoint(world);
+            float y = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            if (Mathf.Abs(local.z) < 1e-6f) return new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+            return new Vector3((local.x / (local.z * y * aspect) + 1) * 0.5f * Screen.width, (local.y / (local.z * y) + 1) * 0.5f * Screen.height, local.z);
+        }
+        public Vector3 WorldToViewportPoint(Vector3 world) { var s = WorldToScreenPoint(world); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
+        public Vector3 ScreenToWorldPoint(Vector3 pos) { var r = ScreenPointToRay(pos); return r.GetPoint(pos.z); }
+        public Vector3 ViewportToScreenPoint(Vector3 pos) { return new Vector3(pos.x * Screen.width, pos.y * Screen.height, pos.z); }
+        public Vector3 ScreenToViewportPoint(Vector3 pos) { return new Vector3(pos.x / Screen.width, pos.y / Screen.height, pos.z); }
+        public Vector3 ViewportToWorldPoint(Vector3 pos) { return ScreenToWorldPoint(new Vector3(pos.x * Screen.width, pos.y * Screen.height, pos.z)); }
+    }
+
+    public enum LightType { Spot, Directional, Point }
+    public class Light : Behaviour
+    {
+        public Color color = Color.white;
+        public float intensity = 1;
+        public LightType type = LightType.Directional;
+    }
+
+    public static class RenderSettings
+    {
+        public static Material skybox { get; set; }
+        public static Color ambientLight { get; set; } = Color.grey;
+        public static float ambientIntensity { get; set; } = 1;
+    }
+
+    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public class Font : Object { }
+    public enum TextAlignment { Left, Center, Right }
+    public class TextMesh : Component
+    {
+        public string text { get; set; } = "";
+        public Color color { get; set; } = Color.white;
+        public int fontSize { get; set; }
+        public Font font { get; set; }
+        public TextAlignment alignment { get; set; }
+    }
+
+    public enum SkinQuality { Auto }
+    public class Gradient { }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum IndexFormat { UInt16, UInt32 }
+    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum BlendMode { Zero, One, DstColor, SrcColor, OneMinusDstColor, SrcAlpha, OneMinusSrcColor, DstAlpha, OneMinusDstAlpha, SrcAlphaSaturate, OneMinusSrcAlpha }
+    public enum CompareFunction { Disabled, Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
+}

@@ -1,0 +1,85 @@
+using System.IO;
+using System.Linq;
+using com.pelvania.common.server;
+using com.pelvania.common.utils;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests
+{
+    public class HomeTests
+    {
+        [Fact]
+        public void FirstRunUnpacksTheBundledContentAndLoadsIt()
+        {
+            Play.Fresh();
+            Play.Start();
+            Assert.True(File.Exists(Utils.local_server + Utils.project_data));
+            Assert.True(File.Exists(Utils.shapes_folder + "cube/cube.obj"));
+            Assert.True(File.Exists(Utils.avatars_thumb_folder + "default.png"));
+            Assert.False(File.Exists(Utils.local_server_zip));
+            Assert.Empty(Data.AllProjects.projects);
+            Assert.Empty(Data.Archive.items);
+            Assert.NotNull(Data.ArchiveImages);
+        }
+
+        [Fact]
+        public void LaterRunEncryptsPlainJsonLeftInLocalServerAndLoadsIt()
+        {
+            Play.Fresh();
+            Play.Start();
+            File.WriteAllText(Utils.local_server + Utils.project_json, "{\"projects\":[{\"id\":4,\"name\":\"Solar system\",\"type\":0,\"scenes\":[]}]}");
+            File.WriteAllText(Utils.local_server_archive + Utils.archive_json, "{\"items\":[{\"id\":7,\"type\":\"image\",\"name\":\"sun\",\"extension\":\"png\",\"thumbnail\":\"\"}]}");
+            Data.AllProjects = null;
+            Data.Archive = null;
+
+            Play.Start();
+
+            Assert.False(File.Exists(Utils.local_server + Utils.project_json));
+            Assert.False(File.Exists(Utils.local_server_archive + Utils.archive_json));
+            Assert.Equal("Solar system", Data.AllProjects.projects.Single().name);
+            Assert.Equal("sun", Data.ArchiveImages.Single().name);
+            string saved = Encryption.SimpleDecrypt(File.ReadAllText(Utils.local_server + Utils.project_data), Utils.encryption_key_projs, Utils.encryption_auth_projs);
+            Assert.Equal(4, JsonUtility.FromJson<Projects>(saved).projects[0].id);
+        }
+
+        [Fact]
+        public void TextsAreTranslatedOnEverySceneLoad()
+        {
+            Play.Fresh();
+            Play.Start();
+            Assert.Contains("home_title: Create your projects in AR and VR", Play.Show());
+            Play.Do("click SettingsButton");
+            Assert.Contains("settings: Settings", Play.Show());
+            Play.Do("click BackButton");
+            Assert.Contains("button ValidateButton \"Validate\"", Play.Show());
+        }
+
+        [Fact]
+        public void SettingsScreenOpensWithItsButtonSelected()
+        {
+            Play.Fresh();
+            Play.Start();
+            Play.Do("click SettingsButton");
+            Assert.Equal(6, SceneManager.GetActiveScene().buildIndex);
+            Assert.Equal("SettingsTab", EventSystem.current.currentSelectedGameObject.name);
+        }
+    }
+
+    public class EncryptionTests
+    {
+        [Fact]
+        public void WrongKeyOrDamagedDataGivesNull()
+        {
+            byte[] secret = { 1, 2, 3, 4 };
+            byte[] sealedBytes = Encryption.SimpleEncrypt(secret, Utils.encryption_key_aclass, Utils.encryption_auth_aclass);
+            Assert.Equal(secret, Encryption.SimpleDecrypt(sealedBytes, Utils.encryption_key_aclass, Utils.encryption_auth_aclass));
+            Assert.Null(Encryption.SimpleDecrypt(sealedBytes, Utils.encryption_key_projs, Utils.encryption_auth_projs));
+            sealedBytes[20] ^= 1;
+            Assert.Null(Encryption.SimpleDecrypt(sealedBytes, Utils.encryption_key_aclass, Utils.encryption_auth_aclass));
+            Assert.Null(Encryption.SimpleDecrypt(new byte[10], Utils.encryption_key_aclass, Utils.encryption_auth_aclass));
+        }
+    }
+}
