@@ -1,6 +1,7 @@
 // The start's helpers for its scene and prefab table: UI objects, controls and their wiring, as a
 // Unity scene would hold them.
 using System;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -11,6 +12,15 @@ namespace Player
 {
     static class Build
     {
+        /// <summary>Panels that cover the screen while visible, with their level: a higher one is in front.</summary>
+        public static readonly System.Collections.Generic.Dictionary<GameObject, int> Covers = new System.Collections.Generic.Dictionary<GameObject, int>();
+
+        public static GameObject Cover(GameObject panel, int level)
+        {
+            Covers[panel] = level;
+            return panel;
+        }
+
         /// <summary>A plain object under a parent (or a root).</summary>
         public static GameObject Obj(string name, Transform parent = null, params Type[] components)
         {
@@ -80,6 +90,7 @@ namespace Player
         /// <summary>What every screen holds: camera, event system, translations and the modal window.</summary>
         public static void Common()
         {
+            foreach (var gone in Covers.Keys.Where(k => k == null).ToList()) Covers.Remove(gone);
             var cam = Obj("Main Camera", null, typeof(Camera), typeof(AudioListener));
             cam.tag = "MainCamera";
             Obj("EventSystem", null, typeof(EventSystem));
@@ -92,12 +103,12 @@ namespace Player
             var root = Ui("ModalWindow", null, typeof(Canvas));
             var m = root.AddComponent<ModalWindowHandler>();
 
-            m.messageWindow = Panel("MessageWindow", root.transform);
+            m.messageWindow = Cover(Panel("MessageWindow", root.transform), 10);
             m.messageTitle = Text("MessageTitle", m.messageWindow.transform);
             m.messageText = Text("MessageText", m.messageWindow.transform);
             m.messageExtra = Text("MessageExtra", m.messageWindow.transform);
 
-            m.dialogWindow = Panel("DialogWindow", root.transform);
+            m.dialogWindow = Cover(Panel("DialogWindow", root.transform), 11);
             var d = m.dialogWindow.transform;
             m.dialogTitle = Text("DialogTitle", d);
             m.dialogText = Text("DialogText", d);

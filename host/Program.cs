@@ -15,8 +15,6 @@ namespace Player
 {
     public static class Host
     {
-        /// <summary>Where command answers and printed addresses go (the console, or a test's writer).</summary>
-        public static TextWriter Out = Console.Out;
         public static bool Quit { get; private set; }
         const int MaxFrames = 600;
 
@@ -60,11 +58,11 @@ namespace Player
                     ok = Type(args[0], args.Length > 1 ? args[1] : ""); break;
                 case "key":
                     if (Enum.TryParse(rest, true, out KeyCode key)) Input.Press(key);
-                    else { Out.WriteLine("no key " + rest); ok = false; }
+                    else { Console.WriteLine("no key " + rest); ok = false; }
                     break;
                 case "pick":
                     ok = SimpleFileBrowser.FileBrowser.Pick(rest == "cancel" ? null : rest);
-                    if (!ok) Out.WriteLine("no dialog is open, or no such file: " + rest);
+                    if (!ok) Console.WriteLine("no dialog is open, or no such file: " + rest);
                     break;
                 case "mic": Microphone.SourceFile = rest; break;
                 case "wait":
@@ -72,7 +70,7 @@ namespace Player
                     return true;
                 case "show": Show(); return true;
                 case "quit": Application.Quit(); return true;
-                default: Out.WriteLine("unknown command " + verb); return false;
+                default: Console.WriteLine("unknown command " + verb); return false;
             }
             Settle();
             return ok;
@@ -87,9 +85,9 @@ namespace Player
         static bool Click(string name)
         {
             var control = Control<Selectable>(name);
-            if (control == null || !control.IsInteractable())
+            if (control == null || !control.IsInteractable() || Blocked(control))
             {
-                Out.WriteLine("no active, interactable control " + name);
+                Console.WriteLine("no active, interactable control " + name);
                 return false;
             }
             var data = new PointerEventData(EventSystem.current);
@@ -97,12 +95,26 @@ namespace Player
             return true;
         }
 
+        /// <summary>A visible panel that covers the screen hides the controls behind it (those of a lower level).</summary>
+        static bool Blocked(Component control)
+        {
+            var covers = Build.Covers.Where(c => c.Key != null && c.Key.activeInHierarchy && Visible(c.Key)).ToList();
+            int level = covers.Where(c => control.transform.IsChildOf(c.Key.transform)).Select(c => c.Value).DefaultIfEmpty(-1).Max();
+            return covers.Any(c => c.Value > level);
+        }
+
+        static bool Visible(GameObject panel)
+        {
+            var group = panel.GetComponent<CanvasGroup>();
+            return group == null || group.alpha > 0 && group.blocksRaycasts;
+        }
+
         static bool Type(string name, string text)
         {
             var field = Control<TMP_InputField>(name);
-            if (field == null || !field.IsInteractable())
+            if (field == null || !field.IsInteractable() || Blocked(field))
             {
-                Out.WriteLine("no active input field " + name);
+                Console.WriteLine("no active input field " + name);
                 return false;
             }
             field.Type(text);
@@ -112,7 +124,7 @@ namespace Player
         /// <summary>Prints the screen, its open windows, the active texts and the usable controls.</summary>
         public static void Show()
         {
-            Out.WriteLine("[" + SceneManager.GetActiveScene().name + "]");
+            Console.WriteLine("[" + SceneManager.GetActiveScene().name + "]");
             foreach (var root in Runtime.Roots().Where(r => r.activeInHierarchy))
                 Print(root.transform, 0);
         }
@@ -121,6 +133,9 @@ namespace Player
         {
             if (!t.gameObject.activeInHierarchy) return;
             var go = t.gameObject;
+            var group = go.GetComponent<CanvasGroup>();
+            if (group != null && group.alpha == 0) return;
+            if (group != null) Console.WriteLine(new string(' ', depth * 2) + "[" + go.name + "]");
             string line = null;
             var text = go.GetComponent<TMP_Text>();
             var selectable = go.GetComponent<Selectable>();
@@ -131,9 +146,9 @@ namespace Player
             if (line != null)
             {
                 string label = selectable != null && !(selectable is TMP_InputField) ? go.GetComponentsInChildren<TMP_Text>().Select(x => x.text).FirstOrDefault(x => x != "") : null;
-                Out.WriteLine(new string(' ', depth * 2) + line + (label != null ? " \"" + label + "\"" : "") + (selectable != null && !selectable.IsInteractable() ? " (disabled)" : ""));
+                Console.WriteLine(new string(' ', depth * 2) + line + (label != null ? " \"" + label + "\"" : "") + (selectable != null && !selectable.IsInteractable() ? " (disabled)" : ""));
             }
-            foreach (Transform c in t) Print(c, depth + (go.GetComponent<CanvasGroup>() != null ? 1 : 0));
+            foreach (Transform c in t) Print(c, depth + (group != null ? 1 : 0));
         }
     }
 
@@ -141,10 +156,13 @@ namespace Player
     {
         static int Main(string[] args)
         {
-            Host.Start();
-            string line;
-            while (!Host.Quit && (line = Console.ReadLine()) != null)
-                Host.Do(line);
+            using (args.Contains("--no-server") ? null : Server.StandInServer.FromSettings())
+            {
+                Host.Start();
+                string line;
+                while (!Host.Quit && (line = Console.ReadLine()) != null)
+                    Host.Do(line);
+            }
             return 0;
         }
     }

@@ -15,6 +15,8 @@ namespace Player
         public static void Register()
         {
             SceneManager.Table[0] = ("Home", Home);
+            SceneManager.Table[1] = ("Viewer", Common);
+            SceneManager.Table[5] = ("Multimedia", Common);
             SceneManager.Table[6] = ("Settings", Settings);
         }
 
@@ -38,7 +40,7 @@ namespace Player
             view.exitButton = Button("ExitButton", v, main, "Exit", null, "exit").gameObject;
 
             // Licence panel: the code field, validate, guest.
-            view.loginPanel = Panel("LoginPanel", v);
+            view.loginPanel = Cover(Panel("LoginPanel", v), 1);
             var login = view.loginPanel.AddComponent<CodeValidator>();
             Text("code_title", view.loginPanel.transform);
             var code = Input("CodeInput", view.loginPanel.transform, "code_placeholder");
@@ -48,7 +50,7 @@ namespace Player
             login.error_text = Text("ErrorText", view.loginPanel.transform);
             Button("GuestButton", view.loginPanel.transform, login, "EnterAsGuest", null, "enter_guest");
 
-            view.versionPanel = Panel("VersionPanel", v, false);
+            view.versionPanel = Cover(Panel("VersionPanel", v, false), 2);
             Text("version_news", view.versionPanel.transform);
             Button("VersionCloseButton", view.versionPanel.transform, view.versionPanel, "SetActive", false, "close");
 

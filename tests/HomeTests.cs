@@ -49,20 +49,22 @@ namespace Tests
         public void TextsAreTranslatedOnEverySceneLoad()
         {
             Play.Fresh();
+            Play.LoggedIn();
             Play.Start();
             Assert.Contains("home_title: Create your projects in AR and VR", Play.Show());
-            Play.Do("click SettingsButton");
+            Play.Do("click VersionCloseButton", "click SettingsButton");
             Assert.Contains("settings: Settings", Play.Show());
             Play.Do("click BackButton");
-            Assert.Contains("button ValidateButton \"Validate\"", Play.Show());
+            Assert.Contains("button ScanButton \"Scan projects\"", Play.Show());
         }
 
         [Fact]
         public void SettingsScreenOpensWithItsButtonSelected()
         {
             Play.Fresh();
+            Play.LoggedIn();
             Play.Start();
-            Play.Do("click SettingsButton");
+            Play.Do("click VersionCloseButton", "click SettingsButton");
             Assert.Equal(6, SceneManager.GetActiveScene().buildIndex);
             Assert.Equal("SettingsTab", EventSystem.current.currentSelectedGameObject.name);
         }

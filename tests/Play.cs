@@ -21,12 +21,38 @@ namespace Tests
         {
             Environment.SetEnvironmentVariable("PLAYER_DATA", DataPath);
             Environment.SetEnvironmentVariable("PLAYER_ASSETS", AppContext.BaseDirectory);
-            Host.Out = output;
+            Environment.SetEnvironmentVariable("PLAYER_SERVER_PORT", (20000 + Environment.ProcessId % 20000).ToString());
+            Console.SetOut(output);
+        }
+
+        public static readonly string ServerFiles = Path.Combine(Path.GetTempPath(), "player-tests-server-" + Environment.ProcessId);
+        static Server.StandInServer server;
+
+        /// <summary>Starts the server stand-in on the port Utils.server names, serving a folder of the test's making.</summary>
+        public static void ServerUp(string version = "5.1.0")
+        {
+            ServerDown();
+            Directory.CreateDirectory(ServerFiles);
+            File.WriteAllText(Path.Combine(ServerFiles, "version.txt"), version);
+            server = new Server.StandInServer(int.Parse(Environment.GetEnvironmentVariable("PLAYER_SERVER_PORT")), ServerFiles);
+        }
+
+        public static void ServerDown()
+        {
+            server?.Dispose();
+            server = null;
+        }
+
+        /// <summary>Past the licence check, as the check itself leaves a user who has validated a code.</summary>
+        public static void LoggedIn()
+        {
+            Utils.logged = true;
         }
 
         /// <summary>A fresh install: no data folder, nothing in memory, not past the licence check.</summary>
         public static void Fresh()
         {
+            ServerDown();
             if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
             Directory.CreateDirectory(DataPath);
             Data.AllProjects = null;

@@ -224,10 +224,6 @@ namespace com.pelvania.home
                     // if code expired: show window and focus code text field
                     if (DateTime.Parse(split[1]).Date < DateTime.Now.Date)
                     {
-                        string lastCheck = DateTime.Parse(split[1]).ToString("yyyy-MM-dd");
-
-                        SaveCodeFile(lastCheck, DateTime.Now.ToString("yyyy-MM-dd"));
-
                         ModalWindowHandler.Instance.ShowAcceptWindow(LanguageHandler.Instance.GetString("error"), LanguageHandler.Instance.GetString("error_code_expired"), () =>
                         {
                             system.SetSelectedGameObject(codeIF, new BaseEventData(system));
