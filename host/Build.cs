@@ -10,7 +10,7 @@ using Object = UnityEngine.Object;
 
 namespace Player
 {
-    static class Build
+    static partial class Build
     {
         /// <summary>Panels that cover the screen while visible, with their level: a higher one is in front.</summary>
         public static readonly System.Collections.Generic.Dictionary<GameObject, int> Covers = new System.Collections.Generic.Dictionary<GameObject, int>();

@@ -311,3 +311,35 @@ namespace UnityEngine
         public static T CreateInstance<T>() where T : ScriptableObject, new() { return new T(); }
     }
 }
+
+namespace UnityEngine
+{
+    /// <summary>Android's Java bridge: there is no Java here, so calls do nothing and return defaults.</summary>
+    public class AndroidJavaObject : System.IDisposable
+    {
+        public AndroidJavaObject(string className, params object[] args) { }
+        public T Get<T>(string fieldName) { return default(T); }
+        public T GetStatic<T>(string fieldName) { return default(T); }
+        public void Call(string methodName, params object[] args) { }
+        public T Call<T>(string methodName, params object[] args) { return default(T); }
+        public void CallStatic(string methodName, params object[] args) { }
+        public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
+        public void Dispose() { }
+    }
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) : base(className) { }
+    }
+}
+
+namespace UnityEngine.Android
+{
+    public struct Permission
+    {
+        public const string Camera = "android.permission.CAMERA";
+        public const string Microphone = "android.permission.RECORD_AUDIO";
+        public const string ExternalStorageWrite = "android.permission.WRITE_EXTERNAL_STORAGE";
+        public static bool HasUserAuthorizedPermission(string permission) { return true; }
+        public static void RequestUserPermission(string permission) { }
+    }
+}

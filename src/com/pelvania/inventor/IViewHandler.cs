@@ -195,9 +195,9 @@ namespace com.pelvania.inventor
             {
                 editButton.interactable = true;
 
-				// With one project selected, Print is enabled only for STL projects. This reads
+				// With one project selected, Print is enabled only for marker projects. This reads
 				// Data.CurrentProject, so that must already point at the selected project.
-				if (Data.CurrentProject.type == OperatimeData.PrintData.PrintTypes.STL)
+				if (Data.CurrentProject.type == (int)Data.ProjectType.Marker)
 				{
 					printButton.interactable = true;
 				}

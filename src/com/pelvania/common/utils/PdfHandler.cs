@@ -296,11 +296,11 @@ namespace com.pelvania.common.utils
                 return;
             }
 
-            List<Scene> scenes = _project.scenes;
+            Scene[] scenes = _project.scenes;
 
             foreach (Scene scene in scenes)
             {
-                List<Concept> concepts = scene.concepts;
+                Concept[] concepts = scene.concepts;
 
                 foreach (Concept concept in concepts)
                 {
