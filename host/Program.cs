@@ -33,12 +33,13 @@ namespace Player
         /// <summary>Runs frames until no coroutine, destroy or scene load is pending (or a frame cap).</summary>
         public static void Settle(int minFrames = 1)
         {
+            // Frames spent waiting for a request (up to 30 s) don't count against the frame cap.
             var started = DateTime.UtcNow;
-            for (int i = 0; (i < minFrames || Runtime.Pending) && !Quit; i++)
+            for (int i = 0, idle = 0; (i < minFrames || Runtime.Pending) && !Quit; i++)
             {
-                bool io = Runtime.WaitingOnIO;
-                if (i >= MaxFrames && !(io && DateTime.UtcNow - started < TimeSpan.FromSeconds(30))) break;
+                bool io = Runtime.WaitingOnIO && DateTime.UtcNow - started < TimeSpan.FromSeconds(30);
                 if (io) Thread.Sleep(1);
+                else if (idle++ >= MaxFrames && i >= minFrames) break;
                 Runtime.Frame();
             }
         }
@@ -65,6 +66,7 @@ namespace Player
                     if (!ok) Console.WriteLine("no dialog is open, or no such file: " + rest);
                     break;
                 case "mic": Microphone.SourceFile = rest; break;
+                case "camera": easyar.CameraImageRenderer.FrameFile = rest == "" ? null : rest; break;
                 case "wait":
                     Settle(int.TryParse(rest, out int frames) ? frames : 1);
                     return true;
@@ -76,16 +78,25 @@ namespace Player
             return ok;
         }
 
-        static T Control<T>(string name) where T : Component
+        /// <summary>The first usable control of that name (or path of names, "parent/child").</summary>
+        static T Control<T>(string name) where T : Selectable
         {
-            return Runtime.SceneObjects().Where(g => g.name == name && g.activeInHierarchy)
-                .Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);
+            var path = name.Split('/');
+            return Runtime.SceneObjects().Where(g => g.activeInHierarchy && Matches(g.transform, path))
+                .Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null && c.IsInteractable() && !Blocked(c));
+        }
+
+        static bool Matches(Transform t, string[] path)
+        {
+            for (int i = path.Length - 1; i >= 0; i--, t = t.parent)
+                if (t == null || t.name != path[i]) return false;
+            return true;
         }
 
         static bool Click(string name)
         {
             var control = Control<Selectable>(name);
-            if (control == null || !control.IsInteractable() || Blocked(control))
+            if (control == null)
             {
                 Console.WriteLine("no active, interactable control " + name);
                 return false;
@@ -112,7 +123,7 @@ namespace Player
         static bool Type(string name, string text)
         {
             var field = Control<TMP_InputField>(name);
-            if (field == null || !field.IsInteractable() || Blocked(field))
+            if (field == null)
             {
                 Console.WriteLine("no active input field " + name);
                 return false;

@@ -1,11 +1,14 @@
 // The start's scene table, by build index, as the Unity scenes hold them: root objects, their
 // scripts, and only the children, names and wiring that the code looks up or that a job needs.
 // Texts named after a localization key are translated when the scene loads.
+using com.pelvania.common.utils;
 using com.pelvania.home;
+using com.pelvania.inventor;
 using com.pelvania.settings;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using static Player.Build;
 
 namespace Player
@@ -16,6 +19,8 @@ namespace Player
         {
             SceneManager.Table[0] = ("Home", Home);
             SceneManager.Table[1] = ("Viewer", Common);
+            SceneManager.Table[2] = ("Inventor", Inventor);
+            SceneManager.Table[3] = ("Projects", Common);
             SceneManager.Table[5] = ("Multimedia", Common);
             SceneManager.Table[6] = ("Settings", Settings);
         }
@@ -74,6 +79,49 @@ namespace Player
             string[] links = { "Facebook", "YouTube", "Twitter", "Instagram", "LinkedIn", "Mail" };
             for (int i = 0; i < links.Length; i++)
                 Button(links[i] + "Button", view.socialPanel.transform, main, "OpenLink", i);
+        }
+
+        static void Inventor()
+        {
+            ARVRScene();
+            Common();
+            Obj("PdfHandler").AddComponent<PdfHandler>();
+            var main = Obj("Main").AddComponent<IMainHandler>();
+            var view = Ui("View", null, typeof(Canvas)).AddComponent<IViewHandler>();
+            main.viewHandler = view;
+
+            view.mainPanel = Panel("MainPanel", view.transform);
+            var m = view.mainPanel.transform;
+            Button("BackButton", m, view, "LoadScene", 0, "back");
+            view.projectsSV = Ui("ProjectsContent", m, typeof(GridLayoutGroup));
+            var grid = view.projectsSV.transform;
+            Button("NewMarkerButton", grid, main, "CreateMarkerProject", null, "new_marker_project");
+            Button("NewMarkerlessButton", grid, main, "CreateMarkerLessProject", null, "new_markerless_project");
+            // The project button: clicked, it selects its project; its toggle adds it to a multiple selection.
+            var project = Button("ProjectButton", grid, null, null);
+            project.onClick.AddPersistentListener(main, "OnButtonPressed", project);
+            Ui("Thumbnail", project.transform, typeof(RawImage), typeof(RawImageFitter));
+            Text("Name", project.transform);
+            var toggle = Toggle("Toggle", project.transform);
+            toggle.onValueChanged.AddPersistentListener(main, "OnTogglePressed", toggle);
+            project.gameObject.SetActive(false);
+            view.projectButton = project.gameObject;
+
+            view.editButton = Button("EditButton", m, main, "EditProject", null, "edit");
+            view.editButton.onClick.AddPersistentListener(view, "LoadScene", 3);
+            view.printButton = Button("PrintButton", m, main, "PrintPDF", null, "print");
+            view.deleteButton = Button("DeleteButton", m, main, "DeleteProjects", null, "delete");
+            view.sendButton = Button("SendButton", m, main, "SendProjects", view.mainPanel, "export");
+            Button("ShareButton", m, main, "ShareProjects", null, "share");
+            view.importButton = Button("ImportButton", m, main, "ImportProjects", null, "import");
+            Button("ScanQRButton", m, main, "StartQRScanner", null, "scan_qr");
+            view.cancelButton = Button("CancelButton", m, main, "ResetProjects", null, "cancel");
+            view.cancelButton.onClick.AddPersistentListener(view, "LoadProjectGrid");
+            foreach (var b in new[] { view.editButton, view.printButton, view.deleteButton, view.sendButton }) b.interactable = false;
+
+            view.qrPanel = Panel("QRPanel", view.transform, false);
+            Text("scan_qr_tip", view.qrPanel.transform);
+            Button("StopQRButton", view.qrPanel.transform, main, "StopQRScanner", null, "cancel");
         }
 
         static void Settings()

@@ -7,9 +7,9 @@ using com.pelvania.common.localization;
 
 /// <summary>
 /// The app's modal windows, on the "ModalWindow" object that survives scene loads: a progress
-/// window that stays until Finished is set, and one dialog at a time (accept, cancel/ok, three
-/// buttons, tips) whose callbacks run when its buttons close it. A dialog asked for while another
-/// is open waits its turn.
+/// window that stays until Finished is set or a dialog takes its place, and one dialog at a time
+/// (accept, cancel/ok, three buttons, tips) whose callbacks run when its buttons close it. A dialog
+/// asked for while another is open waits its turn.
 /// </summary>
 public class ModalWindowHandler : MonoBehaviour
 {
@@ -195,6 +195,7 @@ public class ModalWindowHandler : MonoBehaviour
 
         open = true;
         _show();
+        messageWindow.SetActive(false);
         dialogWindow.SetActive(true);
     }
 

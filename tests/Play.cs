@@ -53,6 +53,7 @@ namespace Tests
         public static void Fresh()
         {
             ServerDown();
+            if (SimpleFileBrowser.FileBrowser.IsOpen) SimpleFileBrowser.FileBrowser.Pick(null);
             if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
             Directory.CreateDirectory(DataPath);
             Data.AllProjects = null;

@@ -1,10 +1,12 @@
 // Plain stand-in for the SimpleFileBrowser plug-in (with the project's 10-argument dialogs), written
 // for this project: a dialog waits until the player answers it with "pick PATH" or "pick cancel".
-// A save dialog's answer is the path to write; a load dialog's answer must exist.
+// A save dialog's answer is the path to write, or a folder to write the file name field's name in;
+// a load dialog's answer must exist. While a dialog is open its canvas holds the file name field.
 using System;
 using System.Collections;
 using System.IO;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace SimpleFileBrowser
 {
@@ -29,6 +31,7 @@ namespace SimpleFileBrowser
         public static Filter[] Filters { get; private set; } = new Filter[0];
 
         static bool open, saving;
+        static GameObject canvas;
         static OnSuccess onSuccess;
         static OnCancel onCancel;
 
@@ -59,6 +62,10 @@ namespace SimpleFileBrowser
             if (open) return false;
             open = true; saving = save; onSuccess = success; onCancel = cancel; Title = title;
             Success = false; Result = null;
+            canvas = new GameObject("SimpleFileBrowserCanvas");
+            var field = new GameObject("FilenameInputField");
+            field.transform.SetParent(canvas.transform, false);
+            field.AddComponent<UnityEngine.UI.InputField>();
             return true;
         }
 
@@ -67,7 +74,9 @@ namespace SimpleFileBrowser
         {
             if (!open) return false;
             if (path != null && !saving && !File.Exists(path) && !Directory.Exists(path)) return false;
+            if (path != null && saving && Directory.Exists(path)) path = Path.Combine(path, canvas.GetComponentInChildren<UnityEngine.UI.InputField>().text);
             open = false;
+            Object.DestroyImmediate(canvas);
             Success = path != null;
             Result = path != null ? new[] { Path.GetFullPath(path) } : null;
             if (Success) onSuccess?.Invoke(Result); else onCancel?.Invoke();

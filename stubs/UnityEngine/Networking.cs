@@ -34,6 +34,9 @@ namespace UnityEngine.Networking
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
         public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT";
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        static int inFlight;
+        /// <summary>Requests sent and not yet done, however their callers wait for them.</summary>
+        internal static bool AnyInFlight { get { return System.Threading.Volatile.Read(ref inFlight) > 0; } }
 
         readonly Dictionary<string, string> headers = new Dictionary<string, string>();
         Task task;
@@ -75,7 +78,8 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (downloadHandler == null) downloadHandler = new DownloadHandlerBuffer();
-            task = Task.Run(Run);
+            System.Threading.Interlocked.Increment(ref inFlight);
+            task = Task.Run(async () => { try { await Run(); } finally { System.Threading.Interlocked.Decrement(ref inFlight); } });
             return new UnityWebRequestAsyncOperation { request = this };
         }
 

@@ -31,7 +31,7 @@ namespace UnityEngine
         public static bool Pending { get { return startPending || routines.Count > 0 || pendingDestroy.Count > 0 || SceneManagement.SceneManager.loadPending; } }
 
         /// <summary>True while a coroutine waits for a web request or another operation still running.</summary>
-        public static bool WaitingOnIO { get { return routines.Any(c => c.WaitsOnIO); } }
+        public static bool WaitingOnIO { get { return Networking.UnityWebRequest.AnyInFlight || routines.Any(c => c.WaitsOnIO); } }
 
         /// <summary>Objects built inside this scope wake up together when it ends, as a loaded scene does.</summary>
         public static void Build(Action build)

@@ -1,0 +1,66 @@
+// Test data: pictures, QR codes and projects stored through the app's own FilesHelper and Data,
+// as the project editor leaves them.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using com.pelvania.common.server;
+using com.pelvania.common.utils;
+using UnityEngine;
+
+namespace Tests
+{
+    static class Make
+    {
+        /// <summary>A small PNG of one colour in the test folder.</summary>
+        public static string Picture(string name, byte shade = 90)
+        {
+            var tex = new Texture2D(64, 48);
+            tex.SetPixels(Enumerable.Repeat((Color)new Color32(shade, 120, 200, 255), 64 * 48).ToArray());
+            string path = Path.Combine(Play.DataPath, "..", "player-tests-files-" + System.Environment.ProcessId, name + ".png");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, tex.EncodeToPNG());
+            return Path.GetFullPath(path);
+        }
+
+        /// <summary>A PNG of a QR code holding the text.</summary>
+        public static string QR(string text, string name)
+        {
+            var writer = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 300, Height = 300, Margin = 2 } };
+            var data = writer.Write(text);
+            string path = Path.GetFullPath(Path.Combine(Play.DataPath, "..", "player-tests-files-" + System.Environment.ProcessId, name + ".png"));
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (var f = File.Create(path))
+                new StbImageWriteSharp.ImageWriter().WritePng(data.Pixels, data.Width, data.Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, f);
+            return path;
+        }
+
+        /// <summary>A saved project with one scene holding the given number of concepts, each with an image.</summary>
+        public static Project Project(string name, int type, int concepts)
+        {
+            var scene = new Scene { type = (int)Data.SceneType.Simple };
+            Data.CurrentContentType = Data.ContentType.scene;
+            string scenePicture = Utils.local_server_archive + "scenes/Scene" + Data.NextArchiveContentID + ".jpg";
+            File.WriteAllBytes(scenePicture, new Texture2D(32, 32).EncodeToJPG());
+            scene.id = FilesHelper.SaveFileToArchive(scenePicture);
+
+            var list = new List<Concept>();
+            for (int i = 0; i < concepts; i++)
+            {
+                Data.CurrentContentType = Data.ContentType.concept;
+                var concept = new Concept { id = FilesHelper.SaveFileToServer(Picture(name + "-marker" + i, (byte)(40 * i))).id };
+                Data.CurrentContentType = Data.ContentType.image;
+                concept.farContents = new Contents { imageContents = new[] { new ImageContent { id = FilesHelper.SaveFileToServer(Picture(name + "-image" + i)).id } } };
+                concept.closeContents = new Contents();
+                list.Add(concept);
+            }
+            scene.concepts = list.ToArray();
+
+            var project = new Project { id = Data.NextProjectID++, name = name, type = type, scenes = new[] { scene }, tags = new string[0] };
+            Data.CurrentContentType = Data.ContentType.project;
+            project.thumbnail = FilesHelper.SaveFileToArchive(Utils.local_server_archive + "projects/" + FilesHelper.GetThumbnail(Picture(name + "-thumb")));
+            Data.AllProjects.projects = Data.AllProjects.projects.Concat(new[] { project }).ToArray();
+            Data.SaveProjects();
+            return project;
+        }
+    }
+}
