@@ -81,9 +81,11 @@ namespace Player
         /// <summary>The first usable control of that name (or path of names, "parent/child").</summary>
         static T Control<T>(string name) where T : Selectable
         {
-            var path = name.Split('/');
+            var parts = name.Split('#');
+            var path = parts[0].Split('/');
+            int nth = parts.Length > 1 && int.TryParse(parts[1], out int n) ? n : 1;
             return Runtime.SceneObjects().Where(g => g.activeInHierarchy && Matches(g.transform, path))
-                .Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null && c.IsInteractable() && !Blocked(c));
+                .Select(g => g.GetComponent<T>()).Where(c => c != null && c.IsInteractable() && !Blocked(c)).Skip(nth - 1).FirstOrDefault();
         }
 
         static bool Matches(Transform t, string[] path)
@@ -101,6 +103,7 @@ namespace Player
                 Console.WriteLine("no active, interactable control " + name);
                 return false;
             }
+            Input.Press(KeyCode.Mouse0);
             var data = new PointerEventData(EventSystem.current);
             foreach (var handler in control.GetComponents<IPointerClickHandler>()) handler.OnPointerClick(data);
             return true;
@@ -138,6 +141,8 @@ namespace Player
             Console.WriteLine("[" + SceneManager.GetActiveScene().name + "]");
             foreach (var root in Runtime.Roots().Where(r => r.activeInHierarchy))
                 Print(root.transform, 0);
+            if (SimpleFileBrowser.FileBrowser.IsOpen)
+                Console.WriteLine("[file dialog] " + SimpleFileBrowser.FileBrowser.Title + ": pick PATH or pick cancel");
         }
 
         static void Print(Transform t, int depth)

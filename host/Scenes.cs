@@ -4,6 +4,7 @@
 using com.pelvania.common.utils;
 using com.pelvania.home;
 using com.pelvania.inventor;
+using com.pelvania.projects;
 using com.pelvania.settings;
 using TMPro;
 using UnityEngine;
@@ -20,7 +21,8 @@ namespace Player
             SceneManager.Table[0] = ("Home", Home);
             SceneManager.Table[1] = ("Viewer", Common);
             SceneManager.Table[2] = ("Inventor", Inventor);
-            SceneManager.Table[3] = ("Projects", Common);
+            SceneManager.Table[3] = ("Projects", Projects);
+            SceneManager.Table[4] = ("Blackboard", Common);
             SceneManager.Table[5] = ("Multimedia", Common);
             SceneManager.Table[6] = ("Settings", Settings);
         }
@@ -122,6 +124,70 @@ namespace Player
             view.qrPanel = Panel("QRPanel", view.transform, false);
             Text("scan_qr_tip", view.qrPanel.transform);
             Button("StopQRButton", view.qrPanel.transform, main, "StopQRScanner", null, "cancel");
+        }
+
+        static void Projects()
+        {
+            ARVRScene();
+            Common();
+            Obj("PdfHandler").AddComponent<PdfHandler>();
+            var main = Obj("Main").AddComponent<PMainHandler>();
+            var view = Ui("View", null, typeof(Canvas)).AddComponent<PViewHandler>();
+            main.viewHandler = view;
+            var v = view.transform;
+            Button("BackButton", v, main, "CheckProjectName", 2, "back");
+            Button("HomeButton", v, main, "CheckProjectName", 0, "home");
+
+            view.projTitle = Input("ProjectTitle", v, "project_name");
+            view.projTitle.onValueChanged.AddPersistentListener(main, "ChangeProjectName", view.projTitle);
+            view.projTitle.onEndEdit.AddPersistentListener(main, "ChangeProjectNameEnded", view.projTitle);
+            view.projType = Ui("ProjectType", v).AddComponent<SwitchButton>();
+
+            // The picture, its change button, and the two placeholders a new project shows.
+            var image = Ui("ImagePanel", v);
+            view.projImage = Ui("ProjectImage", image.transform, typeof(RawImage), typeof(RawImageFitter)).GetComponent<RawImage>();
+            Button("ChangeImageButton", image.transform, main, "ChangeProjectImage", null, "change_image");
+            Ui("ImagePlaceholder", image.transform, typeof(Image)).SetActive(false);
+            Text("add_image", image.transform).gameObject.SetActive(false);
+
+            // Tags: a hidden row template, then one row per tag and an empty row to type a new one.
+            var tags = Ui("HashtagContent", v).AddComponent<HashtagSVHandler>();
+            var row = Ui("Hashtag", tags.transform);
+            var tag = Input("HashtagInput", row.transform, "add_tag");
+            tag.onEndEdit.AddPersistentListener(tags, "CheckIfEmpty", row);
+            row.SetActive(false);
+            tags.hashtag = view.hashtag = row;
+
+            // Scenes: the template stays as child 0, copies are named after their scene.
+            view.noScenesMessage = Text("no_scenes", v).gameObject;
+            view.noScenesMessage.SetActive(false);
+            view.scenesSV = Ui("ScenesContent", v, typeof(GridLayoutGroup));
+            var scenesUI = view.scenesSV.AddComponent<ScenesUIHandler>();
+            var edit = Button("EditSceneButton", v, main, "EditScene", null, "edit");
+            var delete = Button("DeleteSceneButton", v, main, "DeleteScene", null, "delete");
+            edit.interactable = delete.interactable = false;
+            scenesUI.edit = edit;
+            scenesUI.delete = delete;
+            var scene = Ui("SceneButton", view.scenesSV.transform, typeof(RawImage)).AddComponent<Button>();
+            scene.targetGraphic = scene.GetComponent<RawImage>();
+            scene.tag = "SceneThumb";
+            scene.onClick.AddPersistentListener(main, "SelectScene", scene.gameObject);
+            scene.onClick.AddPersistentListener(edit, "set_interactable", true);
+            scene.onClick.AddPersistentListener(delete, "set_interactable", true);
+            scene.gameObject.SetActive(false);
+            view.sceneButton = scene.gameObject;
+
+            // Templates of a new scene: five for marker projects, the surface one for markerless projects.
+            var templates = Ui("TemplatesContent", v).AddComponent<TemplatesLayout>().transform;
+            string[] names = { "template_simple", "template_camera", "template_interaction2", "template_interaction3", "template_interaction4", "template_surface" };
+            view.markerButtons = new System.Collections.Generic.List<UnityEngine.UI.Button>();
+            view.markerlessButtons = new System.Collections.Generic.List<UnityEngine.UI.Button>();
+            for (int i = 0; i < names.Length; i++)
+            {
+                var t = Button("Template" + i, templates, main, "SelectTemplate", i, names[i]);
+                (i < 5 ? view.markerButtons : view.markerlessButtons).Add(t);
+            }
+            view.markerlessButtons[0].gameObject.SetActive(false);
         }
 
         static void Settings()

@@ -34,8 +34,20 @@ namespace Tests
             return path;
         }
 
-        /// <summary>A saved project with one scene holding the given number of concepts, each with an image.</summary>
-        public static Project Project(string name, int type, int concepts)
+        /// <summary>A saved project with scenes each holding the given number of concepts, each with an image.</summary>
+        public static Project Project(string name, int type, int concepts, int scenes = 1, bool picture = true)
+        {
+            var project = new Project { id = Data.NextProjectID++, name = name, type = type, tags = new string[0] };
+            project.scenes = Enumerable.Range(0, scenes).Select(i => Scene(name + i, concepts)).ToArray();
+            Data.CurrentContentType = Data.ContentType.project;
+            if (picture) project.thumbnail = FilesHelper.SaveFileToArchive(Utils.local_server_archive + "projects/" + FilesHelper.GetThumbnail(Picture(name + "-thumb")));
+            Data.AllProjects.projects = Data.AllProjects.projects.Concat(new[] { project }).ToArray();
+            Data.SaveProjects();
+            return project;
+        }
+
+        /// <summary>A scene as the scene editor saves it: its picture in the archive, its concepts with an image each.</summary>
+        public static Scene Scene(string name, int concepts)
         {
             var scene = new Scene { type = (int)Data.SceneType.Simple };
             Data.CurrentContentType = Data.ContentType.scene;
@@ -54,13 +66,7 @@ namespace Tests
                 list.Add(concept);
             }
             scene.concepts = list.ToArray();
-
-            var project = new Project { id = Data.NextProjectID++, name = name, type = type, scenes = new[] { scene }, tags = new string[0] };
-            Data.CurrentContentType = Data.ContentType.project;
-            project.thumbnail = FilesHelper.SaveFileToArchive(Utils.local_server_archive + "projects/" + FilesHelper.GetThumbnail(Picture(name + "-thumb")));
-            Data.AllProjects.projects = Data.AllProjects.projects.Concat(new[] { project }).ToArray();
-            Data.SaveProjects();
-            return project;
+            return scene;
         }
     }
 }

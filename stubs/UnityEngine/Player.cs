@@ -59,11 +59,10 @@ namespace UnityEngine
         internal static void EndFrame()
         {
             up.Clear();
-            foreach (var k in down) if (!IsMouse(k)) { held.Remove(k); up.Add(k); }
+            foreach (var k in down) { held.Remove(k); up.Add(k); }
             down.Clear();
             axes.Clear(); mouseScrollDelta = Vector2.zero; touches = new Touch[0];
         }
-        static bool IsMouse(KeyCode k) { return k >= KeyCode.Mouse0 && k <= KeyCode.Mouse2; }
 
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
         public static bool GetKey(KeyCode key) { return held.Contains(key); }

@@ -202,10 +202,11 @@ namespace UnityEngine
 
         internal static IEnumerable<Component> InChildren(GameObject go, Type type, bool includeInactive)
         {
+            // The object itself is searched even when inactive; its children only when active.
             var list = new List<Component>();
             void Walk(Transform t)
             {
-                if (!includeInactive && !t.gameObject.activeInHierarchy) return;
+                if (!includeInactive && t != go.transform && !t.gameObject.activeInHierarchy) return;
                 list.AddRange(t.gameObject.components.Where(c => !c.destroyed && type.IsInstanceOfType(c)));
                 foreach (var c in t.children) if (!c.destroyed) Walk(c);
             }
