@@ -54,6 +54,7 @@ namespace Player
             {
                 case "": return true;
                 case "click": ok = Click(rest); break;
+                case "hold": ok = Hold(rest); break;
                 case "type":
                     var args = rest.Split(new[] { ' ' }, 2);
                     ok = Type(args[0], args.Length > 1 ? args[1] : ""); break;
@@ -62,7 +63,9 @@ namespace Player
                     else { Console.WriteLine("no key " + rest); ok = false; }
                     break;
                 case "pick":
-                    ok = SimpleFileBrowser.FileBrowser.Pick(rest == "cancel" ? null : rest);
+                    string picked = rest == "cancel" ? null : rest;
+                    ok = SimpleFileBrowser.FileBrowser.IsOpen ? SimpleFileBrowser.FileBrowser.Pick(picked)
+                        : NativeGallery.IsOpen ? NativeGallery.Pick(picked) : NativeFilePicker.Pick(picked);
                     if (!ok) Console.WriteLine("no dialog is open, or no such file: " + rest);
                     break;
                 case "mic": Microphone.SourceFile = rest; break;
@@ -92,6 +95,27 @@ namespace Player
         {
             for (int i = path.Length - 1; i >= 0; i--, t = t.parent)
                 if (t == null || t.name != path[i]) return false;
+            return true;
+        }
+
+        /// <summary>A long press: the control is selected and the pointer held down on it for a second.</summary>
+        static bool Hold(string name)
+        {
+            var control = Control<Selectable>(name);
+            if (control == null)
+            {
+                Console.WriteLine("no active, interactable control " + name);
+                return false;
+            }
+            EventSystem.current.SetSelectedGameObject(control.gameObject);
+            Input.Press(KeyCode.Mouse0);
+            Runtime.Frame();
+            for (float held = 0; held < 1; held += Time.deltaTime)
+            {
+                Input.Hold(KeyCode.Mouse0);
+                Runtime.Frame();
+            }
+            Input.Release(KeyCode.Mouse0);
             return true;
         }
 
@@ -143,6 +167,8 @@ namespace Player
                 Print(root.transform, 0);
             if (SimpleFileBrowser.FileBrowser.IsOpen)
                 Console.WriteLine("[file dialog] " + SimpleFileBrowser.FileBrowser.Title + ": pick PATH or pick cancel");
+            if (NativeGallery.IsOpen || NativeFilePicker.IsOpen)
+                Console.WriteLine("[file picker]: pick PATH or pick cancel");
         }
 
         static void Print(Transform t, int depth)

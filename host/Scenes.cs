@@ -14,10 +14,11 @@ using static Player.Build;
 
 namespace Player
 {
-    static class Scenes
+    static partial class Scenes
     {
         public static void Register()
         {
+            Build.Prefabs();
             SceneManager.Table[0] = ("Home", Home);
             SceneManager.Table[1] = ("Viewer", Common);
             SceneManager.Table[2] = ("Inventor", Inventor);

@@ -1,12 +1,14 @@
 // Plain stand-in for the TriLib model loader, written for this project. It reads what a few lines
-// can: Wavefront .obj and .stl (binary or text) into meshes; any other format fails through the
-// caller's error callback, as TriLib reports a model it cannot read.
+// can: Wavefront .obj and .stl (binary or text) into meshes, and glTF (.glb/.gltf) through
+// SharpGLTF; any other format, or a damaged file, fails through the caller's error callback, as
+// TriLib reports a model it cannot read.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using G = SharpGLTF.Schema2;
 
 namespace TriLibCore
 {
@@ -58,18 +60,23 @@ namespace TriLibCore
         }
     }
 
-    /// <summary>Builds a GameObject with one mesh child per object of an .obj or .stl file.</summary>
+    /// <summary>Builds a GameObject with one mesh child per object of an .obj or .stl file, or per primitive of a glTF file.</summary>
     public static class ModelReader
     {
         public static GameObject Read(string path)
         {
             if (path.StartsWith("file://")) path = Uri.UnescapeDataString(new Uri(path).LocalPath);
             if (!File.Exists(path)) throw new FileNotFoundException("File not found", path);
-            switch (Path.GetExtension(path).ToLowerInvariant())
+            string ext = Path.GetExtension(path).ToLowerInvariant();
+            if (ext != ".obj" && ext != ".stl" && ext != ".glb" && ext != ".gltf") throw new NotSupportedException("Unsupported model format: " + Path.GetExtension(path));
+            try
             {
-                case ".obj": return Obj(path);
-                case ".stl": return Stl(path);
-                default: throw new NotSupportedException("Unsupported model format: " + Path.GetExtension(path));
+                return ext == ".obj" ? Obj(path) : ext == ".stl" ? Stl(path) : Gltf(path);
+            }
+            catch (Exception e)
+            {
+                // A damaged or unreadable file: one clear error, naming the file, for the caller's error path.
+                throw new InvalidDataException("Cannot read the model " + Path.GetFileName(path) + ": " + e.Message, e);
             }
         }
 
@@ -124,6 +131,63 @@ namespace TriLibCore
             }
             Part(root, part, vertices, triangles);
             return root;
+        }
+
+        // glTF is right-handed: like Unity's importers, mirror x (positions, normals, rotations), flip
+        // the winding and turn v over (images are bottom-up here).
+        static Vector3 V(System.Numerics.Vector3 v) { return new Vector3(-v.X, v.Y, v.Z); }
+
+        static GameObject Gltf(string path)
+        {
+            var model = G.ModelRoot.Load(path, new G.ReadSettings { Validation = SharpGLTF.Validation.ValidationMode.TryFix });
+            var root = new GameObject(Path.GetFileNameWithoutExtension(path));
+            var nodes = model.DefaultScene?.VisualChildren ?? model.LogicalNodes.Where(n => n.VisualParent == null);
+            foreach (var node in nodes) GltfNode(root.transform, node);
+            if (root.GetComponentsInChildren<MeshFilter>().Length == 0) throw new InvalidDataException("The model has no meshes");
+            return root;
+        }
+
+        /// <summary>A GameObject per node, placed by its local transform, with one part per triangle primitive of its mesh.</summary>
+        static void GltfNode(Transform parent, G.Node node)
+        {
+            var go = new GameObject(node.Name ?? "Node" + node.LogicalIndex);
+            go.transform.SetParent(parent, false);
+            if (System.Numerics.Matrix4x4.Decompose(node.LocalMatrix, out var scale, out var rotation, out var translation))
+            {
+                go.transform.localPosition = V(translation);
+                go.transform.localRotation = new Quaternion(rotation.X, -rotation.Y, -rotation.Z, rotation.W);
+                go.transform.localScale = new Vector3(scale.X, scale.Y, scale.Z);
+            }
+            // A skinned mesh ignores its node's transform: in the bind pose its vertices are already in scene space.
+            if (node.Skin != null) { go.transform.position = Vector3.zero; go.transform.rotation = Quaternion.identity; go.transform.localScale = Vector3.one; }
+            var primitives = node.Mesh?.Primitives ?? new G.MeshPrimitive[0];
+            for (int p = 0; p < primitives.Count; p++)
+            {
+                var prim = primitives[p];
+                var positions = prim.GetVertexAccessor("POSITION");
+                var corners = prim.GetTriangleIndices().ToList();
+                if (positions == null || corners.Count == 0) continue;
+                var triangles = corners.SelectMany(t => new[] { t.Item1, t.Item3, t.Item2 }).ToList();
+                string name = (node.Mesh.Name ?? go.name) + (primitives.Count > 1 ? "_" + p : "");
+                var part = Part(go, name, positions.AsVector3Array().Select(V).ToList(), triangles);
+                var mesh = part.GetComponent<MeshFilter>().sharedMesh;
+                var normals = prim.GetVertexAccessor("NORMAL");
+                if (normals != null) mesh.normals = normals.AsVector3Array().Select(V).ToArray();
+                var uv = prim.GetVertexAccessor("TEXCOORD_0");
+                if (uv != null) mesh.uv = uv.AsVector2Array().Select(t => new Vector2(t.X, 1 - t.Y)).ToArray();
+                var material = part.GetComponent<MeshRenderer>().material;
+                if (prim.Material == null) continue;
+                material.name = prim.Material.Name ?? "Material" + prim.Material.LogicalIndex;
+                var channel = prim.Material.FindChannel("BaseColor") ?? prim.Material.FindChannel("Diffuse");
+                if (channel == null) continue;
+                var c = channel.Value.Color;
+                material.color = new Color(c.X, c.Y, c.Z, c.W);
+                var image = channel.Value.Texture?.PrimaryImage?.Content;
+                if (image == null || image.Value.IsEmpty) continue;
+                var texture = new Texture2D(2, 2) { name = material.name };
+                if (texture.LoadImage(image.Value.Content.ToArray())) material.mainTexture = texture;
+            }
+            foreach (var child in node.VisualChildren) GltfNode(go.transform, child);
         }
 
         static GameObject Stl(string path)

@@ -295,13 +295,26 @@ namespace UnityEngine
             return new Mesh { name = name, vertices = (Vector3[])vertices.Clone(), normals = (Vector3[])normals.Clone(), tangents = (Vector4[])tangents.Clone(), uv = (Vector2[])uv.Clone(), colors = (Color[])colors.Clone(), triangles = (int[])triangles.Clone(), bounds = bounds };
         }
 
-        /// <summary>A unit cube (every primitive is a cube here, with the primitive's size).</summary>
+        /// <summary>A quad (1x1, facing -z), a plane (10x10, facing up), else a unit cube with the primitive's name.</summary>
         internal static Mesh Primitive(PrimitiveType type)
         {
-            var v = new List<Vector3>();
-            for (int i = 0; i < 8; i++) v.Add(new Vector3((i & 1) - 0.5f, ((i >> 1) & 1) - 0.5f, ((i >> 2) & 1) - 0.5f));
-            var m = new Mesh { name = type.ToString(), vertices = v.ToArray(), triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 } };
+            Mesh m;
+            if (type == PrimitiveType.Quad || type == PrimitiveType.Plane)
+            {
+                float h = type == PrimitiveType.Quad ? 0.5f : 5f;
+                var v = type == PrimitiveType.Quad
+                    ? new[] { new Vector3(-h, -h, 0), new Vector3(h, -h, 0), new Vector3(-h, h, 0), new Vector3(h, h, 0) }
+                    : new[] { new Vector3(-h, 0, -h), new Vector3(h, 0, -h), new Vector3(-h, 0, h), new Vector3(h, 0, h) };
+                m = new Mesh { name = type.ToString(), vertices = v, uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) }, triangles = type == PrimitiveType.Quad ? new[] { 0, 3, 1, 3, 0, 2 } : new[] { 0, 2, 3, 0, 3, 1 } };
+            }
+            else
+            {
+                var v = new List<Vector3>();
+                for (int i = 0; i < 8; i++) v.Add(new Vector3((i & 1) - 0.5f, ((i >> 1) & 1) - 0.5f, ((i >> 2) & 1) - 0.5f));
+                m = new Mesh { name = type.ToString(), vertices = v.ToArray(), triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 } };
+            }
             m.RecalculateBounds();
+            m.RecalculateNormals();
             return m;
         }
     }
