@@ -56,7 +56,7 @@ namespace UnityEngine
         public static void Press(KeyCode key) { down.Add(key); held.Add(key); }
         public static void Release(KeyCode key) { held.Remove(key); up.Add(key); }
         /// <summary>Keeps a key down across frames (a long press), until Release.</summary>
-        public static void Hold(KeyCode key) { held.Add(key); }
+        public static void Hold(KeyCode key) { held.Add(key); up.Remove(key); }
         public static void SetAxis(string name, float value) { axes[name] = value; }
         internal static void EndFrame()
         {
