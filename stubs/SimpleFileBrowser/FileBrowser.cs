@@ -5,6 +5,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -69,11 +70,14 @@ namespace SimpleFileBrowser
             return true;
         }
 
-        /// <summary>The player's answer: a path, or null to cancel. False when no dialog is open or a file to load is missing.</summary>
+        /// <summary>The player's answer: a path, or null to cancel. False when no dialog is open, or the file to load is missing or not of its filters.</summary>
         public static bool Pick(string path)
         {
             if (!open) return false;
             if (path != null && !saving && !File.Exists(path) && !Directory.Exists(path)) return false;
+            // The dialog lists only files of its filters.
+            if (path != null && !saving && File.Exists(path) && Filters.Length > 0
+                && !Filters.Any(f => f.extensions.Any(e => path.EndsWith(e, StringComparison.OrdinalIgnoreCase)))) return false;
             if (path != null && saving && Directory.Exists(path)) path = Path.Combine(path, canvas.GetComponentInChildren<UnityEngine.UI.InputField>().text);
             open = false;
             Object.DestroyImmediate(canvas);

@@ -168,14 +168,15 @@ namespace com.pelvania.common.utils
                         // costs its full decoded float array.
                         MpegFile mpegFile = new MpegFile(new MemoryStream(fileData));
 
-                        float[] samples = new float[mpegFile.Length];
-                        mpegFile.ReadSamples(samples, 0, (int)mpegFile.Length);
+                        // Length is in bytes, four a float sample.
+                        float[] samples = new float[mpegFile.Length / 4];
+                        mpegFile.ReadSamples(samples, 0, samples.Length);
 
                         // The clip is created non-streaming so SetData can fill it with the whole
                         // decoded buffer at once.
                         AudioClip audioClip = AudioClip.Create(
                             "foo",
-                            samples.Length,
+                            samples.Length / mpegFile.Channels,
                             mpegFile.Channels,
                             mpegFile.SampleRate,
                             false);

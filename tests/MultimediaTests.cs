@@ -1,0 +1,216 @@
+using System.IO;
+using System.Linq;
+using com.pelvania.common.server;
+using com.pelvania.common.utils;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests
+{
+    public class MultimediaTests
+    {
+        /// <summary>Past the licence check, on the media library with its intro closed.</summary>
+        static string Library()
+        {
+            Play.Fresh();
+            Play.LoggedIn();
+            Play.Start();
+            Play.Do("click VersionCloseButton", "click MultimediaButton");
+            string intro = Play.Show();
+            Play.Do("click DontShowToggle", "click AcceptButton");
+            return intro;
+        }
+
+        static string File(string name, byte[] bytes)
+        {
+            string path = Path.GetFullPath(Path.Combine(Play.DataPath, "..", "player-tests-files-" + System.Environment.ProcessId, name));
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            System.IO.File.WriteAllBytes(path, bytes);
+            return path;
+        }
+
+        /// <summary>A one-second mono 16-bit wav of a tone.</summary>
+        public static string Wav(string name)
+        {
+            using (var ms = new MemoryStream())
+            using (var w = new BinaryWriter(ms))
+            {
+                int n = 8000;
+                w.Write("RIFF".ToCharArray()); w.Write(36 + n * 2); w.Write("WAVEfmt ".ToCharArray()); w.Write(16); w.Write((short)1); w.Write((short)1);
+                w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16); w.Write("data".ToCharArray()); w.Write(n * 2);
+                for (int i = 0; i < n; i++) w.Write((short)(System.Math.Sin(i * 0.3) * 8000));
+                w.Flush();
+                return File(name + ".wav", ms.ToArray());
+            }
+        }
+
+        static readonly byte[] gif = { 0x47, 0x49, 0x46, 0x38, 0x39, 0x61, 1, 0, 1, 0, 0x80, 0, 0, 0xFF, 0, 0, 0, 0, 0xFF, 0x21, 0xF9, 4, 0, 10, 0, 0, 0, 0x2C, 0, 0, 0, 0, 1, 0, 1, 0, 0, 2, 2, 0x44, 1, 0, 0x3B };
+
+        static string[] Items(string screen) { return screen.Split('\n').Where(l => l.Contains("input NameInput")).Select(l => l.Split('"')[1]).ToArray(); }
+
+        [Fact]
+        public void OpensWithItsIntroOnceOnTheMarkersTab()
+        {
+            Assert.Contains("DialogText: Add your own pictures", Library());
+            Assert.Contains("button LoadMarkerButton", Play.Show());
+            Play.Do("key Escape", "click MultimediaButton");
+            Assert.DoesNotContain("Add your own pictures", Play.Show());
+        }
+
+        [Fact]
+        public void EscapeGoesBackHome()
+        {
+            Library();
+            Play.Do("key Escape");
+            Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
+        }
+
+        [Fact]
+        public void EachCategoryListsItsItemsNewestFirst()
+        {
+            Library();
+            Play.Do("click LoadMarkerButton", "pick " + Make.Picture("leaf"), "click LoadMarkerButton", "pick " + Make.Picture("root"));
+            Assert.Equal(new[] { "root", "leaf" }, Items(Play.Show()));
+            Play.Do("click ImagesTab", "click LoadImageButton", "pick " + Make.Picture("cell"), "click LoadImageButton", "pick " + File("spin.gif", gif));
+            Assert.Equal(new[] { "spin", "cell" }, Items(Play.Show()));
+            Assert.Equal("spin.png", Data.ArchiveImages.Last().thumbnail);
+            Play.Do("click AudiosTab", "click LoadAudioButton", "pick " + Wav("hum"), "click LoadAudioButton", "pick " + Wav("buzz"));
+            Assert.Equal(new[] { "buzz", "hum" }, Items(Play.Show()));
+            Play.Do("click ModelsTab", "click LoadModelButton", "pick " + Utils.shapes_folder + "cube/cube.obj", "click LoadModelButton", "pick " + Utils.shapes_folder + "sphere/sphere.obj");
+            Assert.Equal(new[] { "sphere", "cube" }, Items(Play.Show()));
+            Assert.Equal("sphere.png", Data.ArchiveModels.Last().thumbnail);
+            Play.Do("click MarkersTab");
+            Assert.Equal(new[] { "root", "leaf" }, Items(Play.Show()));
+        }
+
+        [Fact]
+        public void AnItemIsSelectedOrSeveralByLongPressAndCancelled()
+        {
+            Library();
+            Play.Do("click LoadMarkerButton", "pick " + Make.Picture("leaf"), "click LoadMarkerButton", "pick " + Make.Picture("root"));
+            Play.Do("click 0");
+            Assert.Contains("button DeleteButton", Play.Show());
+            Play.Do("click CancelButton", "hold 0", "click 1");
+            string screen = Play.Show();
+            Assert.Equal(2, screen.Split("toggle Toggle [x]").Length - 1);
+            Play.Do("click CancelButton");
+            Assert.DoesNotContain("toggle Toggle", Play.Show());
+            Assert.DoesNotContain("DeleteButton", Play.Show());
+        }
+
+        [Fact]
+        public void RenamingMovesTheFileAndANameTakenGetsANumber()
+        {
+            Library();
+            Play.Do("click LoadMarkerButton", "pick " + Make.Picture("leaf"), "click LoadMarkerButton", "pick " + Make.Picture("root"));
+            Play.Do("type NameInput#2 stem");
+            var leaf = Data.ArchiveConcepts.Single(c => c.id == 0);
+            Assert.Equal("stem", leaf.name);
+            Assert.True(System.IO.File.Exists(Utils.local_server_archive + "images/stem.png"));
+            Play.Do("type NameInput#1 stem");
+            Assert.Equal("stem1", Data.ArchiveConcepts.Single(c => c.id == 1).name);
+            Assert.Contains("input NameInput = \"stem1\"", Play.Show());
+        }
+
+        [Fact]
+        public void DeletingRemovesItemsButNotOneAProjectUses()
+        {
+            Play.Fresh();
+            Play.LoggedIn();
+            Play.Start();
+            var used = Make.Project("Cells", 0, 1);
+            Play.Do("click VersionCloseButton", "click MultimediaButton", "click AcceptButton");
+            Play.Do("click LoadMarkerButton", "pick " + Make.Picture("leaf"));
+            int leaf = Data.ArchiveConcepts.Last().id, concept = used.scenes[0].concepts[0].id;
+            Play.Do("hold " + leaf, "click " + concept, "click DeleteButton");
+            Assert.Contains("DialogText: Delete 2 items?", Play.Show());
+            Play.Do("click OkButton");
+            Assert.Contains("\"Cells0-marker0\": This item is used by another project.", Play.Show());
+            Assert.DoesNotContain(Data.ArchiveConcepts, c => c.id == leaf);
+            Assert.Contains(Data.ArchiveConcepts, c => c.id == concept);
+            Assert.False(System.IO.File.Exists(Utils.local_server_archive + "images/leaf.png"));
+        }
+
+        [Fact]
+        public void APhotoFromTheCameraBecomesAMarker()
+        {
+            Library();
+            Play.Do("click MarkerPictureButton", "click Ratio1", "click TakePictureButton");
+            Assert.Contains("[ScreenshotPanel]", Play.Show());
+            Play.Do("click SavePictureButton");
+            var marker = Data.ArchiveConcepts.Single();
+            Assert.StartsWith("PIC", marker.name);
+            var picture = new Texture2D(2, 2);
+            picture.LoadImage(System.IO.File.ReadAllBytes(FilesHelper.GetContentURL(marker)));
+            Assert.Equal(picture.width, picture.height);
+            Assert.Contains("[MainPanel]", Play.Show());
+        }
+
+        [Fact]
+        public void ARecordedSoundIsSavedAsAWav()
+        {
+            Library();
+            Play.Do("click AudiosTab", "click AudioRecordButton", "mic " + Wav("voice"), "click StartAudioButton", "wait 10", "click StopAudioButton",
+                "type AudioNameInput greeting", "click SaveAudioButton");
+            var sound = Data.ArchiveAudios.Single();
+            Assert.Equal(("greeting", "wav"), (sound.name, sound.extension));
+            var clip = AudioClipFromWav(FilesHelper.GetContentURL(sound));
+            Assert.Equal(7999, clip);  // the silent first sample is trimmed
+            Assert.Equal(new[] { "greeting" }, Items(Play.Show()));
+        }
+
+        static int AudioClipFromWav(string path)
+        {
+            var bytes = System.IO.File.ReadAllBytes(path);
+            return System.BitConverter.ToInt32(bytes, 40) / 2;
+        }
+
+        [Fact]
+        public void ARecordedVideoIsSaved()
+        {
+            Library();
+            Play.Do("click VideosTab", "click VideoRecordButton", "click StartVideoButton", "wait 10", "click StopVideoButton");
+            Assert.Contains("[VideoPreviewPanel]", Play.Show());
+            Play.Do("type VideoNameInput experiment", "click SaveVideoButton");
+            var video = Data.ArchiveVideos.Single();
+            Assert.Equal(("experiment", "mp4"), (video.name, video.extension));
+            Assert.True(System.IO.File.Exists(Utils.local_server_archive + "videos/thumbnails/" + video.thumbnail));
+        }
+
+        [Fact]
+        public void AModelThatCannotBeReadIsRemovedAgain()
+        {
+            Library();
+            Play.Do("click ModelsTab", "click LoadModelButton", "pick " + File("engine.fbx", new byte[] { 1, 2, 3 }));
+            Assert.Contains("DialogText: The model could not be loaded.", Play.Show());
+            Play.Do("click AcceptButton");
+            Assert.Empty(Data.ArchiveModels);
+            Assert.False(Directory.Exists(Utils.local_server_archive + "models/fbx/engine"));
+        }
+
+        [Fact]
+        public void TheStarterKitModelIsDownloadedAndImported()
+        {
+            Play.Fresh();
+            Play.LoggedIn();
+            Play.ServerUp();
+            foreach (var f in Directory.GetFiles(Path.Combine(System.AppContext.BaseDirectory, "ServerFiles", "demo3D")))
+            {
+                Directory.CreateDirectory(Path.Combine(Play.ServerFiles, "demo3D"));
+                System.IO.File.Copy(f, Path.Combine(Play.ServerFiles, "demo3D", Path.GetFileName(f)), true);
+            }
+            Play.Start();
+            Play.Do("click VersionCloseButton", "click MultimediaButton", "click AcceptButton", "click ModelsTab", "click StarterKitButton");
+            Assert.DoesNotContain("button cube", Play.Show());
+            Play.Do("click StarterKitButton");
+            Assert.Contains("button cube", Play.Show());
+            Play.Do("click cube");
+            Assert.Contains("DialogText: Download the starter kit cube?", Play.Show());
+            Play.Do("click OkButton");
+            Assert.Equal("cube", Data.ArchiveModels.Single().name);
+            Assert.True(System.IO.File.Exists(FilesHelper.GetContentURL(Data.ArchiveModels.Single())));
+            Assert.Equal("cube//", PlayerPrefs.GetString("starterKit"));
+        }
+    }
+}
