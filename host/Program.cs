@@ -74,6 +74,7 @@ namespace Player
                     Settle(int.TryParse(rest, out int frames) ? frames : 1);
                     return true;
                 case "show": Show(); return true;
+                case "attach": ok = Attach(rest); break;
                 case "quit": Application.Quit(); return true;
                 default: Console.WriteLine("unknown command " + verb); return false;
             }
@@ -156,6 +157,19 @@ namespace Player
                 return false;
             }
             field.Type(text);
+            return true;
+        }
+
+        /// <summary>Adds a script (a MonoBehaviour of the program, by class name) on a new object of the loaded scene.</summary>
+        static bool Attach(string script)
+        {
+            var type = typeof(Host).Assembly.GetTypes().FirstOrDefault(t => t.Name == script && typeof(MonoBehaviour).IsAssignableFrom(t));
+            if (type == null)
+            {
+                Console.WriteLine("no script " + script);
+                return false;
+            }
+            new GameObject(script).AddComponent(type);
             return true;
         }
 

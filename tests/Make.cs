@@ -22,6 +22,30 @@ namespace Tests
             return Path.GetFullPath(path);
         }
 
+        /// <summary>A small .glb: one triangle, 1 wide and 2 high, on a node named Body.</summary>
+        public static string Glb(string name)
+        {
+            string json = "{\"asset\":{\"version\":\"2.0\"},\"scene\":0,\"scenes\":[{\"nodes\":[0]}],\"nodes\":[{\"mesh\":0,\"name\":\"Body\"}],"
+                + "\"meshes\":[{\"primitives\":[{\"attributes\":{\"POSITION\":0},\"indices\":1}]}],\"buffers\":[{\"byteLength\":44}],"
+                + "\"bufferViews\":[{\"buffer\":0,\"byteOffset\":0,\"byteLength\":36},{\"buffer\":0,\"byteOffset\":36,\"byteLength\":6}],"
+                + "\"accessors\":[{\"bufferView\":0,\"componentType\":5126,\"count\":3,\"type\":\"VEC3\",\"min\":[0,0,0],\"max\":[1,2,0]},"
+                + "{\"bufferView\":1,\"componentType\":5123,\"count\":3,\"type\":\"SCALAR\"}]}";
+            while (json.Length % 4 != 0) json += " ";
+            var bin = new MemoryStream();
+            var w = new BinaryWriter(bin);
+            foreach (var f in new float[] { 0, 0, 0, 1, 0, 0, 0, 2, 0 }) w.Write(f);
+            foreach (var i in new ushort[] { 0, 1, 2, 0 }) w.Write(i);
+            var glb = new MemoryStream();
+            var g = new BinaryWriter(glb);
+            g.Write(0x46546C67); g.Write(2); g.Write(12 + 8 + json.Length + 8 + (int)bin.Length);
+            g.Write(json.Length); g.Write(0x4E4F534A); g.Write(System.Text.Encoding.ASCII.GetBytes(json));
+            g.Write((int)bin.Length); g.Write(0x004E4942); g.Write(bin.ToArray());
+            string path = Path.GetFullPath(Path.Combine(Play.DataPath, "..", "player-tests-files-" + System.Environment.ProcessId, name + ".glb"));
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, glb.ToArray());
+            return path;
+        }
+
         /// <summary>A PNG of a QR code holding the text.</summary>
         public static string QR(string text, string name)
         {

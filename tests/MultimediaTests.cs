@@ -190,6 +190,40 @@ namespace Tests
         }
 
         [Fact]
+        public void AnAvatarFileIsStoredWithItsSnapshot()
+        {
+            Library();
+            Play.Do("click AvatarsTab", "click LoadAvatarButton", "click AcceptButton", "pick " + Make.Glb("robot"));
+            var avatar = Data.ArchiveAvatars.Single();
+            Assert.Equal(("robot", "glb"), (avatar.name, avatar.extension));
+            Assert.True(System.IO.File.Exists(Utils.avatars_thumb_folder + avatar.thumbnail));
+            Assert.Equal(new[] { "robot" }, Items(Play.Show()));
+        }
+
+        [Fact]
+        public void AnAvatarFromTheCreatorIsDownloadedInAvatarModeAndAnEmptyAddressIgnored()
+        {
+            Play.Fresh();
+            Play.LoggedIn();
+            Play.ServerUp();
+            System.IO.File.Copy(Make.Glb("made"), Path.Combine(Play.ServerFiles, "made.glb"), true);
+            Play.Start();
+            Play.Do("click VersionCloseButton", "click AvatarButton");
+            string screen = Play.Show();
+            Assert.Contains("[AvatarUrlPanel]", screen);
+            Assert.DoesNotContain("Add your own pictures", screen);
+            Assert.Contains("OpenURL " + Utils.ready_player_me, Play.Do("click OpenCreatorButton"));
+            Play.Do("click AvatarUrlButton");
+            Assert.Empty(Data.ArchiveAvatars);
+            Play.Do("click AvatarsTab", "click CreateAvatarButton", "type AvatarUrlInput " + Utils.server + "made.glb", "click AvatarUrlButton");
+            var avatar = Data.ArchiveAvatars.Single();
+            Assert.Equal("avatar", avatar.name);
+            Assert.False(System.IO.File.Exists(Utils.avatar_path));
+            Assert.Contains("DialogText: The avatar was created.", Play.Show());
+            Assert.False(Utils.createAvatar);
+        }
+
+        [Fact]
         public void TheStarterKitModelIsDownloadedAndImported()
         {
             Play.Fresh();

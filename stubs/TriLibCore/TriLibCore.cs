@@ -152,11 +152,11 @@ namespace TriLibCore
         {
             var go = new GameObject(node.Name ?? "Node" + node.LogicalIndex);
             go.transform.SetParent(parent, false);
-            if (System.Numerics.Matrix4x4.Decompose(node.LocalMatrix, out var scale, out var rotation, out var translation))
+            if (node.LocalTransform.TryDecompose(out var local))
             {
-                go.transform.localPosition = V(translation);
-                go.transform.localRotation = new Quaternion(rotation.X, -rotation.Y, -rotation.Z, rotation.W);
-                go.transform.localScale = new Vector3(scale.X, scale.Y, scale.Z);
+                go.transform.localPosition = V(local.Translation);
+                go.transform.localRotation = new Quaternion(local.Rotation.X, -local.Rotation.Y, -local.Rotation.Z, local.Rotation.W);
+                go.transform.localScale = new Vector3(local.Scale.X, local.Scale.Y, local.Scale.Z);
             }
             // A skinned mesh ignores its node's transform: in the bind pose its vertices are already in scene space.
             if (node.Skin != null) { go.transform.position = Vector3.zero; go.transform.rotation = Quaternion.identity; go.transform.localScale = Vector3.one; }
