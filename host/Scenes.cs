@@ -18,6 +18,7 @@ namespace Player
     {
         public static void Register()
         {
+            Build.PdbPrefab();
             Build.Prefabs();
             SceneManager.Table[0] = ("Home", Home);
             SceneManager.Table[1] = ("Viewer", Common);
