@@ -88,10 +88,15 @@ namespace ReadyPlayerMe
 
     public static class AvatarAnimatorHelper
     {
-        /// <summary>Gives the avatar an Animator (its controller and clips come with the avatar, if any).</summary>
+        static readonly string[] clips = { "Idle", "Talking", "Waving", "Clapping", "Jumping" };
+
+        /// <summary>Gives the avatar an Animator whose controller holds the SDK's few body animations.</summary>
         public static void SetupAnimator(BodyType bodyType, GameObject avatar)
         {
-            if (avatar.GetComponent<Animator>() == null) avatar.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
+            var animator = avatar.GetComponent<Animator>() ?? avatar.AddComponent<Animator>();
+            var controller = new RuntimeAnimatorController { name = bodyType + "AnimatorController" };
+            controller.animationClips = System.Array.ConvertAll(clips, c => new AnimationClip { name = c, length = 2 });
+            animator.runtimeAnimatorController = controller;
         }
     }
 
