@@ -30,8 +30,10 @@ namespace Player
             Resources.Table["Elements/Avatar"] = () => Obj("Avatar", null, typeof(AvatarDataHandler));
             Resources.Table["Elements/Text"] = () =>
             {
-                var text = Obj("Text", null, typeof(TextDataHandler), typeof(TextColliderHandler), typeof(BoxCollider));
-                var tmp = Obj("TextMeshPro", text.transform).AddComponent<TextMeshPro>();
+                // The text is on the root (a RectTransform, as TextMeshPro has it): Scene3DHandler.LoadText
+                // looks it up while the copy is inactive, TextColliderHandler sizes the collider from it.
+                var text = Ui("Text", null, typeof(TextMeshPro), typeof(TextDataHandler), typeof(TextColliderHandler), typeof(BoxCollider));
+                var tmp = text.GetComponent<TextMeshPro>();
                 tmp.fontSize = 10;
                 tmp.color = Color.black;
                 return text;
@@ -43,7 +45,7 @@ namespace Player
                 foreach (var node in new[] { "far", "close" })
                     Obj(node, target.transform, typeof(ContentsHandler)).SetActive(false);
                 Shape("concept", PrimitiveType.Quad).transform.SetParent(target.transform, false);
-                target.AddComponent<easyar.TargetsVRSimulator>();
+                target.AddComponent<TargetsVRSimulator>();
                 return target;
             };
             Resources.Table["Data/Avatar Configurations/Avatar Configuration Medium"] = () => ScriptableObject.CreateInstance<ReadyPlayerMe.AvatarConfig>();

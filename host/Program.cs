@@ -2,6 +2,7 @@
 // screen, and then reads typed commands, one a line, from standard input; frames run between
 // commands while coroutines are pending.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -70,6 +71,8 @@ namespace Player
                     break;
                 case "mic": Microphone.SourceFile = rest; break;
                 case "camera": easyar.CameraImageRenderer.FrameFile = rest == "" ? null : rest; break;
+                case "see": ok = See(rest); break;
+                case "tap": ok = Tap(rest); break;
                 case "wait":
                     Settle(int.TryParse(rest, out int frames) ? frames : 1);
                     return true;
@@ -146,6 +149,60 @@ namespace Player
         {
             var group = panel.GetComponent<CanvasGroup>();
             return group == null || group.alpha > 0 && group.blocksRaycasts;
+        }
+
+        /// <summary>
+        /// The camera sees targets: "see NAME [NAME...] [DISTANCE]" places them DISTANCE (0.5 unless
+        /// given) in front of it, several side by side from left to right; "see NAME lost" loses it.
+        /// A target is named by its object or by its picture's file name.
+        /// </summary>
+        static bool See(string args)
+        {
+            var words = args.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            string last = words.Count > 1 ? words[words.Count - 1] : "";
+            bool lost = last == "lost", placed = float.TryParse(last, NumberStyles.Float, CultureInfo.InvariantCulture, out float distance);
+            if (lost || placed) words.RemoveAt(words.Count - 1);
+            if (!placed) distance = 0.5f;
+            var all = UnityEngine.Object.FindObjectsOfType<easyar.TargetController>(true);
+            var targets = words.Select(w => all.FirstOrDefault(t => t.name == w) ?? all.OfType<easyar.ImageTargetController>()
+                .FirstOrDefault(t => Path.GetFileNameWithoutExtension(t.ImageFileSource.Path) == w || Path.GetFileName(t.ImageFileSource.Path) == w)).ToList();
+            if (words.Count == 0 || targets.Contains(null))
+            {
+                Console.WriteLine("no target " + (words.Count == 0 ? "named" : words[targets.IndexOf(null)]) + "; targets: " +
+                    string.Join(", ", all.Select(t => t.name + (t is easyar.ImageTargetController i ? " (" + Path.GetFileName(i.ImageFileSource.Path) + ")" : ""))));
+                return false;
+            }
+            bool seen = true;
+            for (int i = 0; i < targets.Count; i++)
+            {
+                if (lost) targets[i].Lose();
+                else seen &= targets[i].See(distance, (i - (targets.Count - 1) / 2f) * 1.1f * Mathf.Abs(targets[i].transform.lossyScale.x));
+            }
+            return seen;
+        }
+
+        /// <summary>A touch on a 3D object (NAME as click takes it; bare "tap": the middle of the screen), with the pointer down there for a frame.</summary>
+        static bool Tap(string name)
+        {
+            var point = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+            if (name != "")
+            {
+                var parts = name.Split('#');
+                int nth = parts.Length > 1 && int.TryParse(parts[1], out int n) ? n : 1;
+                var target = Runtime.SceneObjects().Where(g => g.activeInHierarchy && Matches(g.transform, parts[0].Split('/'))).Skip(nth - 1).FirstOrDefault();
+                if (target == null || Camera.main == null)
+                {
+                    Console.WriteLine("no active object " + name);
+                    return false;
+                }
+                point = Camera.main.WorldToScreenPoint(target.transform.position);
+            }
+            Input.mousePosition = point;
+            Input.touches = new[] { new Touch { phase = TouchPhase.Began, position = point, tapCount = 1 } };
+            Input.Press(KeyCode.Mouse0);
+            Runtime.Frame();
+            Input.Release(KeyCode.Mouse0);
+            return true;
         }
 
         static bool Type(string name, string text)

@@ -21,7 +21,7 @@ namespace Player
             Build.PdbPrefab();
             Build.Prefabs();
             SceneManager.Table[0] = ("Home", Home);
-            SceneManager.Table[1] = ("Viewer", Common);
+            SceneManager.Table[1] = ("Viewer", Viewer);
             SceneManager.Table[2] = ("Inventor", Inventor);
             SceneManager.Table[3] = ("Projects", Projects);
             SceneManager.Table[4] = ("Blackboard", Common);

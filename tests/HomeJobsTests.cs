@@ -160,7 +160,7 @@ namespace Tests
             Play.Start();
             Play.Do("click VersionCloseButton", "click ScanButton");
             Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
-            Assert.True(Utils.showQRScan);
+            Assert.Contains("[QRPanel]", Play.Show());
         }
 
         [Fact]

@@ -52,11 +52,14 @@ namespace easyar
             if (!IsActive && ActiveControl != ActiveControlStrategy.None) gameObject.SetActive(false);
         }
 
-        /// <summary>The player's hook: the target is seen this far (world units) in front of Camera.main, along its z axis.</summary>
-        public bool See(float distance)
+        /// <summary>
+        /// The player's hook: the target is seen this far (world units) in front of Camera.main, along
+        /// its z axis, and sideways to its right (negative: left).
+        /// </summary>
+        public bool See(float distance, float sideways = 0)
         {
             var camera = Camera.main;
-            if (camera != null) transform.position = camera.transform.position + camera.transform.forward * distance;
+            if (camera != null) transform.position = camera.transform.position + camera.transform.forward * distance + camera.transform.right * sideways;
             return See();
         }
 
@@ -220,11 +223,14 @@ namespace easyar
         }
     }
 
-    /// <summary>Surface tracking: this device has none, so nothing is ever tracked.</summary>
+    /// <summary>
+    /// Surface tracking: a desktop has none. With the setting PLAYER_SURFACE=1 the device is one that
+    /// tracks surfaces: the floor is always found, and the world root stays where it is.
+    /// </summary>
     public class SurfaceTracker
     {
-        public static bool isAvailable() { return false; }
-        public bool start() { return false; }
+        public static bool isAvailable() { return Environment.GetEnvironmentVariable("PLAYER_SURFACE") == "1"; }
+        public bool start() { return isAvailable(); }
         public void stop() { }
         public void alignTargetToCameraImagePoint(Vec2F cameraImagePoint) { }
     }

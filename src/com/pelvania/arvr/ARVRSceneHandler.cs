@@ -118,7 +118,8 @@ namespace com.pelvania.arvr
         }
 
         /// <summary>
-        /// Multi-touch and touches over UI elements leave the focus mode unchanged.
+        /// Multi-touch and touches over UI elements leave the focus mode unchanged. The camera
+        /// device is looked up including inactive objects: outside AR it is off.
         /// </summary>
         public void Update()
         {
@@ -127,7 +128,7 @@ namespace com.pelvania.arvr
                 //focus everytime touch down to improve performance
                 if (Input.GetTouch(0).phase == TouchPhase.Began && !EventSystem.current.IsPointerOverGameObject())
                 {
-                    easyARHandler.GetComponentInChildren<VideoCameraDevice>().FocusMode =
+                    easyARHandler.GetComponentInChildren<VideoCameraDevice>(true).FocusMode =
                     CameraDeviceFocusMode.Normal;
                 }
             }

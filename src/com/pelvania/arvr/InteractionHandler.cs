@@ -385,7 +385,8 @@ namespace com.pelvania.arvr
 
         /// <summary>
         /// Resets and hides the current content before pointing FarClose at the new child; the new
-        /// child is shown only while the marker is tracked, otherwise it waits hidden.
+        /// child is shown only while the marker is tracked, otherwise it waits hidden. Showing it
+        /// starts its reveal order (ContentsHandler.OnEnable), once.
         /// </summary>
         private void ChangeFarCloseContents(easyar.TargetController _tc, int _index)
         {
@@ -396,7 +397,6 @@ namespace com.pelvania.arvr
             if (_tc.IsActive)
             {
                 _tc.FarClose.SetActive(true);
-                _tc.FarClose.GetComponent<ContentsHandler>().Initialize();
             }
         }
     }

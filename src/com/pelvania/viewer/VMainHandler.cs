@@ -64,6 +64,12 @@ namespace com.pelvania.viewer {
 			}
         }
 
+        void OnDestroy() {
+            // The QR handler lives on the persistent "ARVR Scene": a listener left there would
+            // answer the scans of the next visit for this closed screen too.
+            qrHandler.onQRFound.RemoveListener(DownloadProjectFromQR);
+        }
+
 		void Update() {
 			// On Android the back button arrives as Escape.
 			if (Input.GetKeyDown(KeyCode.Escape)) {

@@ -41,8 +41,7 @@ namespace com.pelvania.viewer
         public Button printButton;
 
         /// <summary>
-        /// Set to true only once Start has selected the first project; it stays false when the grid
-        /// is empty.
+        /// Set to true once Start has built the grid and selected the first project, if any.
         /// </summary>
         public bool initialized;
 
@@ -70,7 +69,8 @@ namespace com.pelvania.viewer
             if (projectsSV.transform.childCount == 1)
             {
                 // A child count of 1 means only the fixed item remains, so no project exists to
-                // select.
+                // select. The view is ready all the same: a QR scan asked from Home waits for it.
+                initialized = true;
                 yield break;
             }
 
