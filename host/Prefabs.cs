@@ -1,5 +1,7 @@
 // The start's prefab table: what Resources.Load names, with just the parts the code looks up.
+using System.Collections.Generic;
 using com.pelvania.arvr;
+using com.pelvania.blackboard.code;
 using com.pelvania.common.data;
 using com.pelvania.common.utils;
 using TMPro;
@@ -23,6 +25,8 @@ namespace Player
             {
                 var audio = Element<AudioDataHandler>("Audio", PrimitiveType.Quad, typeof(AudioSource));
                 audio.GetComponent<AudioSource>().playOnAwake = false;
+                // The player canvas the scene editor switches on when it places the audio.
+                Ui("Player", audio.transform, typeof(Canvas)).SetActive(false);
                 return audio;
             };
             Resources.Table["Elements/Video"] = () => Element<VideoDataHandler>("Video", PrimitiveType.Quad, typeof(VideoPlayer));
@@ -49,6 +53,85 @@ namespace Player
                 return target;
             };
             Resources.Table["Data/Avatar Configurations/Avatar Configuration Medium"] = () => ScriptableObject.CreateInstance<ReadyPlayerMe.AvatarConfig>();
+            CodePrefabs();
+        }
+
+        /// <summary>The code blocks CodeHandler (and the palette) use, by name.</summary>
+        public static readonly string[] CodeBlocks = { "OnMarkerDetection", "OnPlaneDetection", "Far", "Close", "Separated", "Together", "OnTimer", "OnTouch", "Show", "KeepVisible", "HideOnNext" };
+
+        /// <summary>
+        /// Each block: Image, CanvasGroup, Drag (its type and the types it may stand beside), a label
+        /// named after its key, and, for blocks that hold others, a child "container" with the Drop
+        /// (the types it takes), DropSizeFitter and VerticalLayoutGroup. Start blocks (markers, plane)
+        /// hold groups, triggers and Show blocks; groups hold triggers and Show blocks; a Show block
+        /// holds one visibility block.
+        /// </summary>
+        static void CodePrefabs()
+        {
+            var start = DragAndDropHandler.TYPES.Start;
+            var group = DragAndDropHandler.TYPES.Base;
+            var trigger = DragAndDropHandler.TYPES.Up_Down;
+            var show = DragAndDropHandler.TYPES.Middle;
+            var visibility = DragAndDropHandler.TYPES.Child;
+            var content = new[] { trigger, show };
+            foreach (var marker in new[] { ("OnMarkerDetection", "on_marker_detection"), ("OnPlaneDetection", "on_plane_detection") })
+                Resources.Table["Code/" + marker.Item1] = () =>
+                {
+                    var block = Block(marker.Item1, marker.Item2, start, new[] { start });
+                    ConceptButton(block, "ConceptButton");
+                    Container(block, new[] { group, trigger, show });
+                    return block;
+                };
+            foreach (var name in new[] { "Far", "Close", "Separated", "Together" })
+                Resources.Table["Code/" + name] = () => Container(Block(name, name.ToLower(), group, new[] { group }), content);
+            Resources.Table["Code/OnTimer"] = () =>
+            {
+                var block = Block("OnTimer", "on_timer", trigger, content);
+                Input("TimerInput", block.transform).text = "0";
+                Text("seconds", block.transform);
+                return block;
+            };
+            Resources.Table["Code/OnTouch"] = () => Block("OnTouch", "on_touch", trigger, content);
+            Resources.Table["Code/Show"] = () =>
+            {
+                var block = Block("Show", "show", show, content);
+                var dropdown = Ui("TypeDropdown", block.transform, typeof(UnityEngine.UI.Image)).AddComponent<TMPro.TMP_Dropdown>();
+                dropdown.captionText = Text("Caption", dropdown.transform);
+                ConceptButton(block, "ElementButton");
+                return Container(block, new[] { visibility }, 1);
+            };
+            Resources.Table["Code/KeepVisible"] = () => Block("KeepVisible", "keep_visible", visibility, new DragAndDropHandler.TYPES[0]);
+            Resources.Table["Code/HideOnNext"] = () => Block("HideOnNext", "hide_on_next", visibility, new DragAndDropHandler.TYPES[0]);
+        }
+
+        static GameObject Block(string name, string label, DragAndDropHandler.TYPES type, DragAndDropHandler.TYPES[] siblings)
+        {
+            var block = Ui(name, null, typeof(UnityEngine.UI.Image), typeof(CanvasGroup));
+            ((RectTransform)block.transform).sizeDelta = new Vector2(300, 80);
+            var drag = block.AddComponent<Drag>();
+            drag.type = type;
+            drag.conditions.siblings = new List<DragAndDropHandler.TYPES>(siblings);
+            Text(label, block.transform);
+            block.AddComponent<CodeSizeFitter>();
+            return block;
+        }
+
+        /// <summary>The button that names the block's marker or element (its label is set by CodeHandler).</summary>
+        static void ConceptButton(GameObject block, string name)
+        {
+            var button = Ui(name, block.transform, typeof(UnityEngine.UI.Image)).AddComponent<UnityEngine.UI.Button>();
+            Text("Name", button.transform);
+        }
+
+        static GameObject Container(GameObject block, DragAndDropHandler.TYPES[] children, int limit = 0)
+        {
+            var container = Ui("container", block.transform, typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.VerticalLayoutGroup));
+            ((RectTransform)container.transform).sizeDelta = new Vector2(260, 60);
+            var drop = container.AddComponent<Drop>();
+            drop.conditions.children = new List<DragAndDropHandler.TYPES>(children);
+            drop.conditions.childLimit = limit;
+            container.AddComponent<DropSizeFitter>();
+            return block;
         }
 
         /// <summary>A mesh object of a primitive's shape with a renderer (and a collider for taps).</summary>

@@ -69,10 +69,15 @@ namespace Player
                         : NativeGallery.IsOpen ? NativeGallery.Pick(picked) : NativeFilePicker.Pick(picked);
                     if (!ok) Console.WriteLine("no dialog is open, or no such file: " + rest);
                     break;
+                case "tap": ok = Tap(rest); break;
+                case "drag":
+                    var ends = rest.Split(new[] { ' ' }, 2);
+                    ok = ends.Length == 2 && Drag(ends[0], ends[1].Trim());
+                    if (ends.Length < 2) Console.WriteLine("drag NAME TARGET");
+                    break;
                 case "mic": Microphone.SourceFile = rest; break;
                 case "camera": easyar.CameraImageRenderer.FrameFile = rest == "" ? null : rest; break;
                 case "see": ok = See(rest); break;
-                case "tap": ok = Tap(rest); break;
                 case "wait":
                     Settle(int.TryParse(rest, out int frames) ? frames : 1);
                     return true;
@@ -123,32 +128,25 @@ namespace Player
             return true;
         }
 
-        static bool Click(string name)
+        /// <summary>The first active object of that name (or path, NAME#N) that fits.</summary>
+        static GameObject Find(string name, Func<GameObject, bool> fits)
         {
-            var control = Control<Selectable>(name);
-            if (control == null)
-            {
-                Console.WriteLine("no active, interactable control " + name);
-                return false;
-            }
-            Input.Press(KeyCode.Mouse0);
-            var data = new PointerEventData(EventSystem.current);
-            foreach (var handler in control.GetComponents<IPointerClickHandler>()) handler.OnPointerClick(data);
-            return true;
+            var parts = name.Split('#');
+            var path = parts[0].Split('/');
+            int nth = parts.Length > 1 && int.TryParse(parts[1], out int n) ? n : 1;
+            return Runtime.SceneObjects().Where(g => g.activeInHierarchy && Matches(g.transform, path) && fits(g)).Skip(nth - 1).FirstOrDefault();
         }
 
-        /// <summary>A visible panel that covers the screen hides the controls behind it (those of a lower level).</summary>
-        static bool Blocked(Component control)
-        {
-            var covers = Build.Covers.Where(c => c.Key != null && c.Key.activeInHierarchy && Visible(c.Key)).ToList();
-            int level = covers.Where(c => control.transform.IsChildOf(c.Key.transform)).Select(c => c.Value).DefaultIfEmpty(-1).Max();
-            return covers.Any(c => c.Value > level);
-        }
+        static bool Solid(GameObject g) { return g.GetComponentsInChildren<Collider>().Any(c => c.enabled); }
 
-        static bool Visible(GameObject panel)
+        /// <summary>Where the main camera sees an object (the centre of its colliders), or a typed "x,y" screen point.</summary>
+        static Vector3? ScreenPoint(string target)
         {
-            var group = panel.GetComponent<CanvasGroup>();
-            return group == null || group.alpha > 0 && group.blocksRaycasts;
+            var xy = target.Split(',');
+            if (xy.Length == 2 && float.TryParse(xy[0], out float x) && float.TryParse(xy[1], out float y)) return new Vector3(x, y, 0);
+            var go = Find(target, Solid);
+            if (go == null) return null;
+            return Camera.main.WorldToScreenPoint(go.GetComponentsInChildren<Collider>().First(c => c.enabled).bounds.center);
         }
 
         /// <summary>
@@ -181,28 +179,110 @@ namespace Player
             return seen;
         }
 
-        /// <summary>A touch on a 3D object (NAME as click takes it; bare "tap": the middle of the screen), with the pointer down there for a frame.</summary>
+        /// <summary>A touch on a 3D object (bare "tap": on the middle of the screen): the finger and the pointer go down on it, off the UI, for a frame.</summary>
         static bool Tap(string name)
         {
-            var point = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
-            if (name != "")
+            var at = name == "" ? new Vector3(Screen.width / 2f, Screen.height / 2f, 0) : Find(name, Solid) != null ? ScreenPoint(name) : null;
+            if (at == null)
             {
-                var parts = name.Split('#');
-                int nth = parts.Length > 1 && int.TryParse(parts[1], out int n) ? n : 1;
-                var target = Runtime.SceneObjects().Where(g => g.activeInHierarchy && Matches(g.transform, parts[0].Split('/'))).Skip(nth - 1).FirstOrDefault();
-                if (target == null || Camera.main == null)
-                {
-                    Console.WriteLine("no active object " + name);
-                    return false;
-                }
-                point = Camera.main.WorldToScreenPoint(target.transform.position);
+                Console.WriteLine("no object to touch " + name);
+                return false;
             }
-            Input.mousePosition = point;
-            Input.touches = new[] { new Touch { phase = TouchPhase.Began, position = point, tapCount = 1 } };
+            var before = Input.mousePosition;
+            EventSystem.current?.SetSelectedGameObject(null);   // a touch off the UI drops the UI selection
+            Input.mousePosition = at.Value;
+            Input.touches = new[] { new Touch { phase = TouchPhase.Began, position = at.Value, tapCount = 1 } };
             Input.Press(KeyCode.Mouse0);
             Runtime.Frame();
-            Input.Release(KeyCode.Mouse0);
+            Input.mousePosition = before;
             return true;
+        }
+
+        /// <summary>
+        /// A pointer drag: a code block (a Drag) is dropped on the drop slot TARGET (or the slot
+        /// around it); a 3D object is pressed and the pointer moved to where TARGET is seen (an
+        /// object, or an "x,y" screen point), as the transform gizmo drags the selected element.
+        /// </summary>
+        static bool Drag(string name, string target)
+        {
+            var from = Find(name, Solid) != null ? ScreenPoint(name) : null;
+            var to = ScreenPoint(target);
+            if (from == null || to == null)
+            {
+                var block = Find(name, g => g.GetComponent<IBeginDragHandler>() != null);
+                if (block != null) return DragBlock(block, target);
+                Console.WriteLine("nothing to drag from " + name + " to " + target);
+                return false;
+            }
+            var before = Input.mousePosition;
+            EventSystem.current?.SetSelectedGameObject(null);
+            Input.mousePosition = from.Value;
+            Input.Press(KeyCode.Mouse0);
+            Runtime.Frame();
+            for (int step = 1; step <= 10; step++)
+            {
+                Input.Hold(KeyCode.Mouse0);
+                Input.mousePosition = Vector3.Lerp(from.Value, to.Value, step / 10f);
+                Runtime.Frame();
+            }
+            Input.Release(KeyCode.Mouse0);
+            Runtime.Frame();
+            Input.mousePosition = before;
+            return true;
+        }
+
+        /// <summary>Begin drag on the block, pointer enter on the drop slots around TARGET (outermost first), drag, drop on the innermost, end drag.</summary>
+        static bool DragBlock(GameObject block, string target)
+        {
+            var over = Find(target, g => g.GetComponentInParent<IDropHandler>() != null);
+            if (over == null)
+            {
+                Console.WriteLine("no drop slot " + target);
+                return false;
+            }
+            var data = new PointerEventData(EventSystem.current) { position = block.transform.position, pointerDrag = block, dragging = true };
+            foreach (var h in block.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(data);
+            Runtime.Frame();
+            data.position = over.transform.position;
+            // Disabled drop slots (those that don't take this block) get no pointer events.
+            var slots = over.GetComponentsInParent<Behaviour>().Where(b => b is IDropHandler && b.isActiveAndEnabled).Reverse().ToList();
+            foreach (var slot in slots) (slot as IPointerEnterHandler)?.OnPointerEnter(data);
+            for (int i = 0; i < 2; i++)
+            {
+                foreach (var h in block.GetComponents<IDragHandler>()) h.OnDrag(data);
+                Runtime.Frame();
+            }
+            if (slots.Count > 0) ((IDropHandler)slots.Last()).OnDrop(data);
+            foreach (var h in block.GetComponents<IEndDragHandler>()) h.OnEndDrag(data);
+            return true;
+        }
+
+        static bool Click(string name)
+        {
+            var control = Control<Selectable>(name);
+            if (control == null)
+            {
+                Console.WriteLine("no active, interactable control " + name);
+                return false;
+            }
+            Input.Press(KeyCode.Mouse0);
+            var data = new PointerEventData(EventSystem.current);
+            foreach (var handler in control.GetComponents<IPointerClickHandler>()) handler.OnPointerClick(data);
+            return true;
+        }
+
+        /// <summary>A visible panel that covers the screen hides the controls behind it (those of a lower level).</summary>
+        static bool Blocked(Component control)
+        {
+            var covers = Build.Covers.Where(c => c.Key != null && c.Key.activeInHierarchy && Visible(c.Key)).ToList();
+            int level = covers.Where(c => control.transform.IsChildOf(c.Key.transform)).Select(c => c.Value).DefaultIfEmpty(-1).Max();
+            return covers.Any(c => c.Value > level);
+        }
+
+        static bool Visible(GameObject panel)
+        {
+            var group = panel.GetComponent<CanvasGroup>();
+            return group == null || group.alpha > 0 && group.blocksRaycasts;
         }
 
         static bool Type(string name, string text)

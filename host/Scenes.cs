@@ -24,7 +24,7 @@ namespace Player
             SceneManager.Table[1] = ("Viewer", Viewer);
             SceneManager.Table[2] = ("Inventor", Inventor);
             SceneManager.Table[3] = ("Projects", Projects);
-            SceneManager.Table[4] = ("Blackboard", Common);
+            SceneManager.Table[4] = ("Blackboard", Blackboard);
             SceneManager.Table[5] = ("Multimedia", Multimedia);
             SceneManager.Table[6] = ("Settings", Settings);
         }

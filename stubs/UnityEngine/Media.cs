@@ -235,7 +235,13 @@ namespace UnityEngine.Video
         public event EventHandler started;
         public event EventHandler loopPointReached;
         public event ErrorEventHandler errorReceived;
-        public string url { get; set; }
+        string address;
+        /// <summary>A new address on an active player that plays on awake starts it (it prepares at the next frame).</summary>
+        public string url
+        {
+            get { return address; }
+            set { address = value; if (playOnAwake && isActiveAndEnabled && !string.IsNullOrEmpty(value)) Runtime.NextFrame(() => { if (this && address == value) Play(); }); }
+        }
         public VideoClip clip { get; set; }
         public VideoSource source { get; set; } = VideoSource.Url;
         public VideoRenderMode renderMode { get; set; }
@@ -246,7 +252,9 @@ namespace UnityEngine.Video
         public bool waitForFirstFrame { get; set; }
         public bool skipOnDrop { get; set; }
         public bool isPrepared { get; private set; }
-        public bool isPlaying { get; private set; }
+        float startedAt = -1;
+        /// <summary>Playing for the video's length in player time, or forever when looping.</summary>
+        public bool isPlaying { get { return startedAt >= 0 && (isLooping || Time.time - startedAt < length); } }
         public bool isPaused { get { return isPrepared && !isPlaying; } }
         public Texture texture { get; private set; }
         public double time { get; set; }
@@ -273,9 +281,9 @@ namespace UnityEngine.Video
             isPrepared = true;
             prepareCompleted?.Invoke(this);
         }
-        public void Play() { if (!isPrepared) Prepare(); if (!isPrepared) return; isPlaying = true; started?.Invoke(this); }
-        public void Pause() { isPlaying = false; }
-        public void Stop() { isPlaying = false; isPrepared = false; time = 0; }
+        public void Play() { if (!isPrepared) Prepare(); if (!isPrepared) return; startedAt = Time.time; started?.Invoke(this); }
+        public void Pause() { startedAt = -1; }
+        public void Stop() { startedAt = -1; isPrepared = false; time = 0; }
         public void StepForward() { frame++; }
     }
 }

@@ -234,9 +234,19 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
         public void StopCoroutine(IEnumerator routine) { foreach (var c in coroutines.ToArray()) if (c.Runs(routine)) c.Stop(); }
         public void StopAllCoroutines() { foreach (var c in coroutines.ToArray()) c.Stop(); }
-        public void Invoke(string methodName, float time) { StartCoroutine(Runtime.Later(time, () => Runtime.Call(this, methodName, null))); }
-        public void CancelInvoke() { }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { StartCoroutine(Runtime.Repeat(time, repeatRate, () => Runtime.Call(this, methodName, null))); }
+        readonly List<(string name, Coroutine routine)> invokes = new List<(string, Coroutine)>();
+        public void Invoke(string methodName, float time) { Schedule(methodName, Runtime.Later(time, () => Runtime.Call(this, methodName, null))); }
+        public void CancelInvoke() { foreach (var i in invokes) i.routine.Stop(); invokes.Clear(); }
+        public void CancelInvoke(string methodName) { foreach (var i in invokes.Where(i => i.name == methodName).ToArray()) { i.routine.Stop(); invokes.Remove(i); } }
+        public bool IsInvoking(string methodName) { return invokes.Any(i => i.name == methodName && !i.routine.done); }
+        public void InvokeRepeating(string methodName, float time, float repeatRate) { Schedule(methodName, Runtime.Repeat(time, repeatRate, () => Runtime.Call(this, methodName, null))); }
+        void Schedule(string methodName, IEnumerator call)
+        {
+            invokes.RemoveAll(i => i.routine.done);
+            var routine = StartCoroutine(call);
+            routine.invoke = true;
+            invokes.Add((methodName, routine));
+        }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

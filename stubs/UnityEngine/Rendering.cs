@@ -411,7 +411,9 @@ namespace UnityEngine
     }
     public class MeshCollider : Collider
     {
-        public Mesh sharedMesh { get; set; }
+        Mesh mesh;
+        /// <summary>As added in Unity, it takes its object's MeshFilter mesh until given another.</summary>
+        public Mesh sharedMesh { get { return mesh ?? GetComponent<MeshFilter>()?.sharedMesh; } set { mesh = value; } }
         public bool convex { get; set; }
         internal override Bounds LocalBounds() { return sharedMesh?.bounds ?? new Bounds(); }
     }

@@ -28,7 +28,12 @@ namespace UnityEngine
         internal static IEnumerable<GameObject> SceneObjects() { return objects.Where(g => !g.destroyed).ToArray(); }
         internal static int RootIndex(Transform t) { return objects.Where(g => g.transform.parent == null).Select(g => g.transform).ToList().IndexOf(t); }
         public static IEnumerable<GameObject> Roots() { return SceneObjects().Where(g => g.transform.parent == null); }
-        public static bool Pending { get { return startPending || routines.Count > 0 || pendingDestroy.Count > 0 || SceneManagement.SceneManager.loadPending; } }
+        /// <summary>Work still to run; calls scheduled by Invoke are timers, not work the player waits for.</summary>
+        public static bool Pending { get { return startPending || nextFrame.Count > 0 || routines.Any(c => !c.invoke) || pendingDestroy.Count > 0 || SceneManagement.SceneManager.loadPending; } }
+
+        static readonly List<Action> nextFrame = new List<Action>();
+        /// <summary>Engine work that starts at the next frame (a video told to play prepares then).</summary>
+        internal static void NextFrame(Action action) { nextFrame.Add(action); }
 
         /// <summary>True while a coroutine waits for a web request or another operation still running.</summary>
         public static bool WaitingOnIO { get { return Networking.UnityWebRequest.AnyInFlight || routines.Any(c => c.WaitsOnIO); } }
@@ -132,6 +137,7 @@ namespace UnityEngine
         {
             Time.Advance();
             BeforeFrame?.Invoke();
+            foreach (var action in nextFrame.ToArray()) { nextFrame.Remove(action); action(); }
             startPending = false;
             var live = SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToArray();
             foreach (var mb in live)
@@ -274,7 +280,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var root in Roots().ToArray()) DestroyNow(root);
-            objects.Clear(); routines.Clear(); pendingDestroy.Clear();
+            objects.Clear(); routines.Clear(); pendingDestroy.Clear(); nextFrame.Clear();
             SceneManagement.SceneManager.Reset();
         }
 
@@ -385,6 +391,7 @@ namespace UnityEngine
         object waitingOn;
         float resumeAt;
         internal bool done;
+        internal bool invoke;   // a call scheduled by Invoke or InvokeRepeating
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
         internal bool WaitsOnIO { get { return !done && waitingOn is AsyncOperation op && !op.isDone; } }

@@ -33,6 +33,7 @@ namespace UnityEngine.EventSystems
 {
     public class UIBehaviour : MonoBehaviour
     {
+        protected virtual void Start() { }
         public virtual bool IsActive() { return isActiveAndEnabled; }
     }
 
@@ -192,6 +193,9 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
+        /// <summary>Tints the control for a state; nothing calls it here, as nothing is drawn.</summary>
+        protected virtual void DoStateTransition(SelectionState state, bool instant) { }
         [SerializeField] bool m_Interactable = true;
         public ColorBlock colors = ColorBlock.defaultColorBlock;
         public Graphic targetGraphic;
@@ -342,7 +346,20 @@ namespace UnityEngine.UI
         public bool childControlWidth, childControlHeight, childForceExpandWidth = true, childForceExpandHeight = true, childScaleWidth, childScaleHeight;
     }
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    /// <summary>Lays its active children out from its top down, each below the last, spacing apart.</summary>
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+        void LateUpdate()
+        {
+            float y = (transform is RectTransform own ? own.rect.yMax : 0) - padding.top;
+            foreach (Transform child in transform)
+            {
+                if (!child.gameObject.activeSelf || !(child is RectTransform rect)) continue;
+                rect.anchoredPosition = new Vector2(rect.anchoredPosition.x, y - rect.sizeDelta.y * (1 - rect.pivot.y));
+                y -= rect.sizeDelta.y + spacing;
+            }
+        }
+    }
     public class GridLayoutGroup : LayoutGroup
     {
         public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
@@ -378,7 +395,6 @@ namespace UnityEngine.UI
     public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
     public class RectMask2D : UIBehaviour { }
     public class Shadow : UIBehaviour { public Color effectColor = Color.black; public Vector2 effectDistance = new Vector2(1, -1); }
-    public class Outline : Shadow { }
     public static class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }

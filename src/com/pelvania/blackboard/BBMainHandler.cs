@@ -1368,7 +1368,8 @@ namespace com.pelvania.blackboard
             ShowButtons(selection3DHandler.Target.gameObject);
 
             // SEARCH CURRENT MARKER //
-            view3DHandler.CurrentMarker = selection3DHandler.Target.parent.parent.gameObject;
+            // An element sits in its marker's far or close layer; a concept plane is the marker's own child.
+            view3DHandler.CurrentMarker = Data.CurrentContentType == Data.ContentType.concept ? selection3DHandler.Target.parent.gameObject : selection3DHandler.Target.parent.parent.gameObject;
             topToolsHandler.ShowSave();
         }
 

@@ -203,8 +203,8 @@ namespace com.pelvania.blackboard
 		{
 			ResetButtons();
 
-			// Button 4 is shared with text; 12 belongs to shapes.
-			currentButtons.Add(buttons[4]);
+			// Button 3 (size) is shared with text; 12 belongs to shapes.
+			currentButtons.Add(buttons[3]);
 			currentButtons.Add(buttons[12]);
 
 			Show();

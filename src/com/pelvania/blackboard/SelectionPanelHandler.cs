@@ -37,6 +37,7 @@ namespace com.pelvania.blackboard
 		private bool showingDelete; // used for closing the del buttons when user click another thumbnail
 		
 		private MonoBehaviour camMono;
+		private Coroutine hiding; // the fade-out under way, which a new ShowPanel stops
 		
 		public Color BgColor { get; set; } // background button color
 
@@ -195,6 +196,8 @@ namespace com.pelvania.blackboard
 		/// </summary>
 		public IEnumerator ShowPanel()
 		{
+			// A fade-out still running would end after this fade-in and hide the panel again.
+			if (hiding != null) camMono.StopCoroutine(hiding);
 			// Make transition duration
 			float duration = 0.3f;
 
@@ -224,7 +227,7 @@ namespace com.pelvania.blackboard
 		{
 			// Started on the root MonoBehaviour so the fade can still run when this object's own
 			// coroutines cannot.
-			camMono.StartCoroutine(HidePanelCoroutine());
+			hiding = camMono.StartCoroutine(HidePanelCoroutine());
 		}
 
 		public void ShowDeleteButtons()

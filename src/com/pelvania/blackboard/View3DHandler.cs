@@ -418,6 +418,8 @@ namespace com.pelvania.blackboard
 
             yield return StartCoroutine(scene3DHandler.LoadImage(_url, (GameObject imageGO) =>
             {
+                // A picture that does not load comes back null, as the other loaders' objects do.
+                if (imageGO == null) { callback(null); return; }
                 string elementName = _id + "_image";
 
                 // First copy is "12_image". Later copies become "12.0_image", "12.1_image" and so

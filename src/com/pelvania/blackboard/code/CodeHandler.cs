@@ -25,6 +25,7 @@ namespace com.pelvania.blackboard.code
         bool sceneInitialized;
         bool isEditing;
         bool isDuplicated;
+        int duplicatedSlot;   // the trigger slot (2*i) that a resync refills
 
         void Awake()
         {
@@ -271,6 +272,7 @@ namespace com.pelvania.blackboard.code
                 // trigger block (OnTimer or OnTouch) at 2*i and its Show block at 2*i+1. For the
                 // third element (sibling 2) the Show block is child 5 and its trigger is child 4.
                 int index = _go.transform.GetSiblingIndex() * 2 + 1;
+                duplicatedSlot = index - 1;
 
                 var drop = GetDropContainer().transform.GetChild(index).gameObject;
                 var element = GetDropContainer().transform.GetChild(index - 1).gameObject;
@@ -372,7 +374,7 @@ namespace com.pelvania.blackboard.code
             int id = FilesHelper.GetID(_nameID);
 
             // If no archive item has this id, the type string from the name is used as the label.
-            foreach (var item in Archive.items)
+            foreach (var item in Data.Archive.items)
             {
                 if (item.id == id)
                 {
@@ -478,6 +480,9 @@ namespace com.pelvania.blackboard.code
 
         void DropElement(GameObject _element)
         {
+            // OnDrop puts the block at the guide's index; the guide goes to the end of the target
+            // first, so the block is appended (its index in the canvas would misplace it).
+            dragDropHandler.guideGO.transform.SetParent(_element.transform, false);
             dragDropHandler.OnDrop(_element);
             dragDropHandler.OnEndDrag();
         }
@@ -512,9 +517,9 @@ namespace com.pelvania.blackboard.code
             if (isDuplicated)
             {
                 // While a duplicate is being resynced, the replacement trigger block is appended
-                // after the Show block, so it is moved back one slot to restore the
-                // trigger-then-Show pairing that the 2*i / 2*i+1 indexing relies on.
-                if (dragDropHandler.DragGO.name == "OnTimer" || dragDropHandler.DragGO.name == "OnTouch") dragDropHandler.DragGO.transform.SetSiblingIndex(dragDropHandler.DragGO.transform.GetSiblingIndex() - 1);
+                // after the last block, so it is moved to the slot of the trigger it replaces to
+                // restore the trigger-then-Show pairing that the 2*i / 2*i+1 indexing relies on.
+                if (dragDropHandler.DragGO.name == "OnTimer" || dragDropHandler.DragGO.name == "OnTouch") dragDropHandler.DragGO.transform.SetSiblingIndex(duplicatedSlot);
                 return;
             }
 

@@ -1,0 +1,4 @@
+// The input field cursor namespace: imported by the scene editor's bottom tool bar, it holds nothing yet.
+namespace com.pelvania.common.inputfieldcursor
+{
+}
