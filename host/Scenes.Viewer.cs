@@ -56,6 +56,7 @@ namespace Player
             view.vrButton = Button("VRButton", a, main, "LoadVRProject", null, "view_vr").gameObject;
             // The shutter: a click takes a picture, a long press records a video.
             var shutter = Button("PictureButton", a, main, "TakePicture", null, "take_picture");
+            shutter.onClick.AddPersistentListener(view, "ShowScreenshotPanel");
             shutter.gameObject.AddComponent<ButtonLongPress>().onLongPress.AddPersistentListener(main, "RecordVideo");
             view.picButton = shutter.gameObject;
             view.videoButton = Button("VideoButton", a, main, "RecordVideo", null, "record").gameObject;

@@ -121,7 +121,7 @@ namespace Tests
             Play.Start();
             Play.ServerUp();
             File.Copy(package, Path.Combine(Play.ServerFiles, "lesson.aclass"), true);
-            Play.Do("click VersionCloseButton", "click ViewerButton", "key Escape");
+            Play.Do("click VersionCloseButton", "click InventorButton", "key Escape", "click ViewerButton", "key Escape");
             Play.Do("camera " + Make.QR(Utils.server + "lesson.aclass", "qr-lesson"), "click ScanButton", "wait 60", "camera");
             Assert.Contains("DialogText: 1 project imported.", Play.Show());
             Play.Do("click AcceptButton");
@@ -139,6 +139,9 @@ namespace Tests
             File.Delete(picture);
             Play.Do("pick " + picture);
             Assert.True(File.Exists(picture));
+            string shared = Play.Do("click SharePictureButton");
+            Assert.Contains(Data.LastScreenshot, shared);
+            Assert.True(File.Exists(Data.LastScreenshot));
             Assert.Contains("button PictureButton", Play.Show());
         }
 

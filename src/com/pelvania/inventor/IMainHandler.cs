@@ -36,6 +36,13 @@ namespace com.pelvania.inventor
             qrHandler.onQRFound.AddListener(DownloadProjectFromQR);
         }
 
+        void OnDestroy()
+        {
+            // The QR handler lives on the persistent "ARVR Scene": a listener left there would
+            // answer the scans of a later screen for this closed one.
+            qrHandler.onQRFound.RemoveListener(DownloadProjectFromQR);
+        }
+
         void Start()
         {
             string deletes = PlayerPrefs.GetString(Prefs.PPrefs_pdfsToDelete, "");

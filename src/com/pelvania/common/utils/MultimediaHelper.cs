@@ -1338,9 +1338,9 @@ namespace com.pelvania.common.utils
                     fileName = fileName + ".png";
                 }
 
-                // In the scene with build index 1 the PNG goes through a save dialog, and
-                // LastScreenshot still points to the screenshot folder. In every other scene it is
-                // written straight to that folder.
+                // The PNG is written to the screenshot folder, which LastScreenshot points to; in
+                // the scene with build index 1 it is also saved where a save dialog says.
+                File.WriteAllBytes(Utils.screenshot_path + fileName, bytes);
                 if (SceneManager.GetActiveScene().buildIndex == 1)
 				{
 					FileBrowser.SetFilters(false, new FileBrowser.Filter[] { new FileBrowser.Filter("Image", ".png") });
@@ -1354,10 +1354,6 @@ namespace com.pelvania.common.utils
 						Debug.Log("Canceled");
 					},
 					FileBrowser.PickMode.Files, false, null, null, LanguageHandler.Instance.GetString("save"), LanguageHandler.Instance.GetString("save"), LanguageHandler.Instance.GetString("cancel"), "Pick folder");
-				}
-				else
-				{
-					File.WriteAllBytes(Utils.screenshot_path + fileName, bytes);
 				}
 
                 Data.LastScreenshot = Utils.screenshot_path + fileName;
