@@ -152,7 +152,7 @@ public class ModalWindowHandler : MonoBehaviour
     // **************************************************
     public void ShowARVRStandaloneTipsWindow(bool _vr, Action<bool> _dontShow)
     {
-        ShowAcceptWindowWithButton(LanguageHandler.Instance.GetString("tip"), LanguageHandler.Instance.GetString(_vr ? "tip_vr_std" : "tip_ar_std"), _dontShow);
+        ShowAcceptWindowWithButton(LanguageHandler.Instance.GetString("tip"), LanguageHandler.Instance.GetString(_vr ? "tip_vr_standalone" : "tip_ar_standalone"), _dontShow);
     }
 
     // **************************************************

@@ -121,7 +121,7 @@ namespace Tests
             Play.Do("click ViewARButton");
             Assert.Contains("DialogText: This device cannot detect surfaces.", Play.Show());
             Play.Do("click DontShowToggle", "click AcceptButton");
-            Assert.Contains("DialogText: Point the camera at a printed marker", Play.Show());
+            Assert.Contains("DialogText: Hold a printed marker in front of the camera", Play.Show());
             Play.Do("click AcceptButton", "see UniversalTarget");
             Assert.Contains("Planets0 c0 far", Play.Show());
             Play.Do("click NextSceneButton");
