@@ -39,7 +39,7 @@ namespace RuntimeGizmos
             var s = Selection(); if (s != null) s.Target = null;
         }
 
-        static Selection3DHandler Selection() { return FindObjectOfType<Selection3DHandler>(); }
+        static Selection3DHandler Selection() { return FindObjectOfType<Selection3DHandler>(true); }
 
         void Update()
         {
