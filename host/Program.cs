@@ -76,6 +76,15 @@ namespace Player
                     if (ends.Length < 2) Console.WriteLine("drag NAME TARGET");
                     break;
                 case "mic": Microphone.SourceFile = rest; break;
+                case "mouse": ok = Mouse(rest); break;
+                case "scroll":
+                    if (float.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float amount))
+                    {
+                        Input.SetAxis("Mouse ScrollWheel", amount);
+                        Input.mouseScrollDelta = new Vector2(0, amount);
+                    }
+                    else { Console.WriteLine("no amount " + rest); ok = false; }
+                    break;
                 case "camera": easyar.CameraImageRenderer.FrameFile = rest == "" ? null : rest; break;
                 case "see": ok = See(rest); break;
                 case "wait":
@@ -104,6 +113,30 @@ namespace Player
         {
             for (int i = path.Length - 1; i >= 0; i--, t = t.parent)
                 if (t == null || t.name != path[i]) return false;
+            return true;
+        }
+
+        /// <summary>A mouse drag: "left|right|middle DX DY" presses that button and moves the pointer by DX, DY for a frame.</summary>
+        static bool Mouse(string args)
+        {
+            var a = args.Split(' ');
+            string[] buttons = { "left", "right", "middle" };
+            int button = System.Array.IndexOf(buttons, a[0]);
+            var inv = System.Globalization.CultureInfo.InvariantCulture;
+            if (button < 0 || a.Length < 3 || !float.TryParse(a[1], System.Globalization.NumberStyles.Float, inv, out float dx) || !float.TryParse(a[2], System.Globalization.NumberStyles.Float, inv, out float dy))
+            {
+                Console.WriteLine("mouse left|right|middle DX DY");
+                return false;
+            }
+            var key = KeyCode.Mouse0 + button;
+            Input.Press(key);
+            Runtime.Frame();
+            Input.Hold(key);
+            Input.SetAxis("Mouse X", dx);
+            Input.SetAxis("Mouse Y", dy);
+            Input.mousePosition += new Vector3(dx, dy, 0);
+            Runtime.Frame();
+            Input.Release(key);
             return true;
         }
 

@@ -293,6 +293,9 @@ namespace Player
             string[] axes = { "MirrorXButton", "MirrorYButton", "MirrorZButton" };
             for (int i = 0; i < 3; i++) Button(axes[i], options.mirrorPanel.transform, main, "Mirror", i, "mirror_" + "xyz"[i]);
             options.mirrorPanel.SetActive(false);
+            var hide = mirror.gameObject.AddComponent<HideMeOnClick>();
+            hide.myPanel = options.mirrorPanel;
+            mirror.onClick.AddPersistentListener(hide, "SwitchButton");
             foreach (var b in options.buttons) b.SetActive(false);
             return options;
         }

@@ -29,6 +29,7 @@ namespace Player
 
             // The library: category tabs, the grid, the action bar.
             view.mainPanel = Panel("MainPanel", v);
+            ((RectTransform)view.mainPanel.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
             var m = view.mainPanel.transform;
             Button("BackButton", m, view, "LoadScene", 0, "back");
             view.selectionPanel = Ui("Tabs", m);
@@ -48,7 +49,11 @@ namespace Player
 
             var scroll = Ui("SelectionScroll", m).AddComponent<ScrollRect>();
             selection.selectionSVRect = scroll;
-            selection.selectionSV = scroll.content = (RectTransform)Ui("SelectionContent", scroll.transform, typeof(GridLayoutGroup)).transform;
+            selection.selectionSV = scroll.content = (RectTransform)Ui("SelectionContent", scroll.transform, typeof(GridLayoutGroup), typeof(GridResize)).transform;
+            selection.selectionSV.GetComponent<GridLayoutGroup>().constraintCount = 5;
+            // The grid's vertical scroll bar, kept thin.
+            scroll.verticalScrollbar = Ui("Scrollbar Vertical", scroll.transform, typeof(Image)).AddComponent<Scrollbar>();
+            scroll.gameObject.AddComponent<ScrollBarSize>().scrollBarV = (RectTransform)scroll.verticalScrollbar.transform;
             var grid = selection.selectionSV;
             // The twelve fixed buttons, in the order FillThumbnailGrid shows them by category.
             (string name, string method, string label)[] fixedButtons =
@@ -76,9 +81,18 @@ namespace Player
             selection.elementGO = Item("Element", v, selection, multiple);
             selection.modelDemoElementGO = Item("DemoModel", v, null, null);
 
-            selection.buttonsP = Ui("ActionPanel", m);
+            selection.buttonsP = Ui("ActionPanel", m, typeof(HorizontalLayoutGroup));
+            selection.buttonsP.GetComponent<HorizontalLayoutGroup>().spacing = 20;
+            ((RectTransform)selection.buttonsP.transform).sizeDelta = new Vector2(600, 120);
             selection.deleteButton = Button("DeleteButton", selection.buttonsP.transform, main, "DeleteElements", null, "delete").gameObject;
             selection.cancelButton = Button("CancelButton", selection.buttonsP.transform, selection, "OnCancelPressed", null, "cancel").gameObject;
+            foreach (var half in new[] { selection.deleteButton, selection.cancelButton })
+            {
+                var resize = half.AddComponent<HLayoutElementResize>();
+                resize.xMax = 0.5f;
+                resize.onlyChild = false;
+                resize.removeSpacing = true;
+            }
             selection.buttonsP.SetActive(false);
 
             // The camera: bands of the aspect ratio, shoot, record, switch camera.

@@ -28,7 +28,11 @@ namespace Player
             var m = view.mainPanel.transform;
             Button("BackButton", m, main, "GoHome", null, "back");
             Button("InventorButton", m, main, "GoToInventor", null, "projects");
-            view.projectsSV = Ui("ProjectsContent", m, typeof(GridLayoutGroup));
+            var projectsScroll = Ui("ProjectsScroll", m, typeof(ScrollRect));
+            ((RectTransform)projectsScroll.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+            view.projectsSV = Ui("ProjectsContent", Ui("Viewport", projectsScroll.transform).transform, typeof(GridLayoutGroup), typeof(GridResize));
+            projectsScroll.GetComponent<ScrollRect>().content = (RectTransform)view.projectsSV.transform;
+            view.projectsSV.GetComponent<GridLayoutGroup>().constraintCount = 4;
             view.importButton = Button("ImportButton", view.projectsSV.transform, main, "ImportProjects", null, "import");
             Button("ScanQRButton", m, main, "StartQRScanner", null, "scan_qr");
             view.viewARButton = Button("ViewARButton", m, main, "LoadARProject", false, "view_ar");

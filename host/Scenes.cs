@@ -37,7 +37,9 @@ namespace Player
             main.viewHandler = view;
             var v = view.transform;
 
+            Text("aclass", v);
             Text("home_title", v);
+            view.gameObject.AddComponent<FontAssigner>().font = TextFont(TextFonts[0]);
             view.infoPanel = (RectTransform)Ui("InfoPanel", v).transform;
             Button("LogoButton", v, main, "OnLogoClick");
             Button("InventorButton", v, view, "LoadScene", 2, "projects");
@@ -97,7 +99,11 @@ namespace Player
             view.mainPanel = Panel("MainPanel", view.transform);
             var m = view.mainPanel.transform;
             Button("BackButton", m, view, "LoadScene", 0, "back");
-            view.projectsSV = Ui("ProjectsContent", m, typeof(GridLayoutGroup));
+            var projectsScroll = Ui("ProjectsScroll", m, typeof(ScrollRect));
+            ((RectTransform)projectsScroll.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+            view.projectsSV = Ui("ProjectsContent", Ui("Viewport", projectsScroll.transform).transform, typeof(GridLayoutGroup), typeof(GridResize));
+            projectsScroll.GetComponent<ScrollRect>().content = (RectTransform)view.projectsSV.transform;
+            view.projectsSV.GetComponent<GridLayoutGroup>().constraintCount = 4;
             var grid = view.projectsSV.transform;
             Button("NewMarkerButton", grid, main, "CreateMarkerProject", null, "new_marker_project");
             Button("NewMarkerlessButton", grid, main, "CreateMarkerLessProject", null, "new_markerless_project");

@@ -145,9 +145,30 @@ namespace UnityEngine
             foreach (var mb in live) if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Call(mb, "Update", null);
             Step(false);
             foreach (var mb in live) if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Call(mb, "LateUpdate", null);
+            RenderImages(live);
             Step(true);
             EndOfFrame();
             Input.EndFrame();
+        }
+
+        static RenderTexture renderSource, renderTarget;
+
+        /// <summary>Cameras draw nothing: their OnRenderImage scripts get a blank frame of the screen's size.</summary>
+        static void RenderImages(MonoBehaviour[] live)
+        {
+            foreach (var mb in live)
+            {
+                if (!mb.isActiveAndEnabled || mb.destroyed || mb.GetComponent<Camera>() == null || !mb.GetComponent<Camera>().enabled) continue;
+                var m = mb.GetType().GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (m == null || m.GetParameters().Length != 2) continue;
+                if (renderSource == null || renderSource.width != Screen.width || renderSource.height != Screen.height)
+                {
+                    renderSource = new RenderTexture(Screen.width, Screen.height, 24);
+                    renderTarget = new RenderTexture(Screen.width, Screen.height, 24);
+                }
+                try { m.Invoke(mb, new object[] { renderSource, renderTarget }); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            }
         }
 
         internal static void EndOfFrame()
