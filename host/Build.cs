@@ -87,6 +87,35 @@ namespace Player
             return go;
         }
 
+        /// <summary>The camera panel of the media screens: aspect-ratio bands and buttons, shoot, record, stop, switch, cancel.</summary>
+        public static (GameObject panel, GameObject ratios, GameObject shoot, GameObject record, GameObject stop, GameObject rotate) CameraPanel(Transform view, Object main)
+        {
+            var panel = Panel("CameraPanel", view, false);
+            var c = panel.transform;
+            foreach (var band in new[] { "BlackTop", "BlackBottom", "BlackRight", "BlackLeft" }) Ui(band, c, typeof(Image));
+            var ratios = Ui("AspectRatioPanel", c);
+            string[] names = { "ratio_free", "ratio_square", "ratio_4_3", "ratio_16_9", "ratio_prism" };
+            for (int i = 0; i < names.Length; i++) Button("Ratio" + i, ratios.transform, main, "ChangeAspectRatio", i, names[i]);
+            var shoot = Button("TakePictureButton", c, main, "TakePicture", null, "take_picture").gameObject;
+            var record = Button("StartVideoButton", c, main, "StartVideoRecording", null, "record");
+            var stop = Button("StopVideoButton", c, main, "StopVideoRecording", null, "stop");
+            record.onClick.AddPersistentListener(stop.gameObject, "SetActive", true);
+            stop.onClick.AddPersistentListener(stop.gameObject, "SetActive", false);
+            var rotate = Button("SwitchCameraButton", c, main, "SwitchCamera", null, "switch_camera").gameObject;
+            Button("CancelCameraButton", c, main, "CancelPicture", false, "cancel");
+            return (panel, ratios, shoot, record.gameObject, stop.gameObject, rotate);
+        }
+
+        /// <summary>A hidden panel holding the recorded video's preview (the player tagged VideoPreview).</summary>
+        public static GameObject VideoPreviewPanel(Transform view)
+        {
+            var panel = Panel("VideoPreviewPanel", view, false);
+            var preview = Ui("VideoPreview", panel.transform, typeof(RawImage), typeof(UnityEngine.Video.VideoPlayer));
+            preview.tag = "VideoPreview";
+            preview.GetComponent<UnityEngine.Video.VideoPlayer>().targetTexture = new RenderTexture(640, 360, 0);
+            return panel;
+        }
+
         /// <summary>What every screen holds: camera, event system, translations and the modal window.</summary>
         public static void Common()
         {

@@ -475,29 +475,14 @@ namespace Player
         static void CameraPanels(BBViewHandler view, BBMainHandler main)
         {
             var v = view.transform;
-            view.cameraPanel = Panel("CameraPanel", v, false);
-            var c = view.cameraPanel.transform;
-            foreach (var band in new[] { "BlackTop", "BlackBottom", "BlackRight", "BlackLeft" }) Ui(band, c, typeof(Image));
-            view.aspectRatioPanel = Ui("AspectRatioPanel", c);
-            string[] ratios = { "ratio_free", "ratio_square", "ratio_4_3", "ratio_16_9", "ratio_prism" };
-            for (int i = 0; i < ratios.Length; i++) Button("Ratio" + i, view.aspectRatioPanel.transform, main, "ChangeAspectRatio", i, ratios[i]);
-            view.cameraButton = Button("TakePictureButton", c, main, "TakePicture", null, "take_picture").gameObject;
-            view.videoButton = Button("StartVideoButton", c, main, "StartVideoRecording", null, "record").gameObject;
-            view.stopButton = Button("StopVideoButton", c, main, "StopVideoRecording", null, "stop").gameObject;
-            view.videoButton.GetComponent<Button>().onClick.AddPersistentListener(view.stopButton, "SetActive", true);
-            view.stopButton.GetComponent<Button>().onClick.AddPersistentListener(view.stopButton, "SetActive", false);
-            view.cameraRotButtonPic = Button("SwitchCameraButton", c, main, "SwitchCamera", null, "switch_camera").gameObject;
-            Button("CancelCameraButton", c, main, "CancelPicture", false, "cancel");
+            (view.cameraPanel, view.aspectRatioPanel, view.cameraButton, view.videoButton, view.stopButton, view.cameraRotButtonPic) = CameraPanel(v, main);
 
             view.screenshotPanel = Panel("ScreenshotPanel", v, false);
             Ui("Screenshot", view.screenshotPanel.transform, typeof(RawImage), typeof(RawImageFitter));
             Button("SavePictureButton", view.screenshotPanel.transform, main, "SavePicture", null, "save");
             Button("RetakePictureButton", view.screenshotPanel.transform, main, "CancelPicture", true, "cancel");
 
-            view.videoPreviewPanel = Panel("VideoPreviewPanel", v, false);
-            var preview = Ui("VideoPreview", view.videoPreviewPanel.transform, typeof(RawImage), typeof(VideoPlayer));
-            preview.tag = "VideoPreview";
-            preview.GetComponent<VideoPlayer>().targetTexture = new RenderTexture(640, 360, 0);
+            view.videoPreviewPanel = VideoPreviewPanel(v);
             view.videoNamePanel = Panel("VideoNamePanel", v, false);
             var videoName = Input("VideoNameInput", view.videoNamePanel.transform, "video_name");
             Button("VideoNameButton", view.videoNamePanel.transform, main, "SetVideoName", videoName, "default_name");

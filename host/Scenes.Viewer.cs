@@ -82,10 +82,7 @@ namespace Player
             Button("SharePictureButton", view.screenshotPanel.transform, main, "SharePicture", null, "share");
             Button("CloseScreenshotButton", view.screenshotPanel.transform, view, "HideScreenshotPanel", null, "close");
 
-            view.videoPreviewPanel = Panel("VideoPreviewPanel", v, false);
-            var preview = Ui("VideoPreview", view.videoPreviewPanel.transform, typeof(RawImage), typeof(VideoPlayer));
-            preview.tag = "VideoPreview";
-            preview.GetComponent<VideoPlayer>().targetTexture = new RenderTexture(640, 360, 0);
+            view.videoPreviewPanel = VideoPreviewPanel(v);
             Button("ShareVideoButton", view.videoPreviewPanel.transform, main, "ShareVideo", null, "share");
             var close = Button("CloseVideoButton", view.videoPreviewPanel.transform, main, "StopVideoPreview", null, "close");
             close.onClick.AddPersistentListener(view, "HideVideoPreviewPanel");
