@@ -102,11 +102,7 @@ namespace Player
         /// <summary>The first usable control of that name (or path of names, "parent/child").</summary>
         static T Control<T>(string name) where T : Selectable
         {
-            var parts = name.Split('#');
-            var path = parts[0].Split('/');
-            int nth = parts.Length > 1 && int.TryParse(parts[1], out int n) ? n : 1;
-            return Runtime.SceneObjects().Where(g => g.activeInHierarchy && Matches(g.transform, path))
-                .Select(g => g.GetComponent<T>()).Where(c => c != null && c.IsInteractable() && !Blocked(c)).Skip(nth - 1).FirstOrDefault();
+            return Find(name, g => g.GetComponent<T>() is T c && c.IsInteractable() && !Blocked(c))?.GetComponent<T>();
         }
 
         static bool Matches(Transform t, string[] path)
@@ -177,7 +173,12 @@ namespace Player
         {
             var xy = target.Split(',');
             if (xy.Length == 2 && float.TryParse(xy[0], out float x) && float.TryParse(xy[1], out float y)) return new Vector3(x, y, 0);
-            var go = Find(target, Solid);
+            return Seen(Find(target, Solid));
+        }
+
+        /// <summary>Where the main camera sees an object with colliders (their first's centre); null for none.</summary>
+        static Vector3? Seen(GameObject go)
+        {
             if (go == null) return null;
             return Camera.main.WorldToScreenPoint(go.GetComponentsInChildren<Collider>().First(c => c.enabled).bounds.center);
         }
@@ -215,7 +216,7 @@ namespace Player
         /// <summary>A touch on a 3D object (bare "tap": on the middle of the screen): the finger and the pointer go down on it, off the UI, for a frame.</summary>
         static bool Tap(string name)
         {
-            var at = name == "" ? new Vector3(Screen.width / 2f, Screen.height / 2f, 0) : Find(name, Solid) != null ? ScreenPoint(name) : null;
+            var at = name == "" ? new Vector3(Screen.width / 2f, Screen.height / 2f, 0) : Seen(Find(name, Solid));
             if (at == null)
             {
                 Console.WriteLine("no object to touch " + name);
@@ -238,7 +239,7 @@ namespace Player
         /// </summary>
         static bool Drag(string name, string target)
         {
-            var from = Find(name, Solid) != null ? ScreenPoint(name) : null;
+            var from = Seen(Find(name, Solid));
             var to = ScreenPoint(target);
             if (from == null || to == null)
             {
