@@ -48,12 +48,14 @@ namespace UnityEngine
         }
 
         // ---------------------------------------------------------------- messages
+        /// <summary>A message's method (one parameter at most, or exactly two for OnRenderImage), looked up once per type.</summary>
         static MethodInfo Method(Type type, string name)
         {
             if (methods.TryGetValue((type, name), out var m)) return m;
+            bool image = name == "OnRenderImage";
             for (var t = type; t != null && m == null; t = t.BaseType)
                 m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .FirstOrDefault(x => x.Name == name && x.GetParameters().Length <= 1);
+                    .FirstOrDefault(x => x.Name == name && (image ? x.GetParameters().Length == 2 : x.GetParameters().Length <= 1));
             return methods[(type, name)] = m;
         }
 
@@ -158,9 +160,10 @@ namespace UnityEngine
         {
             foreach (var mb in live)
             {
-                if (!mb.isActiveAndEnabled || mb.destroyed || mb.GetComponent<Camera>() == null || !mb.GetComponent<Camera>().enabled) continue;
-                var m = mb.GetType().GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (m == null || m.GetParameters().Length != 2) continue;
+                var m = Method(mb.GetType(), "OnRenderImage");
+                if (m == null || !mb.isActiveAndEnabled || mb.destroyed) continue;
+                var camera = mb.GetComponent<Camera>();
+                if (camera == null || !camera.enabled) continue;
                 if (renderSource == null || renderSource.width != Screen.width || renderSource.height != Screen.height)
                 {
                     renderSource = new RenderTexture(Screen.width, Screen.height, 24);
