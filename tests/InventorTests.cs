@@ -141,7 +141,7 @@ namespace Tests
         public void ShareSavesThePackageWhereTheDialogSays()
         {
             Inventor(("Cells", 0, 1));
-            string target = Path.Combine(Play.DataPath, "..", "player-tests-files-" + System.Environment.ProcessId, "shared-copy.aclass");
+            string target = Path.Combine(Make.Folder, "shared-copy.aclass");
             Play.Do("click 1", "click ShareButton", "pick " + target);
             Assert.Contains("DialogText: 1 project  shared.", Play.Show());
             Play.Do("click AcceptButton");

@@ -11,15 +11,24 @@ namespace Tests
 {
     static class Make
     {
+        /// <summary>The test files folder, beside the player's data folder.</summary>
+        public static readonly string Folder = Path.GetFullPath(Path.Combine(Play.DataPath, "..", "player-tests-files-" + System.Environment.ProcessId));
+
+        /// <summary>A file of the test files folder with those bytes; its full path.</summary>
+        public static string File(string name, byte[] bytes)
+        {
+            string path = Path.Combine(Folder, name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            System.IO.File.WriteAllBytes(path, bytes);
+            return path;
+        }
+
         /// <summary>A small PNG of one colour in the test folder.</summary>
         public static string Picture(string name, byte shade = 90)
         {
             var tex = new Texture2D(64, 48);
             tex.SetPixels(Enumerable.Repeat((Color)new Color32(shade, 120, 200, 255), 64 * 48).ToArray());
-            string path = Path.Combine(Play.DataPath, "..", "player-tests-files-" + System.Environment.ProcessId, name + ".png");
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllBytes(path, tex.EncodeToPNG());
-            return Path.GetFullPath(path);
+            return File(name + ".png", tex.EncodeToPNG());
         }
 
         /// <summary>A small .glb: one triangle, 1 wide and 2 high, on a node named Body.</summary>
@@ -40,10 +49,7 @@ namespace Tests
             g.Write(0x46546C67); g.Write(2); g.Write(12 + 8 + json.Length + 8 + (int)bin.Length);
             g.Write(json.Length); g.Write(0x4E4F534A); g.Write(System.Text.Encoding.ASCII.GetBytes(json));
             g.Write((int)bin.Length); g.Write(0x004E4942); g.Write(bin.ToArray());
-            string path = Path.GetFullPath(Path.Combine(Play.DataPath, "..", "player-tests-files-" + System.Environment.ProcessId, name + ".glb"));
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllBytes(path, glb.ToArray());
-            return path;
+            return File(name + ".glb", glb.ToArray());
         }
 
         /// <summary>A PNG of a QR code holding the text.</summary>
@@ -51,11 +57,9 @@ namespace Tests
         {
             var writer = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 300, Height = 300, Margin = 2 } };
             var data = writer.Write(text);
-            string path = Path.GetFullPath(Path.Combine(Play.DataPath, "..", "player-tests-files-" + System.Environment.ProcessId, name + ".png"));
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            using (var f = File.Create(path))
-                new StbImageWriteSharp.ImageWriter().WritePng(data.Pixels, data.Width, data.Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, f);
-            return path;
+            var png = new MemoryStream();
+            new StbImageWriteSharp.ImageWriter().WritePng(data.Pixels, data.Width, data.Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, png);
+            return File(name + ".png", png.ToArray());
         }
 
         /// <summary>A saved project with scenes each holding the given number of concepts, each with an image.</summary>
@@ -76,7 +80,7 @@ namespace Tests
             var scene = new Scene { type = (int)Data.SceneType.Simple };
             Data.CurrentContentType = Data.ContentType.scene;
             string scenePicture = Utils.local_server_archive + "scenes/Scene" + Data.NextArchiveContentID + ".jpg";
-            File.WriteAllBytes(scenePicture, new Texture2D(32, 32).EncodeToJPG());
+            System.IO.File.WriteAllBytes(scenePicture, new Texture2D(32, 32).EncodeToJPG());
             scene.id = FilesHelper.SaveFileToArchive(scenePicture);
 
             var list = new List<Concept>();

@@ -22,14 +22,6 @@ namespace Tests
             return intro;
         }
 
-        static string File(string name, byte[] bytes)
-        {
-            string path = Path.GetFullPath(Path.Combine(Play.DataPath, "..", "player-tests-files-" + System.Environment.ProcessId, name));
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            System.IO.File.WriteAllBytes(path, bytes);
-            return path;
-        }
-
         /// <summary>A one-second mono 16-bit wav of a tone.</summary>
         public static string Wav(string name)
         {
@@ -41,7 +33,7 @@ namespace Tests
                 w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16); w.Write("data".ToCharArray()); w.Write(n * 2);
                 for (int i = 0; i < n; i++) w.Write((short)(System.Math.Sin(i * 0.3) * 8000));
                 w.Flush();
-                return File(name + ".wav", ms.ToArray());
+                return Make.File(name + ".wav", ms.ToArray());
             }
         }
 
@@ -72,7 +64,7 @@ namespace Tests
             Library();
             Play.Do("click LoadMarkerButton", "pick " + Make.Picture("leaf"), "click LoadMarkerButton", "pick " + Make.Picture("root"));
             Assert.Equal(new[] { "root", "leaf" }, Items(Play.Show()));
-            Play.Do("click ImagesTab", "click LoadImageButton", "pick " + Make.Picture("cell"), "click LoadImageButton", "pick " + File("spin.gif", gif));
+            Play.Do("click ImagesTab", "click LoadImageButton", "pick " + Make.Picture("cell"), "click LoadImageButton", "pick " + Make.File("spin.gif", gif));
             Assert.Equal(new[] { "spin", "cell" }, Items(Play.Show()));
             Assert.Equal("spin.png", Data.ArchiveImages.Last().thumbnail);
             Play.Do("click AudiosTab", "click LoadAudioButton", "pick " + Wav("hum"), "click LoadAudioButton", "pick " + Wav("buzz"));
@@ -182,7 +174,7 @@ namespace Tests
         public void AModelThatCannotBeReadIsRemovedAgain()
         {
             Library();
-            Play.Do("click ModelsTab", "click LoadModelButton", "pick " + File("engine.fbx", new byte[] { 1, 2, 3 }));
+            Play.Do("click ModelsTab", "click LoadModelButton", "pick " + Make.File("engine.fbx", new byte[] { 1, 2, 3 }));
             Assert.Contains("DialogText: The model could not be loaded.", Play.Show());
             Play.Do("click AcceptButton");
             Assert.Empty(Data.ArchiveModels);

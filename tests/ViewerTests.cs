@@ -10,7 +10,6 @@ namespace Tests
 {
     public class ViewerTests
     {
-        static readonly string Files = Path.GetFullPath(Path.Combine(Play.DataPath, "..", "player-tests-files-" + System.Environment.ProcessId));
 
         /// <summary>Past the licence check, with saved projects, on the Viewer.</summary>
         static void Viewer(params (string name, int type)[] projects)
@@ -29,7 +28,7 @@ namespace Tests
             Play.LoggedIn();
             Play.Start();
             Make.Project("Rocks", 0, 1);
-            string folder = Path.Combine(Files, "exports");
+            string folder = Path.Combine(Make.Folder, "exports");
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
             Directory.CreateDirectory(folder);
             Play.Do("click VersionCloseButton", "click InventorButton", "click 1", "click SendButton", "click AcceptButton", "pick " + folder, "click AcceptButton");
@@ -135,7 +134,7 @@ namespace Tests
             ARVRTests.Viewer("Cells", 0, Data.SceneType.Simple);
             Play.Do("click ViewARButton", "click OkButton", "see Cells0-marker0", "click PictureButton");
             Assert.Contains("[file dialog] Save", Play.Show());
-            string picture = Path.Combine(Files, "lesson.png");
+            string picture = Path.Combine(Make.Folder, "lesson.png");
             File.Delete(picture);
             Play.Do("pick " + picture);
             Assert.True(File.Exists(picture));
