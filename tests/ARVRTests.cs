@@ -93,6 +93,16 @@ namespace Tests
         }
 
         [Fact]
+        public void WithTheFrontCameraFarAndCloseFollowTheDistanceAndOrderAsBefore()
+        {
+            InAR("Cells", Data.SceneType.Camera, Data.SceneType.Interaction2);
+            Play.Do("click SwitchCameraButton", "see Cells0-marker0 1");
+            Assert.Contains("Cells0 c0 far", Play.Show());
+            Play.Do("see Cells0-marker0 lost", "see Cells1-marker0 Cells1-marker1");
+            Assert.Contains("Cells1 c1 close", Play.Show());
+        }
+
+        [Fact]
         public void AMarkerProjectInVRShowsOnePageAtATime()
         {
             Viewer("Cells", 0, Data.SceneType.Simple, Data.SceneType.Simple, Data.SceneType.Simple);
@@ -112,6 +122,16 @@ namespace Tests
             Assert.Contains("PageCounter: 3 of 3", last);
             Play.Do("click MenuButton", "click ViewVRButton");
             Assert.DoesNotContain("DialogText: Use the arrows", Play.Show());
+        }
+
+        [Fact]
+        public void PagesPastNineCountOnAndWrapAround()
+        {
+            Viewer("Cells", 0, Enumerable.Repeat(Data.SceneType.Simple, 11).ToArray());
+            Play.Do("click ViewVRButton", "click AcceptButton", "click AcceptButton", "click PreviousSceneButton");
+            Assert.Contains("PageCounter: 11 of 11", Play.Show());
+            Play.Do("click NextSceneButton");
+            Assert.Contains("PageCounter: 1 of 11", Play.Show());
         }
 
         [Fact]

@@ -29,6 +29,17 @@ namespace Tests
         }
 
         [Fact]
+        public void TheBetaNoticeShowsUntilDontShowIsTicked()
+        {
+            Inventor();
+            PlayerPrefs.SetInt(Prefs.PPrefs_betaMaxProjects, 0);
+            Play.Do("key Escape", "click InventorButton");
+            Assert.Contains("DialogText: The beta version allows two projects.", Play.Show());
+            Play.Do("click DontShowToggle", "click AcceptButton", "key Escape", "click InventorButton");
+            Assert.DoesNotContain("DialogText", Play.Show());
+        }
+
+        [Fact]
         public void ToolbarFollowsTheSelection()
         {
             Inventor(("Cells", 0, 1), ("Planets", 1, 1));
@@ -135,6 +146,23 @@ namespace Tests
             var imported = Data.AllProjects.projects[2];
             Assert.True(File.Exists(FilesHelper.GetContentURL(Data.ArchiveConcepts.Single(c => c.id == imported.scenes[0].concepts[1].id))));
             Assert.Contains("button 4 \"Planets\"", Play.Show());
+        }
+
+        [Fact]
+        public void ImportIntoALibraryThatHoldsItemsMovesEachReferenceToItsOwnItem()
+        {
+            string package = Path.Combine(Make.Folder, "two.aclass");
+            File.Copy(Exported(), package, true);
+            Inventor();
+            Data.CurrentContentType = Data.ContentType.image;
+            FilesHelper.SaveFileToServer(Make.Picture("held"));
+            FilesHelper.SaveFileToServer(Make.Picture("held2"));
+            Play.Do("click ImportButton", "pick " + package);
+            Assert.Contains("DialogText: 2 projects imported.", Play.Show());
+            var planets = Data.AllProjects.projects.Single(p => p.name == "Planets").scenes[0];
+            Assert.Equal(new[] { "Planets0-marker0", "Planets0-marker1" }, planets.concepts.Select(c => Data.Archive.items.Single(i => i.id == c.id).name));
+            Assert.Equal("Planets0-image1", Data.Archive.items.Single(i => i.id == planets.concepts[1].farContents.imageContents[0].id).name);
+            Assert.Equal(Data.AllProjects.projects.Select(p => p.scenes[0].id).Distinct(), Data.AllProjects.projects.Select(p => p.scenes[0].id));
         }
 
         [Fact]

@@ -64,6 +64,8 @@ namespace Tests
             Data.NextArchiveContentID = -1;
             Utils.logged = Utils.guest = Utils.createAvatar = Utils.showQRScan = false;
             PlayerPrefs.Forget();
+            // The Inventor's beta notice was dismissed for good, as InventorTests.TheBetaNoticeShowsUntilDontShowIsTicked does.
+            PlayerPrefs.SetInt(Prefs.PPrefs_betaMaxProjects, 1);
         }
 
         /// <summary>Starts the player on a screen and returns what it printed.</summary>

@@ -138,6 +138,7 @@ namespace Tests
             File.Delete(picture);
             Play.Do("pick " + picture);
             Assert.True(File.Exists(picture));
+            Assert.NotNull(Object.FindObjectOfType<com.pelvania.viewer.VViewHandler>().screenshotPanel.GetComponentInChildren<UnityEngine.UI.RawImage>().texture);
             string shared = Play.Do("click SharePictureButton");
             Assert.Contains(Data.LastScreenshot, shared);
             Assert.True(File.Exists(Data.LastScreenshot));

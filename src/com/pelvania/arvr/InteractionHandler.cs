@@ -220,7 +220,7 @@ namespace com.pelvania.arvr
                                     // scales 1 and 1 allow an x gap under 2, and the y offset is
                                     // limited the same way by Data.DistanceBtwTargetsY.
                                     if (tc.transform.position.x - firstGroup[firstGroup.IndexOf(tc) - 1].transform.position.x <
-                                        GroupDistance * (tc.transform.localScale.x + firstGroup[firstGroup.IndexOf(tc) - 1].transform.localScale.x) / 2 &&
+                                        GroupDistance * (Mathf.Abs(tc.transform.localScale.x) + Mathf.Abs(firstGroup[firstGroup.IndexOf(tc) - 1].transform.localScale.x)) / 2 &&
                                         Mathf.Abs(tc.transform.position.y - firstGroup[firstGroup.IndexOf(tc) - 1].transform.position.y) <
                                         Data.DistanceBtwTargetsY * (tc.transform.localScale.y + firstGroup[firstGroup.IndexOf(tc) - 1].transform.localScale.y) / 2)
                                     {
@@ -368,14 +368,14 @@ namespace com.pelvania.arvr
                 easyar.TargetController tc;
                 tc = go.GetComponent<easyar.TargetController>();
 
-                // Distance is divided by the marker's x scale, so larger markers switch to far
-                // proportionally later.
-                if (Vector3.Distance(Camera.main.transform.position, go.transform.position) / go.transform.localScale.x > Data.DistanceToCamera * distanceModifier &&
+                // Distance is divided by the size of the marker's x scale (negative on a mirrored
+                // target), so larger markers switch to far proportionally later.
+                if (Vector3.Distance(Camera.main.transform.position, go.transform.position) / Mathf.Abs(go.transform.localScale.x) > Data.DistanceToCamera * distanceModifier &&
                     tc.FarClose.name == "close")
                 {
                     ChangeFarCloseContents(tc, 0);
                 }
-                else if (Vector3.Distance(Camera.main.transform.position, go.transform.position) / go.transform.localScale.x <= Data.DistanceToCamera * distanceModifier &&
+                else if (Vector3.Distance(Camera.main.transform.position, go.transform.position) / Mathf.Abs(go.transform.localScale.x) <= Data.DistanceToCamera * distanceModifier &&
                         tc.FarClose.name == "far")
                 {
                     ChangeFarCloseContents(tc, 1);

@@ -380,6 +380,12 @@ namespace com.pelvania.inventor
                 Archive archive = JsonUtility.FromJson<Archive>(Encryption.SimpleDecrypt(System.IO.File.ReadAllText(Utils.local_path + "shared/" + Utils.share_archive_json), Utils.encryption_key_archive, Utils.encryption_auth_archive, 0));
                 copiedDirectories = new List<string>();
                 copiedFiles = new List<string>();
+                // New ids start past every id of the package, so a reference moved to a new id
+                // never matches a later item's old id: each reference moves once.
+                foreach (ArchiveContent content in archive.items)
+                {
+                    Data.NextArchiveContentID = Mathf.Max(Data.NextArchiveContentID, content.id + 1);
+                }
                 foreach (ArchiveContent content in archive.items)
                 {
                     // Moving the file comes first so that a failing move rolls back before any id

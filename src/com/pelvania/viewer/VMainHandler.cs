@@ -285,6 +285,7 @@ namespace com.pelvania.viewer {
         public void TakePicture() {
             viewHandler.HideARPanel();
             StartCoroutine(MultimediaHelper.Instance.TakePicture((screenshot) => {
+                viewHandler.SetScreenshot(screenshot);
                 viewHandler.ShowARPanel();
             }));
         }

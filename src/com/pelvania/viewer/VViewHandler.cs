@@ -266,10 +266,9 @@ namespace com.pelvania.viewer
         /// </summary>
         public void ShowNextScene()
         {
-            // Reads only the first character of the label, so this assumes the localized text
-            // starts with the scene number and that the number is a single digit. If parsing
-            // fails, scene is 0.
-            int.TryParse(markerlessButtons.GetComponentInChildren<TextMeshProUGUI>().text.Substring(0, 1), out int scene);
+            // Reads the label's first word, so this assumes the localized text starts with the
+            // scene number. If parsing fails, scene is 0.
+            int.TryParse(markerlessButtons.GetComponentInChildren<TextMeshProUGUI>().text.Split(' ')[0], out int scene);
             scene++;
             // Wraps around after the last scene. For example, with 3 scenes, going next from 3
             // gives 4, which becomes 1.
@@ -285,7 +284,7 @@ namespace com.pelvania.viewer
         /// </summary>
         public void ShowPreviousScene()
         {
-            int.TryParse(markerlessButtons.GetComponentInChildren<TextMeshProUGUI>().text.Substring(0, 1), out int scene);
+            int.TryParse(markerlessButtons.GetComponentInChildren<TextMeshProUGUI>().text.Split(' ')[0], out int scene);
             scene--;
             // Wraps to the last scene. For example, with 3 scenes, going back from 1 gives 0,
             // which becomes 3.

@@ -40,7 +40,7 @@ namespace com.pelvania.common.utils
 
         public static string code_data = "code.data";
         public static string inapps_data = "inapps.data";
-        public static int inapp_maxProjects = 0;
+        public static int inapp_maxProjects = 2;
 
         public static string screenshot_path = local_path + "Screenshots/";
         public static string video_path = local_path + "Videos/";
