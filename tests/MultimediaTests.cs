@@ -118,7 +118,7 @@ namespace Tests
             Play.Do("hold " + leaf, "click " + concept, "click DeleteButton");
             Assert.Contains("DialogText: Delete 2 items?", Play.Show());
             Play.Do("click OkButton");
-            Assert.Contains("\"Cells0-marker0\": This item is used by another project.", Play.Show());
+            Assert.Contains("\"Cells0-marker0\": This item is used by another project: Cells.", Play.Show());
             Assert.DoesNotContain(Data.ArchiveConcepts, c => c.id == leaf);
             Assert.Contains(Data.ArchiveConcepts, c => c.id == concept);
             Assert.False(System.IO.File.Exists(Utils.local_server_archive + "images/leaf.png"));
@@ -128,15 +128,20 @@ namespace Tests
         public void APhotoFromTheCameraBecomesAMarker()
         {
             Library();
-            Play.Do("click MarkerPictureButton", "click Ratio1", "click TakePictureButton");
+            var checker = new Texture2D(64, 48);
+            checker.SetPixels(Enumerable.Range(0, 64 * 48).Select(i => (i % 64 / 8 + i / 64 / 8) % 2 == 0 ? Color.white : Color.black).ToArray());
+            Play.Do("click LoadMarkerButton", "pick " + Make.Picture("leaf"), "camera " + Make.File("checker.png", checker.EncodeToPNG()));
+            Play.Do("click MarkerPictureButton", "click Ratio1", "click TakePictureButton", "camera");
             Assert.Contains("[ScreenshotPanel]", Play.Show());
             Play.Do("click SavePictureButton");
-            var marker = Data.ArchiveConcepts.Single();
+            var marker = Data.ArchiveConcepts.Last();
+            Assert.Equal(new[] { marker.name, "leaf" }, Items(Play.Show()));
             Assert.StartsWith("PIC", marker.name);
             var picture = new Texture2D(2, 2);
             picture.LoadImage(System.IO.File.ReadAllBytes(FilesHelper.GetContentURL(marker)));
-            Assert.Equal(picture.width, picture.height);
-            Assert.Contains("[MainPanel]", Play.Show());
+            // The 1280 x 720 screen shows the checker 20 times larger; the square photo is its middle.
+            Assert.Equal((720, 720), (picture.width, picture.height));
+            Assert.Equal((Color.black, Color.white), (picture.GetPixel(360, 360), picture.GetPixel(520, 360)));
         }
 
         [Fact]
@@ -148,7 +153,7 @@ namespace Tests
             var sound = Data.ArchiveAudios.Single();
             Assert.Equal(("greeting", "wav"), (sound.name, sound.extension));
             var clip = AudioClipFromWav(FilesHelper.GetContentURL(sound));
-            Assert.Equal(7999, clip);  // the silent first sample is trimmed
+            Assert.Equal(44100 - 6, clip);  // the 8 kHz second at 44.1 kHz, less the silent first sample's six copies
             Assert.Equal(new[] { "greeting" }, Items(Play.Show()));
         }
 
@@ -237,6 +242,8 @@ namespace Tests
             Assert.Equal("cube", Data.ArchiveModels.Single().name);
             Assert.True(System.IO.File.Exists(FilesHelper.GetContentURL(Data.ArchiveModels.Single())));
             Assert.Equal("cube//", PlayerPrefs.GetString("starterKit"));
+            Play.Do("click StarterKitButton");
+            Assert.Equal(new[] { "cube" }, Items(Play.Show()));
         }
     }
 }

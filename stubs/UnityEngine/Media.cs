@@ -121,8 +121,9 @@ namespace UnityEngine
                 {
                     var data = new float[source.samples * source.channels];
                     source.GetData(data, 0);
-                    var mono = new float[Math.Min(source.samples, recording.samples)];
-                    for (int i = 0; i < mono.Length; i++) mono[i] = data[i * source.channels];
+                    // Resampled to the frequency asked (nearest sample), first channel only.
+                    var mono = new float[Math.Min((int)((long)source.samples * frequency / source.frequency), recording.samples)];
+                    for (int i = 0; i < mono.Length; i++) mono[i] = data[(int)((long)i * source.frequency / frequency) * source.channels];
                     recording.SetData(mono, 0);
                 }
             }

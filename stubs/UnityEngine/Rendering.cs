@@ -1,7 +1,8 @@
 // Stand-in for Unity's rendering and physics types, written for this project. Textures hold real
 // pixels (PNG/JPG/GIF decoded with StbImageSharp, encoded with StbImageWriteSharp); meshes hold
 // real vertices and bounds; cameras draw nothing, and a screenshot is a blank picture of the
-// screen's size; ray tests run against collider bounds.
+// screen's size but for the device camera's frame (easyar's) while the camera is open; ray tests
+// run against collider bounds.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -177,7 +178,22 @@ namespace UnityEngine
 
     public static class ScreenCapture
     {
-        public static Texture2D CaptureScreenshotAsTexture() { return new Texture2D(Screen.width, Screen.height, TextureFormat.RGBA32, false); }
+        /// <summary>
+        /// The screen: blank, as 3D contents are not drawn, but for the device camera's frame
+        /// (easyar's CameraImageRenderer) while an opened camera feeds the AR view, filling the
+        /// screen as the camera background does: scaled to cover it, centred, the overflow cut off.
+        /// </summary>
+        public static Texture2D CaptureScreenshotAsTexture()
+        {
+            var screen = new Texture2D(Screen.width, Screen.height, TextureFormat.RGBA32, false);
+            if (!Object.FindObjectsOfType<easyar.VideoCameraDevice>().Any(c => c.Opened)) return screen;
+            var frame = easyar.CameraImageRenderer.CurrentFrame();
+            float scale = Mathf.Max((float)screen.width / frame.width, (float)screen.height / frame.height);
+            for (int y = 0; y < screen.height; y++)
+                for (int x = 0; x < screen.width; x++)
+                    screen.SetPixel(x, y, frame.GetPixel((int)((x - screen.width / 2f) / scale + frame.width / 2f), (int)((y - screen.height / 2f) / scale + frame.height / 2f)));
+            return screen;
+        }
         public static void CaptureScreenshot(string filename) { File.WriteAllBytes(filename, CaptureScreenshotAsTexture().EncodeToPNG()); }
     }
 

@@ -26,9 +26,9 @@ namespace easyar
         readonly List<Action<Camera, RenderTexture>> handlers = new List<Action<Camera, RenderTexture>>();
         readonly List<Action<Camera, RenderTexture>> unanswered = new List<Action<Camera, RenderTexture>>();
         RenderTexture target;
-        Texture2D frame, blank;
-        string frameSource, missingWarned;
-        DateTime frameStamp;
+        static Texture2D frame, blank;
+        static string frameSource, missingWarned;
+        static DateTime frameStamp;
 
         public void RequestTargetTexture(Action<Camera, RenderTexture> targetTextureEventHandler)
         {
@@ -62,7 +62,7 @@ namespace easyar
         }
 
         /// <summary>The picture in FrameFile (read again when the file or its time changes), else a blank frame.</summary>
-        Texture2D CurrentFrame()
+        internal static Texture2D CurrentFrame()
         {
             string file = FrameFile;
             if (!string.IsNullOrEmpty(file))

@@ -140,11 +140,11 @@ namespace com.pelvania.multimedia
         }
         public void SavePicture()
         {
+            viewHandler.ShowMainPanel();
+
             sceneHelper.SavePicture();
 
             arvrSceneHandler.ResetARScene();
-
-            viewHandler.ShowMainPanel();
         }
         public void CancelPicture(bool _picTaken)
         {

@@ -393,6 +393,7 @@ namespace com.pelvania.multimedia
                 
                 i++;
             }
+            demoModelButtons = 0;
         }
 
         /// <summary>
