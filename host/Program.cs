@@ -75,6 +75,7 @@ namespace Player
                     ok = ends.Length == 2 && Drag(ends[0], ends[1].Trim());
                     if (ends.Length < 2) Console.WriteLine("drag NAME TARGET");
                     break;
+                case "turn": ok = Turn(rest); break;
                 case "mic": Microphone.SourceFile = rest; break;
                 case "mouse": ok = Mouse(rest); break;
                 case "scroll":
@@ -262,6 +263,28 @@ namespace Player
             Input.Release(KeyCode.Mouse0);
             Runtime.Frame();
             Input.mousePosition = before;
+            return true;
+        }
+
+        /// <summary>"AXIS DEGREES": a drag over ten frames on the transform gizmo's rotation ring of that axis (x, y or z).</summary>
+        static bool Turn(string args)
+        {
+            var a = args.Split(' ');
+            int axis = a.Length == 2 ? Array.IndexOf(new[] { "x", "y", "z" }, a[0]) : -1;
+            var gizmo = UnityEngine.Object.FindObjectOfType<RuntimeGizmos.TransformGizmo>();
+            if (axis < 0 || !float.TryParse(a[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float degrees) || gizmo == null)
+            {
+                Console.WriteLine("turn x|y|z DEGREES, in the scene editor");
+                return false;
+            }
+            var ring = Vector3.zero;
+            ring[axis] = 1;
+            for (int step = 0; step < 10; step++, Runtime.Frame())
+                if (!gizmo.DragRing(ring, degrees / 10))
+                {
+                    Console.WriteLine("no rotation ring: nothing selected, or scaling");
+                    return false;
+                }
             return true;
         }
 

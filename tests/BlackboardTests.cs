@@ -115,6 +115,16 @@ namespace Tests
         }
 
         [Fact]
+        public void StartingASavedSceneAgainLeavesItAsItWas()
+        {
+            SimpleScene();
+            int scene = Data.CurrentScene.id;
+            Play.Do("click DeleteSceneButton", "click OkButton", "click BackButton", "type ProjectNameInput Cells", "click ProjectNameSaveButton");
+            Assert.Contains("button " + scene, Play.Show());
+            Assert.Equal("cube", Saved().shapeContents.Single().name);
+        }
+
+        [Fact]
         public void AMarkerIsTakenWithTheCameraAndOneUsedInAnotherSimpleSceneIsRefused()
         {
             Editor(0);
@@ -198,7 +208,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AnElementIsMovedByTheGizmoAndTheXYZFields()
+        public void AnElementIsMovedAndTurnedByTheGizmoAndTheXYZFields()
         {
             SimpleScene();
             Play.Do("tap 1_image", "drag 1_image 350,400");
@@ -207,8 +217,11 @@ namespace Tests
             Play.Do("type X 2", "type Y 1");
             Assert.Equal(-2, image.localPosition.x);
             Assert.Equal(1, image.localPosition.y);
-            Play.Do("click SaveButton");
+            Play.Do("turn y 30");
+            Assert.Contains("input Y = \"30.00\"", Play.Show());
+            Play.Do("type Y 45", "click SaveButton");
             Assert.Equal(-2, Saved().imageContents.Single().x);
+            Assert.Equal(45, Saved().imageContents.Single().ry, 3);
         }
 
         [Fact]
@@ -224,6 +237,9 @@ namespace Tests
             Assert.Equal(Data.ArchiveAudios.Select(a => a.id), avatar.TalkAudios);
             Play.Do("click SaveButton");
             Assert.Equal(new[] { 2, 3 }, Saved().avatarContents.Single().talkAudios);
+
+            Play.Do("click TalkButton", "click LoadAudioForAvatarButton", "pick cancel", "click PreviousButton", "click audio_b", "click LoadAudioButton", "pick " + MultimediaTests.Wav("bell"));
+            Assert.Contains("5_audio", Layer());
         }
 
         [Fact]

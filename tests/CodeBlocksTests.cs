@@ -51,7 +51,7 @@ namespace Tests
             // Block edits alone leave Save off; selecting an element turns it on.
             Play.Do("drag FromPanel/OnTouch OnTimer#2", "drag FromPanel/HideOnNext -1_text/container", "tap 1_image", "click SaveButton");
             Play.Do("click BackButton", "type ProjectNameInput Cells", "click ProjectNameSaveButton", "click " + com.pelvania.common.utils.Data.CurrentScene.id, "click EditSceneButton");
-            Assert.Equal("OnMarkerDetection[OnTimer(0),1_image[KeepVisible],OnTouch,-1_text[HideOnNext],OnTimer(0),cube_shape[KeepVisible]]", Blocks());
+            Assert.Equal("OnMarkerDetection[Far[OnTimer(0),1_image[KeepVisible],OnTouch,-1_text[HideOnNext],OnTimer(0),cube_shape[KeepVisible]],Close]", Blocks());
             Assert.Contains("button ConceptButton \"leaf\"", Play.Show());
         }
 
@@ -60,10 +60,10 @@ namespace Tests
         {
             SimpleScene();
             Play.Do("tap 1_image", "click DuplicateButton", "tap -1_text", "click TextButton", "type TextInput Cells");
-            Assert.Equal("OnMarkerDetection[OnTimer(0),1_image[KeepVisible],OnTimer(0),-1_text[KeepVisible],OnTimer(0),cube_shape[KeepVisible],OnTimer(0),1.0_image[KeepVisible]]", Blocks());
+            Assert.Equal("OnMarkerDetection[Far[OnTimer(0),1_image[KeepVisible],OnTimer(0),-1_text[KeepVisible],OnTimer(0),cube_shape[KeepVisible],OnTimer(0),1.0_image[KeepVisible]],Close]", Blocks());
             Assert.Contains("button ElementButton \"Cells\"", Play.Show());
             Play.Do("tap cube_shape", "click DeleteElementButton");
-            Assert.Equal("OnMarkerDetection[OnTimer(0),1_image[KeepVisible],OnTimer(0),-1_text[KeepVisible],OnTimer(0),1.0_image[KeepVisible]]", Blocks());
+            Assert.Equal("OnMarkerDetection[Far[OnTimer(0),1_image[KeepVisible],OnTimer(0),-1_text[KeepVisible],OnTimer(0),1.0_image[KeepVisible]],Close]", Blocks());
         }
 
         [Fact]
@@ -80,6 +80,20 @@ namespace Tests
         }
 
         [Fact]
+        public void ASimpleScenesCloseLayerHasBlocksOfItsOwnCaptionedByType()
+        {
+            SimpleScene();
+            Play.Do("click CloseButton", "click PreviousButton", "click image_b", "click LoadImageButton", "pick " + Make.Picture("root"));
+            string far = "OnMarkerDetection[Far[OnTimer(0),1_image[KeepVisible],OnTimer(0),-1_text[KeepVisible],OnTimer(0),cube_shape[KeepVisible]],";
+            Assert.Equal(far + "Close[OnTimer(0),3_image[KeepVisible]]]", Blocks());
+            Assert.Contains("button TypeDropdown \"Image\"", Play.Show());
+            Play.Do("type Close/container/OnTimer/TimerInput 7");
+            Assert.Equal(7, GameObject.Find("Scene3D/Marker0/Close/3_image").GetComponent<ElementDataHandler>().Interaction);
+            Play.Do("tap 3_image", "click DeleteElementButton");
+            Assert.Equal(far + "Close]", Blocks());
+        }
+
+        [Fact]
         public void ATimerTakesZeroToNinetyNineSeconds()
         {
             SimpleScene();
@@ -87,7 +101,7 @@ namespace Tests
             Assert.Equal(5, Data("1_image").interaction);
             Play.Do("type container/OnTimer/TimerInput 150");
             Assert.Equal(0, Data("1_image").interaction);
-            Assert.StartsWith("OnMarkerDetection[OnTimer(0),", Blocks());
+            Assert.StartsWith("OnMarkerDetection[Far[OnTimer(0),", Blocks());
         }
 
         [Fact]
@@ -100,7 +114,7 @@ namespace Tests
             Assert.Equal((-1, true), Data("cube_shape"));
             Play.Do("drag FromPanel/HideOnNext OnTimer#2");
             Assert.Equal((0, true), Data("-1_text"));
-            Assert.Equal("OnMarkerDetection[OnTimer(0),1_image[HideOnNext],OnTimer(0),-1_text[KeepVisible],OnTouch,cube_shape[KeepVisible]]", Blocks());
+            Assert.Equal("OnMarkerDetection[Far[OnTimer(0),1_image[HideOnNext],OnTimer(0),-1_text[KeepVisible],OnTouch,cube_shape[KeepVisible]],Close]", Blocks());
         }
 
         [Fact]

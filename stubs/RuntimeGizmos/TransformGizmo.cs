@@ -1,8 +1,9 @@
 // Plain stand-in for the Runtime Transform Gizmos plug-in in the project's modified form, written
 // for this project. Nothing is drawn. A press (not on a UI control) on an element selects it; a
 // press on the selected element and a move of the pointer drags it in the camera's plane (or scales
-// it in Scale mode). As the project's copy does, selection sets Selection3DHandler.Target and the
-// drags go through Selection3DHandler.OnGizmoMoved / OnGizmoScaled, so the XYZ panel follows.
+// it in Scale mode); a drag on a rotation ring (outside Scale mode) turns it about that axis. As the
+// project's copy does, selection sets Selection3DHandler.Target and the drags go through
+// Selection3DHandler.OnGizmoMoved / OnGizmoScaled / OnGizmoRotated, so the XYZ panel follows.
 using com.pelvania.blackboard;
 using com.pelvania.common.data;
 using UnityEngine;
@@ -40,6 +41,18 @@ namespace RuntimeGizmos
         }
 
         static Selection3DHandler Selection() { return FindObjectOfType<Selection3DHandler>(true); }
+
+        /// <summary>
+        /// One frame's step of a drag on the rotation ring of that axis (the selection's local x, y
+        /// or z): the turn in degrees is reported to OnGizmoRotated, which turns the selection.
+        /// False with nothing selected, or in Scale mode, which shows no rings.
+        /// </summary>
+        public bool DragRing(Vector3 axis, float degrees)
+        {
+            if (mainTargetRoot == null || transformType == TransformType.Scale) return false;
+            Selection()?.OnGizmoRotated(axis, degrees);
+            return true;
+        }
 
         void Update()
         {

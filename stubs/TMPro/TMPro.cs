@@ -138,6 +138,8 @@ namespace TMPro
         [SerializeField] int m_Value;
         public int value { get { return m_Value; } set { if (m_Value == value) return; m_Value = value; RefreshShownValue(); onValueChanged.Invoke(value); } }
         public void SetValueWithoutNotify(int v) { m_Value = v; RefreshShownValue(); }
+        /// <summary>The caption shows the current value from the start, as the real control's does.</summary>
+        void Start() { RefreshShownValue(); }
         public void RefreshShownValue() { if (captionText != null && m_Value >= 0 && m_Value < options.Count) captionText.text = options[m_Value].text; }
         public void AddOptions(List<string> list) { foreach (var s in list) options.Add(new OptionData(s)); }
         public void ClearOptions() { options.Clear(); }

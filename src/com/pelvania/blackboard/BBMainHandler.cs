@@ -225,9 +225,9 @@ namespace com.pelvania.blackboard
                 delegate { Debug.Log("canceled deleting scene"); },
                 delegate
                 {
-                    // Setting id to -1 and reloading the Blackboard scene makes Start treat it as
-                    // a new scene, so the saved copy is not loaded again.
-                    Data.CurrentScene.id = -1;
+                    // A new scene of the same type (id -1) and reloading the Blackboard scene makes
+                    // Start treat it as new; the saved copy stays in the project as it was.
+                    Data.CurrentScene = new com.pelvania.common.server.Scene() { type = Data.CurrentScene.type };
                     viewHandler.LoadScene(ViewHandler.SCENES.Blackboard);
                 },
 				"", LanguageHandler.Instance.GetString("delete"));

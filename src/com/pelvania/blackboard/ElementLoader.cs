@@ -873,8 +873,10 @@ namespace com.pelvania.blackboard
 
         public void CancelLoading()
         {
-            // Only acts when there is more than one marker. With one marker or none, the view is
-            // left untouched.
+            // A cancelled talk sound leaves the next sound a plain one.
+            IsAvatarAudio = false;
+            // The view is reset only when there is more than one marker. With one marker or none,
+            // it is left untouched.
             if (view3DHandler.MarkerCount > 1)
             {
                 view3DHandler.WaitingForMarker = false;

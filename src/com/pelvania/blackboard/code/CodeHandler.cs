@@ -84,9 +84,9 @@ namespace com.pelvania.blackboard.code
 
                 DropElement(toPanel);
 
-                // Every marker in a camera scene gets Far and Close groups. Separated and Together
-                // groups are added only when the scene has more than one marker.
-                if (CurrentScene.type == (int)SceneType.Camera)
+                // Every marker in a simple or camera scene gets Far and Close groups. Separated and
+                // Together groups are added only when the scene has more than one marker.
+                if (CurrentScene.type == (int)SceneType.Camera || CurrentScene.type == (int)SceneType.Simple)
                 {
                     dragDropHandler.DragGO = marker;
                     AddCameraInteractions();
@@ -442,11 +442,12 @@ namespace com.pelvania.blackboard.code
         {
             var dropContainer = currentMarker.GetComponentInChildren<Drop>().gameObject;
 
-            // Camera scenes split content into Far and Close groups; interaction scenes split it
-            // into Separated and Together. The current far/close toggle in the 3D view picks which
-            // group receives the block. Other scene types use the marker's slot directly.
+            // Simple and camera scenes split content into Far and Close groups; interaction scenes
+            // split it into Separated and Together. The current far/close toggle in the 3D view
+            // picks which group receives the block. Other scene types use the marker's slot directly.
             switch ((SceneType)CurrentScene.type)
             {
+                case SceneType.Simple:
                 case SceneType.Camera:
                     if (view3DHandler.isFar) return dropContainer.transform.Find("Far").GetComponentInChildren<Drop>().gameObject;
                     else return dropContainer.transform.Find("Close").GetComponentInChildren<Drop>().gameObject;
@@ -554,7 +555,7 @@ namespace com.pelvania.blackboard.code
             int childIndex = _element.transform.GetSiblingIndex() / 2;
             int farCloseIndex = 0;
 
-            if(CurrentScene.type == (int)SceneType.Camera || markers.Count > 1)
+            if(CurrentScene.type == (int)SceneType.Camera || CurrentScene.type == (int)SceneType.Simple || markers.Count > 1)
             {
                 if (_element.transform.parent.GetComponentInParent<Drag>().name == "Together" || _element.transform.parent.GetComponentInParent<Drag>().name == "Close") farCloseIndex = 1; // 1 = close
 
@@ -572,7 +573,7 @@ namespace com.pelvania.blackboard.code
             int markerIndex = 0;
             int farCloseIndex = 0;
 
-            if (CurrentScene.type == (int)SceneType.Camera)
+            if (CurrentScene.type == (int)SceneType.Camera || CurrentScene.type == (int)SceneType.Simple)
             {
                 var parent = dragDropHandler.DragGO.transform.parent;
                 while (parent.name != "Far" && parent.name != "Close" && parent != dragDropHandler.DragGO.transform.root) parent = parent.parent;
