@@ -2,14 +2,12 @@ using UnityEngine;
 
 /// <summary>
 /// Camera control around a target: the camera keeps its view and moves along it to stay
-/// desiredDistance from the target; the mouse wheel zooms. Reset returns to the pose and distance
-/// it had when it started.
+/// desiredDistance from the target. Reset returns to the pose and distance it had when it started.
 /// </summary>
 public class CameraPanZoomOrbit : MonoBehaviour
 {
     public Transform target;
     public float desiredDistance;
-    public float zoomSpeed = 50f;
 
     private float distance;
     private Vector3 startPosition;
@@ -25,7 +23,6 @@ public class CameraPanZoomOrbit : MonoBehaviour
 
     void LateUpdate()
     {
-        desiredDistance -= Input.mouseScrollDelta.y * zoomSpeed;
         if (desiredDistance != distance)
         {
             // Zooming moves the camera back (or forward) along its view.

@@ -64,7 +64,6 @@ public class PDBReader
 				case "CRYST1":
 					DefineCell(ParseFloat(line, 6, 9), ParseFloat(line, 15, 9), ParseFloat(line, 24, 9),
 						ParseFloat(line, 33, 7), ParseFloat(line, 40, 7), ParseFloat(line, 47, 7));
-					protein.spacegroup = line.Substring(55, 11).Trim();
 					break;
 
 				case "REMARK":
@@ -193,11 +192,6 @@ public class PDBReader
 	private void DefineCell(float a, float b, float c, float alpha, float beta, float gamma)
 	{
 		protein.a = a;
-		protein.b = b;
-		protein.c = c;
-		protein.alpha = alpha;
-		protein.beta = beta;
-		protein.gamma = gamma;
 
 		float cosA = Mathf.Cos(alpha * Mathf.PI / 180.0f);
 		float cosB = Mathf.Cos(beta * Mathf.PI / 180.0f);

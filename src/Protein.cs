@@ -70,10 +70,9 @@ public class Protein
 	public Dictionary<int, Mat16> biomtMatrices = new Dictionary<int, Mat16>();
 	public Dictionary<int, Mat16> symmetryMatrices = new Dictionary<int, Mat16>();
 
-	// Crystal cell (CRYST1): lengths, angles in degrees, space group, and the cell vectors a, b and c
-	// in Cartesian coordinates. a == 0 means the file has no cell.
-	public float a, b, c, alpha, beta, gamma;
-	public string spacegroup = "";
+	// Crystal cell (CRYST1): the length of a, and the cell vectors a, b and c in Cartesian
+	// coordinates. a == 0 means the file has no cell.
+	public float a;
 	public float ax, ay, az, bx, by, bz, cx, cy, cz;
 
 	/// <summary>

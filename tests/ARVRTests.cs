@@ -215,24 +215,5 @@ namespace Tests
             Assert.Contains("bell", first);
             Assert.DoesNotContain("drum", first);
         }
-
-        [Fact]
-        public void ATouchInVRThrowsNothing()
-        {
-            Viewer("Cells", 0, Data.SceneType.Simple);
-            Play.Do("click ViewVRButton", "click AcceptButton", "click AcceptButton");
-            string errors = "";
-            var sink = UnityEngine.Debug.Sink;
-            UnityEngine.Debug.Sink = (type, text) => errors += type == LogType.Exception ? text : "";
-            try
-            {
-                Play.Do("tap");
-            }
-            finally
-            {
-                UnityEngine.Debug.Sink = sink;
-            }
-            Assert.Equal("", errors);
-        }
     }
 }

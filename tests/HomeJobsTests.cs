@@ -122,7 +122,7 @@ namespace Tests
 
             Play.Do("click AcceptButton");
             Play.ServerUp();
-            File.WriteAllText(Utils.local_path + Utils.code_data, Encryption.SimpleEncrypt("ABC-3;2030-01-01;2026-12-01;2026-12-30", Utils.encryption_key_code, Utils.encryption_auth_code));
+            File.WriteAllText(Utils.local_path + Utils.code_data, Encryption.SimpleEncrypt("ABC-3;2030-01-01;2020-12-01;2020-12-30", Utils.encryption_key_code, Utils.encryption_auth_code));
             Play.Do("click ReleaseCodeButton", "click OkButton");
             Assert.Contains("DialogText: The code could not be released.", Play.Show());
             Assert.True(File.Exists(Utils.local_path + Utils.code_data));

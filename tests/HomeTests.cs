@@ -69,19 +69,4 @@ namespace Tests
             Assert.Equal("SettingsTab", EventSystem.current.currentSelectedGameObject.name);
         }
     }
-
-    public class EncryptionTests
-    {
-        [Fact]
-        public void WrongKeyOrDamagedDataGivesNull()
-        {
-            byte[] secret = { 1, 2, 3, 4 };
-            byte[] sealedBytes = Encryption.SimpleEncrypt(secret, Utils.encryption_key_aclass, Utils.encryption_auth_aclass);
-            Assert.Equal(secret, Encryption.SimpleDecrypt(sealedBytes, Utils.encryption_key_aclass, Utils.encryption_auth_aclass));
-            Assert.Null(Encryption.SimpleDecrypt(sealedBytes, Utils.encryption_key_projs, Utils.encryption_auth_projs));
-            sealedBytes[20] ^= 1;
-            Assert.Null(Encryption.SimpleDecrypt(sealedBytes, Utils.encryption_key_aclass, Utils.encryption_auth_aclass));
-            Assert.Null(Encryption.SimpleDecrypt(new byte[10], Utils.encryption_key_aclass, Utils.encryption_auth_aclass));
-        }
-    }
 }

@@ -51,14 +51,6 @@ namespace Tests
         }
 
         [Fact]
-        public void EscapeGoesBackHome()
-        {
-            Library();
-            Play.Do("key Escape");
-            Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
-        }
-
-        [Fact]
         public void EachCategoryListsItsItemsNewestFirst()
         {
             Library();

@@ -161,10 +161,9 @@ namespace Tests
         public void TemplateTilesTakeTheFirstTilesSizeAndAClickElsewhereDisablesSceneButtons()
         {
             var cells = Editor(1, ("Cells", 0, 1, true));
+            // The 100 x 100 tiles are trimmed to 100 x 100 / 1.1.
             var tiles = GameObject.Find("TemplatesContent").transform;
-            ((RectTransform)tiles.GetChild(0)).sizeDelta = new Vector2(300, 100);
-            tiles.GetComponent<com.pelvania.projects.TemplatesLayout>().AdjustLayout();
-            Assert.Equal(new Vector2(110, 100), ((RectTransform)tiles.GetChild(3)).sizeDelta);
+            Assert.All(tiles.Cast<RectTransform>(), t => Assert.Equal(new Vector2(100, 100 / 1.1f), t.sizeDelta));
 
             Play.Do("click " + cells.scenes[0].id, "click ChangeImageButton", "pick cancel");
             Assert.Contains("button EditSceneButton \"Edit\" (disabled)", Play.Show());

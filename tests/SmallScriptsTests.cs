@@ -66,8 +66,7 @@ namespace Tests
             Play.Start();
             Play.Do("click VersionCloseButton", "click MultimediaButton", "click AcceptButton");
             Play.Do("click VideosTab", "click VideoRecordButton", "click StartVideoButton", "wait 10", "click StopVideoButton");
-            int frames = int.Parse(System.Text.RegularExpressions.Regex.Match(File.ReadAllText(Data.LastVideo), @"of (\d+) frames").Groups[1].Value);
-            Assert.True(frames >= 10, "frames " + frames);
+            Assert.True(Object.FindObjectOfType<easyar.VideoRecorder>(true).FrameCount >= 10);
         }
     }
 }

@@ -49,10 +49,7 @@ namespace UnityEngine.XR.ARFoundation
 
     public struct ARRaycastHit
     {
-        public ARRaycastHit(Pose pose, float distance, TrackableType hitType) { this.pose = pose; this.distance = distance; this.hitType = hitType; }
         public Pose pose { get; }
-        public float distance { get; }
-        public TrackableType hitType { get; }
     }
 
     public class ARRaycastManager : MonoBehaviour

@@ -9,21 +9,6 @@ public struct HSBColor
 
     public HSBColor(float h, float s, float b, float a) { this.h = h; this.s = s; this.b = b; this.a = a; }
     public HSBColor(float h, float s, float b) : this(h, s, b, 1f) { }
-    public HSBColor(Color col) { this = FromColor(col); }
-
-    public static HSBColor FromColor(Color color)
-    {
-        float max = Mathf.Max(color.r, Mathf.Max(color.g, color.b)), min = Mathf.Min(color.r, Mathf.Min(color.g, color.b));
-        float d = max - min, h = 0f;
-        if (d > 0f)
-        {
-            if (max == color.r) h = (color.g - color.b) / d + (color.g < color.b ? 6f : 0f);
-            else if (max == color.g) h = (color.b - color.r) / d + 2f;
-            else h = (color.r - color.g) / d + 4f;
-            h /= 6f;
-        }
-        return new HSBColor(h, max > 0f ? d / max : 0f, max, color.a);
-    }
 
     public static Color ToColor(HSBColor hsb)
     {

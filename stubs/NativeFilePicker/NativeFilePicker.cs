@@ -11,8 +11,6 @@ public static class NativeFilePicker
     public static bool IsOpen { get { return pending != null; } }
 
     public static Permission PickFile(FilePickedCallback callback, string[] allowedFileTypes) { pending = callback; return Permission.Granted; }
-    public static Permission PickFile(FilePickedCallback callback, string allowedFileType) { pending = callback; return Permission.Granted; }
-    public static bool IsFilePickerBusy() { return pending != null; }
 
     /// <summary>The player's answer: a file, or null to cancel. False when no picker is open or the file is missing.</summary>
     public static bool Pick(string path)

@@ -14,7 +14,6 @@ public static class NativeGallery
 
     public static Permission GetImageFromGallery(MediaPickCallback callback, string title = "", string mime = "image/*") { pending = callback; return Permission.Granted; }
     public static Permission GetVideoFromGallery(MediaPickCallback callback, string title = "", string mime = "video/*") { pending = callback; return Permission.Granted; }
-    public static bool IsMediaPickerBusy() { return pending != null; }
 
     /// <summary>The player's answer: a file, or null to cancel. False when the gallery is not open or the file is missing.</summary>
     public static bool Pick(string path)

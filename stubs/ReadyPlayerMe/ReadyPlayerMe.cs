@@ -34,12 +34,6 @@ namespace ReadyPlayerMe
         public AvatarMetadata Metadata;
     }
 
-    public class ProgressChangeEventArgs : EventArgs
-    {
-        public string Url;
-        public float Progress;
-    }
-
     /// <summary>Downloads an avatar (.glb) and builds it; fires OnCompleted or OnFailed before LoadAvatar returns.</summary>
     public class AvatarObjectLoader
     {
@@ -48,7 +42,6 @@ namespace ReadyPlayerMe
         public bool SaveInProjectFolder { get; set; }
         public event EventHandler<CompletionEventArgs> OnCompleted;
         public event EventHandler<FailureEventArgs> OnFailed;
-        public event EventHandler<ProgressChangeEventArgs> OnProgressChanged;
 
         /// <summary>The bytes at an http address or a local path; null with OnFailed when they can't be had.</summary>
         public byte[] Download(string url)
@@ -73,7 +66,6 @@ namespace ReadyPlayerMe
             try
             {
                 File.WriteAllBytes(file, bytes);
-                OnProgressChanged?.Invoke(this, new ProgressChangeEventArgs { Url = url, Progress = 1 });
                 var avatar = Siccity.GLTFUtility.Importer.LoadFromFile(file);
                 avatar.name = "Avatar";
                 OnCompleted?.Invoke(this, new CompletionEventArgs { Url = url, Avatar = avatar, Metadata = new AvatarMetadata() });
@@ -118,6 +110,5 @@ namespace ReadyPlayerMe
             AudioSource.clip = clip;
             AudioSource.Play();
         }
-        public void PlayCurrentAudioClip() { AudioSource?.Play(); }
     }
 }

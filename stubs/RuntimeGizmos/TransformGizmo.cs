@@ -12,12 +12,10 @@ using UnityEngine.EventSystems;
 namespace RuntimeGizmos
 {
     public enum TransformType { Move, Rotate, Scale, All }
-    public enum TransformSpace { Global, Local }
 
     public class TransformGizmo : MonoBehaviour
     {
         public TransformType transformType = TransformType.All;
-        public TransformSpace space = TransformSpace.Global;
         public bool IsTransforming { get; private set; }
         public Transform mainTargetRoot { get; private set; }
 

@@ -52,11 +52,6 @@ namespace SimpleFileBrowser
             Open(null, null, false, title);
             while (open) yield return null;
         }
-        public static IEnumerator WaitForSaveDialog(PickMode pickMode, bool allowMultiSelection = false, string initialPath = null, string initialFilename = null, string title = "Save", string saveButtonText = "Save", string cancelButtonText = "Cancel", string pickFolderText = "")
-        {
-            Open(null, null, true, title);
-            while (open) yield return null;
-        }
 
         static bool Open(OnSuccess success, OnCancel cancel, bool save, string title)
         {
@@ -92,7 +87,5 @@ namespace SimpleFileBrowser
     {
         public static string GetFilename(string path) { return Path.GetFileName(path); }
         public static void CopyFile(string sourcePath, string destinationPath) { File.Copy(sourcePath, destinationPath, true); }
-        public static bool FileExists(string path) { return File.Exists(path); }
-        public static byte[] ReadBytesFromFile(string path) { return File.ReadAllBytes(path); }
     }
 }

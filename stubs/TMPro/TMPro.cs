@@ -11,7 +11,6 @@ namespace TMPro
 {
     [Flags] public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512 }
     public enum TextAlignmentOptions { TopLeft = 257, Top = 258, TopRight = 260, TopJustified = 264, Left = 513, Center = 514, Right = 516, Justified = 520, BottomLeft = 1025, Bottom = 1026, BottomRight = 1028, Midline = 4098 }
-    public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
 
     public class TMP_FontAsset : ScriptableObject
     {
@@ -20,8 +19,6 @@ namespace TMPro
     public static class ShaderUtilities
     {
         public static int ID_OutlineWidth = Shader.PropertyToID("_OutlineWidth");
-        public static int ID_OutlineColor = Shader.PropertyToID("_OutlineColor");
-        public static int ID_FaceDilate = Shader.PropertyToID("_FaceDilate");
     }
 
     public abstract class TMP_Text : MaskableGraphic
@@ -31,20 +28,12 @@ namespace TMPro
         public TMP_FontAsset font;
         Material sharedMaterial;
         public Material fontSharedMaterial { get { return sharedMaterial ?? (sharedMaterial = font?.material ?? new Material(Shader.Find("TextMeshPro/Distance Field"))); } set { sharedMaterial = value; } }
-        public Material fontMaterial { get { return fontSharedMaterial; } set { fontSharedMaterial = value; } }
         public float fontSize = 36;
         public FontStyles fontStyle;
         public TextAlignmentOptions alignment = TextAlignmentOptions.TopLeft;
-        public bool enableAutoSizing;
-        public float fontSizeMin = 18, fontSizeMax = 72;
-        public bool enableWordWrapping = true;
-        public TextOverflowModes overflowMode;
-        public Vector4 margin;
         public float alpha { get { return color.a; } set { color = new Color(color.r, color.g, color.b, value); } }
         public float preferredWidth { get { return text.Length * fontSize * 0.5f; } }
         public float preferredHeight { get { return fontSize * 1.2f * (text.Split('\n').Length); } }
-        public Vector2 GetPreferredValues() { return new Vector2(preferredWidth, preferredHeight); }
-        public Vector2 GetPreferredValues(string s) { return new Vector2(s.Length * fontSize * 0.5f, fontSize * 1.2f); }
         /// <summary>Text size estimated as half the font size per character and 1.2 per line, centred on the pivot.</summary>
         public Bounds textBounds
         {
@@ -55,45 +44,29 @@ namespace TMPro
                 return new Bounds(Vector3.zero, new Vector3(w, preferredHeight, 0));
             }
         }
-        public Bounds bounds { get { return textBounds; } }
         public void ForceMeshUpdate() { }
-        public void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing = false) { }
         public void SetText(string value) { text = value; }
     }
 
     public class TextMeshProUGUI : TMP_Text { }
     public class TextMeshPro : TMP_Text
     {
-        public Renderer renderer { get { return GetComponent<Renderer>(); } }
     }
     public class TMP_SubMesh : MonoBehaviour { }
-    public class TMP_SubMeshUI : MaskableGraphic { }
 
     public class TMP_InputField : Selectable, ISubmitHandler
     {
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SelectionEvent : UnityEvent<string> { }
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
 
         public SubmitEvent onEndEdit = new SubmitEvent();
-        public SubmitEvent onSubmit = new SubmitEvent();
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public SelectionEvent onSelect = new SelectionEvent();
         public SelectionEvent onDeselect = new SelectionEvent();
         public TMP_Text textComponent;
         public Graphic placeholder;
         public int characterLimit;
-        public ContentType contentType;
-        public LineType lineType;
-        public bool readOnly;
-        public int caretPosition { get; set; }
-        public int selectionAnchorPosition { get; set; }
-        public int selectionFocusPosition { get; set; }
-        public int stringPosition { get; set; }
-        public float pointSize { get; set; }
-        public TMP_FontAsset fontAsset { get; set; }
         [SerializeField] string m_Text = "";
 
         public string text
@@ -111,11 +84,9 @@ namespace TMPro
         }
         public void SetTextWithoutNotify(string value) { m_Text = value ?? ""; if (textComponent != null) textComponent.text = m_Text; }
         public bool isFocused { get; private set; }
-        public void ActivateInputField() { isFocused = true; }
         public void DeactivateInputField() { if (isFocused) { isFocused = false; onEndEdit.Invoke(m_Text); } }
         public override void OnSelect(BaseEventData eventData) { isFocused = true; onSelect.Invoke(m_Text); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); onDeselect.Invoke(m_Text); }
-        public void OnSubmit(BaseEventData eventData) { onSubmit.Invoke(m_Text); }
 
         /// <summary>What typing into the field does: focus, the new text, then the end of editing.</summary>
         public void Type(string value)
@@ -131,17 +102,14 @@ namespace TMPro
     public class TMP_Dropdown : Selectable
     {
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
-        public class OptionData { public string text; public Sprite image; public OptionData() { } public OptionData(string text) { this.text = text; } }
+        public class OptionData { public string text; public Sprite image; public OptionData() { } }
         public List<OptionData> options = new List<OptionData>();
         public DropdownEvent onValueChanged = new DropdownEvent();
         public TMP_Text captionText;
         [SerializeField] int m_Value;
         public int value { get { return m_Value; } set { if (m_Value == value) return; m_Value = value; RefreshShownValue(); onValueChanged.Invoke(value); } }
-        public void SetValueWithoutNotify(int v) { m_Value = v; RefreshShownValue(); }
         /// <summary>The caption shows the current value from the start, as the real control's does.</summary>
         void Start() { RefreshShownValue(); }
         public void RefreshShownValue() { if (captionText != null && m_Value >= 0 && m_Value < options.Count) captionText.text = options[m_Value].text; }
-        public void AddOptions(List<string> list) { foreach (var s in list) options.Add(new OptionData(s)); }
-        public void ClearOptions() { options.Clear(); }
     }
 }

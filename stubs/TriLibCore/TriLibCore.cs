@@ -12,13 +12,12 @@ using G = SharpGLTF.Schema2;
 
 namespace TriLibCore
 {
-    public interface IContextualizedError { Exception GetInnerException(); }
+    public interface IContextualizedError { }
 
     class ContextualizedError : IContextualizedError
     {
         readonly Exception inner;
         public ContextualizedError(Exception inner) { this.inner = inner; }
-        public Exception GetInnerException() { return inner; }
         public override string ToString() { return "TriLib: " + inner.Message; }
     }
 

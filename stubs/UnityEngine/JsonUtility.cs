@@ -47,12 +47,6 @@ namespace UnityEngine
             return obj;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (objectToOverwrite == null) { throw new ArgumentNullException(nameof(objectToOverwrite)); }
-            Populate(Parse(json), objectToOverwrite, 0);
-        }
-
         // ---------------------------------------------------------------- writing
         private static void Write(JsonWriter writer, object value, Type type, int depth)
         {

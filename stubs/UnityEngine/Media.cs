@@ -21,7 +21,6 @@ namespace UnityEngine
         public int frequency { get; private set; }
         public float length { get { return frequency == 0 ? 0 : (float)samples / frequency; } }
         public AudioDataLoadState loadState { get; internal set; } = AudioDataLoadState.Loaded;
-        public bool LoadAudioData() { return loadState == AudioDataLoadState.Loaded; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
@@ -87,21 +86,13 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool mute { get; set; }
-        public float volume { get; set; } = 1;
-        public float pitch { get; set; } = 1;
-        public float spatialBlend { get; set; }
-        public float time { get { return startedAt < 0 ? 0 : Time.time - startedAt; } set { startedAt = Time.time - value; } }
         /// <summary>Playing for the clip's length in player time, or forever when looping.</summary>
         public bool isPlaying { get { return startedAt >= 0 && clip != null && (loop || Time.time - startedAt < clip.length); } }
         public void Play() { startedAt = Time.time; }
-        public void PlayOneShot(AudioClip c) { clip = c; Play(); }
         public void Stop() { startedAt = -1; }
-        public void Pause() { startedAt = -1; }
-        public void UnPause() { Play(); }
     }
 
-    public class AudioListener : Behaviour { public static float volume { get; set; } = 1; }
+    public class AudioListener : Behaviour { }
 
     /// <summary>Records from the sound file that the player names (mic FILE), else silence.</summary>
     public static class Microphone
@@ -131,9 +122,6 @@ namespace UnityEngine
             return recording;
         }
         public static void End(string deviceName) { recording = null; }
-        public static bool IsRecording(string deviceName) { return recording != null; }
-        public static int GetPosition(string deviceName) { return recording == null ? 0 : Math.Min(recording.samples, (int)((Time.time - startedAt) * recording.frequency)); }
-        public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq) { minFreq = 44100; maxFreq = 44100; }
     }
 
     public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
@@ -141,17 +129,12 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length { get; set; } = 1;
-        public bool legacy { get; set; }
-        public WrapMode wrapMode { get; set; }
     }
     public class AnimationState
     {
         public AnimationClip clip { get; internal set; }
         public string name { get; internal set; }
-        public float time { get; set; }
-        public float speed { get; set; } = 1;
         public float length { get { return clip.length; } }
-        public WrapMode wrapMode { get; set; }
     }
     /// <summary>Legacy animation: clips play for their length in player time.</summary>
     public class Animation : Behaviour, IEnumerable
@@ -159,15 +142,9 @@ namespace UnityEngine
         readonly List<AnimationState> states = new List<AnimationState>();
         float endsAt = -1;
         public WrapMode wrapMode { get; set; }
-        public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
         public bool isPlaying { get { return endsAt >= 0 && (wrapMode == WrapMode.Loop || Time.time < endsAt); } }
         public AnimationState this[string name] { get { return states.FirstOrDefault(s => s.name == name); } }
-        public int GetClipCount() { return states.Count; }
-        public void AddClip(AnimationClip c, string name) { states.Add(new AnimationState { clip = c, name = name }); }
-        public bool Play() { return clip != null && Play(clip.name); }
         public bool Play(string name) { var s = this[name]; if (s == null) return false; endsAt = Time.time + s.length; return true; }
-        public void Stop() { endsAt = -1; }
         public IEnumerator GetEnumerator() { return states.GetEnumerator(); }
     }
 
@@ -175,12 +152,11 @@ namespace UnityEngine
     {
         public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
     }
-    public class Avatar : Object { public bool isValid { get { return true; } } public bool isHuman { get; set; } }
+    public class Avatar : Object { }
     public struct AnimatorStateInfo
     {
         public float normalizedTime { get; internal set; }
         public float length { get; internal set; }
-        public bool IsName(string name) { return name == stateName; }
         internal string stateName;
     }
     /// <summary>Plays a state of its controller for the clip's length in player time.</summary>
@@ -190,10 +166,7 @@ namespace UnityEngine
         float startedAt;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public Avatar avatar { get; set; }
-        public bool applyRootMotion { get; set; }
-        public float speed { get; set; } = 1;
         public void Play(string stateName) { Play(stateName, 0, 0); }
-        public void Play(string stateName, int layer) { Play(stateName, layer, 0); }
         public void Play(string stateName, int layer, float normalizedTime) { state = stateName; startedAt = Time.time; }
         public void Rebind() { state = null; }
         public void Update(float deltaTime) { }
@@ -204,16 +177,6 @@ namespace UnityEngine
             float len = clip?.length ?? 1;
             return new AnimatorStateInfo { stateName = state, length = len, normalizedTime = (Time.time - startedAt) / len };
         }
-        public void SetTrigger(string name) { }
-        public void SetBool(string name, bool value) { }
-        public void SetFloat(string name, float value) { }
-        public void SetInteger(string name, int value) { }
-    }
-    public class AnimatorOverrideController : RuntimeAnimatorController
-    {
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public AnimatorOverrideController() { }
-        public AnimatorOverrideController(RuntimeAnimatorController controller) { runtimeAnimatorController = controller; animationClips = controller.animationClips; }
     }
 }
 
@@ -223,9 +186,6 @@ namespace UnityEngine.Playables { }
 namespace UnityEngine.Video
 {
     public enum VideoRenderMode { CameraFarPlane, CameraNearPlane, RenderTexture, MaterialOverride, APIOnly }
-    public enum VideoSource { VideoClip, Url }
-    public enum VideoAudioOutputMode { None, AudioSource, Direct }
-    public class VideoClip : Object { }
 
     /// <summary>Plays for time only; a prepared video has one blank frame of its own size (640x360).</summary>
     public class VideoPlayer : Behaviour
@@ -233,8 +193,6 @@ namespace UnityEngine.Video
         public delegate void EventHandler(VideoPlayer source);
         public delegate void ErrorEventHandler(VideoPlayer source, string message);
         public event EventHandler prepareCompleted;
-        public event EventHandler started;
-        public event EventHandler loopPointReached;
         public event ErrorEventHandler errorReceived;
         string address;
         /// <summary>A new address on an active player that plays on awake starts it (it prepares at the next frame).</summary>
@@ -243,29 +201,18 @@ namespace UnityEngine.Video
             get { return address; }
             set { address = value; if (playOnAwake && isActiveAndEnabled && !string.IsNullOrEmpty(value)) Runtime.NextFrame(() => { if (this && address == value) Play(); }); }
         }
-        public VideoClip clip { get; set; }
-        public VideoSource source { get; set; } = VideoSource.Url;
         public VideoRenderMode renderMode { get; set; }
         public RenderTexture targetTexture { get; set; }
-        public VideoAudioOutputMode audioOutputMode { get; set; }
         public bool isLooping { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool waitForFirstFrame { get; set; }
-        public bool skipOnDrop { get; set; }
         public bool isPrepared { get; private set; }
         float startedAt = -1;
         /// <summary>Playing for the video's length in player time, or forever when looping.</summary>
         public bool isPlaying { get { return startedAt >= 0 && (isLooping || Time.time - startedAt < length); } }
-        public bool isPaused { get { return isPrepared && !isPlaying; } }
         public Texture texture { get; private set; }
         public double time { get; set; }
         public long frame { get; set; }
-        public ulong frameCount { get { return 1; } }
         public double length { get { return 1; } }
-        public uint width { get { return (uint)(texture?.width ?? 0); } }
-        public uint height { get { return (uint)(texture?.height ?? 0); } }
-        public void SetTargetAudioSource(ushort track, AudioSource source) { }
-        public void EnableAudioTrack(ushort track, bool enabled) { }
 
         public void Prepare()
         {
@@ -282,9 +229,8 @@ namespace UnityEngine.Video
             isPrepared = true;
             prepareCompleted?.Invoke(this);
         }
-        public void Play() { if (!isPrepared) Prepare(); if (!isPrepared) return; startedAt = Time.time; started?.Invoke(this); }
+        public void Play() { if (!isPrepared) Prepare(); if (!isPrepared) return; startedAt = Time.time; }
         public void Pause() { startedAt = -1; }
         public void Stop() { startedAt = -1; isPrepared = false; time = 0; }
-        public void StepForward() { frame++; }
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
     {
         internal readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
         public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value)); }
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
         public byte[] data { get { return new FormUrlEncodedContent(fields).ReadAsByteArrayAsync().Result; } }
     }
 }
@@ -24,7 +23,6 @@ namespace UnityEngine.Networking
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
         internal UnityWebRequest request;
-        public UnityWebRequest webRequest { get { return request; } }
         public override bool isDone { get { return request.isDone; } }
         public override float progress { get { return request.isDone ? 1 : 0.5f; } }
     }
@@ -32,7 +30,7 @@ namespace UnityEngine.Networking
     public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
-        public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT";
+        public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST";
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         static int inFlight;
         /// <summary>Requests sent and not yet done, however their callers wait for them.</summary>
@@ -48,17 +46,8 @@ namespace UnityEngine.Networking
         public string error { get; private set; }
         public long responseCode { get; private set; }
         public bool isDone { get { return task != null && task.IsCompleted; } }
-        public bool isNetworkError { get { return result == Result.ConnectionError; } }
-        public bool isHttpError { get { return result == Result.ProtocolError; } }
-        public float downloadProgress { get { return isDone ? 1 : 0; } }
-        public float uploadProgress { get { return isDone ? 1 : 0; } }
-        public ulong downloadedBytes { get { return (ulong)(downloadHandler?.data?.Length ?? 0); } }
-        public int timeout { get; set; }
-        public bool disposeDownloadHandlerOnDispose { get; set; } = true;
 
         public UnityWebRequest() { }
-        public UnityWebRequest(string url) { this.url = url; }
-        public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         { this.url = url; this.method = method; this.downloadHandler = downloadHandler; this.uploadHandler = uploadHandler; }
 
@@ -67,13 +56,6 @@ namespace UnityEngine.Networking
         {
             return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(form.data) { contentType = "application/x-www-form-urlencoded" });
         }
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData)) { contentType = "application/x-www-form-urlencoded" });
-        }
-        public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
-        public void SetRequestHeader(string name, string value) { headers[name] = value; }
-        public string GetResponseHeader(string name) { return null; }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -125,8 +107,6 @@ namespace UnityEngine.Networking
                 result = Result.ConnectionError;
             }
         }
-
-        public void Abort() { }
         public void Dispose() { }
     }
 
@@ -144,24 +124,15 @@ namespace UnityEngine.Networking
         internal string error;
         public byte[] data { get { return bytes; } }
         public string text { get { return bytes == null ? null : Encoding.UTF8.GetString(bytes); } }
-        public bool isDone { get { return bytes != null; } }
         internal virtual void Receive(byte[] body) { bytes = body; }
         public void Dispose() { }
     }
     public sealed class DownloadHandlerBuffer : DownloadHandler { }
-    public sealed class DownloadHandlerFile : DownloadHandler
-    {
-        readonly string path;
-        public bool removeFileOnAbort { get; set; }
-        public DownloadHandlerFile(string path) { this.path = path; }
-        internal override void Receive(byte[] body) { base.Receive(body); File.WriteAllBytes(path, body); }
-    }
 
     public sealed class DownloadHandlerTexture : DownloadHandler
     {
         Texture2D tex;
         public DownloadHandlerTexture() { }
-        public DownloadHandlerTexture(bool readable) { }
         public Texture2D texture { get { return tex; } }
         internal override void Receive(byte[] body)
         {
@@ -177,7 +148,6 @@ namespace UnityEngine.Networking
         readonly string uri;
         AudioClip clip;
         public DownloadHandlerAudioClip(string url, AudioType audioType) { uri = url; }
-        public bool streamAudio { get; set; }
         public AudioClip audioClip { get { return clip; } }
         /// <summary>Wav files decode; any other sound comes back as a clip whose load failed.</summary>
         internal override void Receive(byte[] body)
@@ -192,7 +162,6 @@ namespace UnityEngine.Networking
     public static class UnityWebRequestTexture
     {
         public static UnityWebRequest GetTexture(string uri) { return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerTexture(), null); }
-        public static UnityWebRequest GetTexture(string uri, bool nonReadable) { return GetTexture(uri); }
     }
 
     public static class UnityWebRequestMultimedia

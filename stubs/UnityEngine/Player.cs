@@ -14,14 +14,7 @@ namespace UnityEngine
     {
         public static float deltaTime { get; set; } = 1f / 30f;
         public static float time { get; private set; }
-        public static float unscaledTime { get { return time; } }
-        public static float unscaledDeltaTime { get { return deltaTime; } }
-        public static float realtimeSinceStartup { get { return (float)(DateTime.UtcNow - start).TotalSeconds; } }
-        public static float timeSinceLevelLoad { get { return time; } }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float timeScale { get; set; } = 1;
         public static int frameCount { get; private set; }
-        static readonly DateTime start = DateTime.UtcNow;
         internal static void Advance() { time += deltaTime; frameCount++; }
     }
 
@@ -48,10 +41,6 @@ namespace UnityEngine
         public static Vector2 mouseScrollDelta { get; set; }
         public static Touch[] touches { get; set; } = new Touch[0];
         public static int touchCount { get { return touches.Length; } }
-        public static bool touchSupported { get { return false; } }
-        public static bool anyKeyDown { get { return down.Count > 0; } }
-        public static bool anyKey { get { return held.Count > 0; } }
-        public static bool multiTouchEnabled { get; set; }
 
         public static void Press(KeyCode key) { down.Add(key); held.Add(key); }
         public static void Release(KeyCode key) { held.Remove(key); up.Add(key); }
@@ -67,8 +56,6 @@ namespace UnityEngine
         }
 
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
-        public static bool GetKey(KeyCode key) { return held.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
         public static bool GetMouseButtonDown(int button) { return down.Contains(KeyCode.Mouse0 + button); }
         public static bool GetMouseButton(int button) { return held.Contains(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return up.Contains(KeyCode.Mouse0 + button); }
@@ -83,22 +70,11 @@ namespace UnityEngine
         /// <summary>Where the log goes; the start prints it, tests may read it.</summary>
         public static Action<LogType, string> Sink = (type, text) => Console.Error.WriteLine((type == LogType.Log ? "" : "[" + type + "] ") + text);
         public static void Log(object message) { Sink(LogType.Log, message?.ToString()); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Sink(LogType.Warning, message?.ToString()); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Sink(LogType.Error, message?.ToString()); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception e) { Sink(LogType.Exception, e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
-        public static void DrawLine(Vector3 a, Vector3 b, Color color) { }
-        public static void DrawRay(Vector3 a, Vector3 dir, Color color) { }
-        public static bool isDebugBuild { get { return true; } }
     }
-
-    public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, tvOS = 31 }
     public enum SystemLanguage { Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -108,20 +84,9 @@ namespace UnityEngine
         public static string persistentDataPath { get { var p = Path.GetFullPath(Setting("PLAYER_DATA", Path.Combine(Environment.CurrentDirectory, "data"))).TrimEnd('/'); Directory.CreateDirectory(p); return p; } }
         public static string streamingAssetsPath { get { return Path.Combine(Assets, "StreamingAssets"); } }
         public static string dataPath { get { return Assets; } }
-        public static string temporaryCachePath { get { var p = Path.Combine(Path.GetTempPath(), "player-cache"); Directory.CreateDirectory(p); return p; } }
         public static string version { get { return Setting("PLAYER_VERSION", "5.1.0"); } }
         public static string identifier { get { return "com.pelvania.app"; } }
-        public static string productName { get { return "Player"; } }
-        public static string companyName { get { return "pelvania"; } }
-        public static string unityVersion { get { return "2021.3"; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.WindowsPlayer; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return false; } }
-        public static bool isPlaying { get { return true; } }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-        public static int targetFrameRate { get; set; } = 30;
-        public static bool runInBackground { get; set; }
 
         /// <summary>Set by the start: ends the player.</summary>
         public static Action OnQuit = () => Environment.Exit(0);
@@ -151,48 +116,25 @@ namespace UnityEngine
         /// <summary>Drops what is held in memory, so the next read comes from the file.</summary>
         internal static void Forget() { values = null; }
         public static void Save() { File.WriteAllText(file, Newtonsoft.Json.JsonConvert.SerializeObject(Values)); }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { return Values.TryGetValue(key, out var v) && int.TryParse(v, out var i) ? i : defaultValue; }
         public static void SetInt(string key, int value) { Set(key, value.ToString()); }
-        public static float GetFloat(string key, float defaultValue = 0) { return Values.TryGetValue(key, out var v) && float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var f) ? f : defaultValue; }
-        public static void SetFloat(string key, float value) { Set(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Values.TryGetValue(key, out var v) ? v : defaultValue; }
         public static void SetString(string key, string value) { Set(key, value); }
     }
 
     public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
-    public struct Resolution { public int width, height, refreshRate; }
 
     public static class Screen
     {
         public static int width { get; set; } = 1280;
         public static int height { get; set; } = 720;
-        public static float dpi { get { return 96; } }
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static bool fullScreen { get; set; }
-        public static int sleepTimeout { get; set; }
-        public static bool autorotateToPortrait { get; set; }
-        public static bool autorotateToPortraitUpsideDown { get; set; }
-        public static bool autorotateToLandscapeLeft { get; set; }
-        public static bool autorotateToLandscapeRight { get; set; }
-        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
-        public static Rect safeArea { get { return new Rect(0, 0, width, height); } }
     }
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
-
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
     public static class SystemInfo
     {
         public static string deviceUniqueIdentifier { get { return Environment.MachineName; } }
-        public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
-        public static string deviceModel { get { return "PC"; } }
-        public static string deviceName { get { return Environment.MachineName; } }
-        public static DeviceType deviceType { get { return DeviceType.Desktop; } }
-        public static bool supportsGyroscope { get { return false; } }
     }
 
     public class TextAsset : Object
@@ -202,7 +144,6 @@ namespace UnityEngine
         public TextAsset(string text) { data = System.Text.Encoding.UTF8.GetBytes(text); }
         internal TextAsset(byte[] bytes) { data = bytes; }
         public string text { get { return System.Text.Encoding.UTF8.GetString(data).TrimStart('\uFEFF'); } }
-        public byte[] bytes { get { return data; } }
     }
 
     /// <summary>Loads from Resources/ beside the player, and prefabs from the start's table.</summary>
@@ -239,10 +180,6 @@ namespace UnityEngine
             if (o != null) { o.name = Path.GetFileName(path); loaded[path] = o; }
             return type.IsInstanceOfType(o) ? o : null;
         }
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            return Table.Keys.Where(k => k.StartsWith(path)).Select(k => Load<T>(k)).Where(x => x != null).ToArray();
-        }
         public static void UnloadUnusedAssets() { }
     }
 }
@@ -255,8 +192,6 @@ namespace UnityEngine.SceneManagement
     {
         public int buildIndex { get; internal set; }
         public string name { get; internal set; }
-        public bool isLoaded { get { return true; } }
-        public GameObject[] GetRootGameObjects() { return Runtime.Roots().Where(r => !r.dontDestroyOnLoad).ToArray(); }
     }
 
     /// <summary>Loads the scenes of the start's table by build index, at the end of the frame.</summary>
@@ -264,13 +199,11 @@ namespace UnityEngine.SceneManagement
     {
         public static readonly Dictionary<int, (string name, Action build)> Table = new Dictionary<int, (string, Action)>();
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
         static Scene active = new Scene { buildIndex = -1, name = "" };
         static int pending = -1;
         internal static bool loadPending { get { return pending >= 0; } }
 
         public static Scene GetActiveScene() { return active; }
-        public static int sceneCountInBuildSettings { get { return Table.Count; } }
         public static void LoadScene(int buildIndex)
         {
             if (Table.ContainsKey(buildIndex)) pending = buildIndex;
@@ -278,30 +211,19 @@ namespace UnityEngine.SceneManagement
         }
         public static void LoadScene(int buildIndex, LoadSceneMode mode) { LoadScene(buildIndex); }
         public static void LoadScene(string name) { pending = Table.First(t => t.Value.name == name).Key; }
-        public static AsyncOperation LoadSceneAsync(int buildIndex)
-        {
-            LoadScene(buildIndex);
-            var op = new AsyncOperation();
-            sceneLoaded += Done;
-            void Done(Scene s, LoadSceneMode m) { sceneLoaded -= Done; op.Complete(); }
-            return op;
-        }
-        public static AsyncOperation LoadSceneAsync(string name) { return LoadSceneAsync(Table.First(t => t.Value.name == name).Key); }
 
         internal static void LoadPendingScene()
         {
             if (pending < 0) return;
             int index = pending;
             pending = -1;
-            var old = active;
             Runtime.UnloadScene();
-            if (old.buildIndex >= 0) sceneUnloaded?.Invoke(old);
             active = new Scene { buildIndex = index, name = Table[index].name };
             Runtime.Build(Table[index].build);
             sceneLoaded?.Invoke(active, LoadSceneMode.Single);
         }
 
-        internal static void Reset() { active = new Scene { buildIndex = -1, name = "" }; pending = -1; sceneLoaded = null; sceneUnloaded = null; }
+        internal static void Reset() { active = new Scene { buildIndex = -1, name = "" }; pending = -1; sceneLoaded = null; }
     }
 }
 
@@ -319,11 +241,9 @@ namespace UnityEngine
     public class AndroidJavaObject : System.IDisposable
     {
         public AndroidJavaObject(string className, params object[] args) { }
-        public T Get<T>(string fieldName) { return default(T); }
         public T GetStatic<T>(string fieldName) { return default(T); }
         public void Call(string methodName, params object[] args) { }
         public T Call<T>(string methodName, params object[] args) { return default(T); }
-        public void CallStatic(string methodName, params object[] args) { }
         public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
         public void Dispose() { }
     }
@@ -335,12 +255,4 @@ namespace UnityEngine
 
 namespace UnityEngine.Android
 {
-    public struct Permission
-    {
-        public const string Camera = "android.permission.CAMERA";
-        public const string Microphone = "android.permission.RECORD_AUDIO";
-        public const string ExternalStorageWrite = "android.permission.WRITE_EXTERNAL_STORAGE";
-        public static bool HasUserAuthorizedPermission(string permission) { return true; }
-        public static void RequestUserPermission(string permission) { }
-    }
 }

@@ -11,18 +11,12 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14, RGBAFloat = 20 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, Default = 7 }
     public enum CubemapFace { Unknown = -1, PositiveX, NegativeX, PositiveY, NegativeY, PositiveZ, NegativeZ }
 
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; }
-        public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; }
     }
 
     public class Texture2D : Texture
@@ -36,10 +30,8 @@ namespace UnityEngine
             format = textureFormat;
             Resize(width, height);
         }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
 
         public bool Resize(int w, int h) { this.width = w; this.height = h; pixels = new Color32[w * h]; return true; }
-        public bool Reinitialize(int w, int h) { return Resize(w, h); }
 
         public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
         public Color[] GetPixels() { return pixels.Select(p => (Color)p).ToArray(); }
@@ -52,24 +44,10 @@ namespace UnityEngine
             return result;
         }
         public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
-        public Color GetPixelBilinear(float u, float v) { return GetPixel((int)(u * (width - 1)), (int)(v * (height - 1))); }
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
         public void SetPixels(Color[] colors) { for (int i = 0; i < pixels.Length && i < colors.Length; i++) pixels[i] = colors[i]; }
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-        }
         public void SetPixels32(Color32[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public byte[] GetRawTextureData() { return Bytes(); }
-        public void LoadRawTextureData(byte[] data)
-        {
-            for (int i = 0; i < pixels.Length && i * 4 + 3 < data.Length; i++) pixels[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]);
-        }
 
         /// <summary>Reads from the active RenderTexture, which is blank here.</summary>
         public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, false); }
@@ -128,16 +106,6 @@ namespace UnityEngine
                 return stream.ToArray();
             }
         }
-
-        public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); t.SetPixels(Enumerable.Repeat(Color.white, 16).ToArray()); return t; } }
-        public static Texture2D blackTexture { get { var t = new Texture2D(4, 4); t.SetPixels(Enumerable.Repeat(Color.black, 16).ToArray()); return t; } }
-    }
-
-    public static class ImageConversion
-    {
-        public static bool LoadImage(Texture2D tex, byte[] data) { return tex.LoadImage(data); }
-        public static byte[] EncodeToPNG(Texture2D tex) { return tex.EncodeToPNG(); }
-        public static byte[] EncodeToJPG(Texture2D tex) { return tex.EncodeToJPG(); }
     }
 
     public class RenderTexture : Texture
@@ -145,14 +113,7 @@ namespace UnityEngine
         internal Texture2D pixels;
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; pixels = new Texture2D(width, height); }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
-        public bool Create() { return true; }
-        public void Release() { }
-        public bool IsCreated() { return true; }
-        public static RenderTexture GetTemporary(int width, int height, int depth = 0) { return new RenderTexture(width, height, depth); }
-        public static void ReleaseTemporary(RenderTexture temp) { }
     }
 
     public sealed class Cubemap : Texture
@@ -160,7 +121,6 @@ namespace UnityEngine
         readonly Dictionary<CubemapFace, Color[]> faces = new Dictionary<CubemapFace, Color[]>();
         public Cubemap(int width, TextureFormat format, bool mipChain) { this.width = width; height = width; }
         public void SetPixels(Color[] colors, CubemapFace face) { faces[face] = colors; }
-        public Color[] GetPixels(CubemapFace face) { return faces.TryGetValue(face, out var c) ? c : new Color[width * height]; }
         public void Apply() { }
     }
 
@@ -173,7 +133,6 @@ namespace UnityEngine
             else if (source is RenderTexture r) dest.pixels = r.pixels;
         }
         public static void Blit(Texture source, RenderTexture dest, Material mat) { Blit(source, dest); }
-        public static void CopyTexture(Texture src, Texture dst) { }
     }
 
     public static class ScreenCapture
@@ -194,7 +153,6 @@ namespace UnityEngine
                     screen.SetPixel(x, y, frame.GetPixel((int)((x - screen.width / 2f) / scale + frame.width / 2f), (int)((y - screen.height / 2f) / scale + frame.height / 2f)));
             return screen;
         }
-        public static void CaptureScreenshot(string filename) { File.WriteAllBytes(filename, CaptureScreenshotAsTexture().EncodeToPNG()); }
     }
 
     public class Sprite : Object
@@ -202,9 +160,7 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
-        public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width / 100f, rect.height / 100f, 0)); } }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture, rect = rect, pivot = pivot }; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) { return Create(texture, rect, pivot); }
     }
 
     public class Shader : Object
@@ -212,7 +168,6 @@ namespace UnityEngine
         static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
         public static Shader Find(string name) { if (!shaders.TryGetValue(name, out var s)) shaders[name] = s = new Shader { name = name }; return s; }
         public static int PropertyToID(string name) { return name.GetHashCode(); }
-        public int renderQueue { get; set; } = 2000;
     }
 
     public class Material : Object
@@ -225,24 +180,14 @@ namespace UnityEngine
         public Material(Material source) { shader = source.shader; name = source.name; properties = new Dictionary<string, object>(source.properties); renderQueue = source.renderQueue; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Vector2 mainTextureScale { get; set; } = Vector2.one;
-        public Vector2 mainTextureOffset { get; set; }
-        public bool HasProperty(string name) { return true; }
         public void SetFloat(string name, float value) { properties[name] = value; }
         public void SetFloat(int nameID, float value) { properties["#" + nameID] = value; }
-        public void SetColor(int nameID, Color value) { properties["#" + nameID] = value; }
-        public float GetFloat(string name) { return properties.TryGetValue(name, out var v) ? (float)v : 0; }
         public void SetInt(string name, int value) { properties[name] = (float)value; }
-        public int GetInt(string name) { return (int)GetFloat(name); }
         public void SetColor(string name, Color value) { properties[name] = value; }
         public Color GetColor(string name) { return properties.TryGetValue(name, out var v) ? (Color)v : Color.white; }
         public void SetTexture(string name, Texture value) { properties[name] = value; }
         public Texture GetTexture(string name) { return properties.TryGetValue(name, out var v) ? v as Texture : null; }
-        public void SetVector(string name, Vector4 value) { properties[name] = value; }
         public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
-        public void SetOverrideTag(string tag, string value) { properties["tag:" + tag] = value; }
         internal override Object CloneAsset() { return new Material(this); }
     }
 
@@ -253,23 +198,11 @@ namespace UnityEngine
         public Vector4[] tangents { get; set; } = new Vector4[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
-        public Color32[] colors32 { get; set; } = new Color32[0];
         public int[] triangles { get; set; } = new int[0];
         public Bounds bounds { get; set; }
         public int vertexCount { get { return vertices.Length; } }
-        public int subMeshCount { get; set; } = 1;
-        public Rendering.IndexFormat indexFormat { get; set; }
-        public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; colors = new Color[0]; }
-        public void SetVertices(List<Vector3> v) { vertices = v.ToArray(); }
-        public void SetNormals(List<Vector3> n) { normals = n.ToArray(); }
-        public void SetTriangles(List<int> t, int submesh) { triangles = t.ToArray(); }
-        public void SetTriangles(int[] t, int submesh) { triangles = t; }
-        public void SetColors(List<Color> c) { colors = c.ToArray(); }
-        public void SetUVs(int channel, List<Vector2> uvs) { uv = uvs.ToArray(); }
-        public int[] GetTriangles(int submesh) { return triangles; }
         public MeshTopology topology { get; private set; } = MeshTopology.Triangles;
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) { triangles = indices; this.topology = topology; }
-        public int[] GetIndices(int submesh) { return triangles; }
         /// <summary>Merges the meshes, each moved by its matrix, into this one.</summary>
         public void CombineMeshes(CombineInstance[] combine)
         {
@@ -303,9 +236,6 @@ namespace UnityEngine
             }
             normals = n.Select(v => v.normalized).ToArray();
         }
-        public void RecalculateTangents() { tangents = new Vector4[vertices.Length]; }
-        public void Optimize() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
         internal override Object CloneAsset()
         {
             return new Mesh { name = name, vertices = (Vector3[])vertices.Clone(), normals = (Vector3[])normals.Clone(), tangents = (Vector4[])tangents.Clone(), uv = (Vector2[])uv.Clone(), colors = (Color[])colors.Clone(), triangles = (int[])triangles.Clone(), bounds = bounds };
@@ -339,7 +269,6 @@ namespace UnityEngine
     public struct CombineInstance
     {
         public Mesh mesh { get; set; }
-        public int subMeshIndex { get; set; }
         public Matrix4x4 transform { get; set; }
     }
 
@@ -349,25 +278,18 @@ namespace UnityEngine
         public Mesh sharedMesh { get { return meshValue; } set { meshValue = value; } }
         public Mesh mesh { get { return meshValue; } set { meshValue = value; } }
     }
-
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
     public class Renderer : Component
     {
         bool enabledValue = true;
         Material[] materialsValue = new Material[0];
         public bool enabled { get { return enabledValue; } set { enabledValue = value; } }
-        public bool isVisible { get { return enabledValue && gameObject.activeInHierarchy; } }
         public Material material
         {
             get { if (materialsValue.Length == 0) materialsValue = new[] { new Material(Shader.Find("Standard")) }; return materialsValue[0]; }
             set { if (materialsValue.Length == 0) materialsValue = new[] { value }; else materialsValue[0] = value; }
         }
-        public Material sharedMaterial { get { return materialsValue.Length > 0 ? materialsValue[0] : null; } set { material = value; } }
         public Material[] materials { get { return materialsValue; } set { materialsValue = value ?? new Material[0]; } }
         public Material[] sharedMaterials { get { return materialsValue; } set { materials = value; } }
-        public int sortingOrder { get; set; }
-        public ShadowCastingMode shadowCastingMode { get; set; }
-        public bool receiveShadows { get; set; }
         /// <summary>World-space bounds of the mesh this renderer draws.</summary>
         public virtual Bounds bounds { get { return Physics.WorldBounds(transform, LocalMesh()?.bounds ?? new Bounds()); } }
         internal virtual Mesh LocalMesh() { return GetComponent<MeshFilter>()?.sharedMesh; }
@@ -376,25 +298,12 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
-        public Transform rootBone { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
-        public Bounds localBounds { get; set; }
-        public void BakeMesh(Mesh mesh) { if (sharedMesh != null) { mesh.vertices = sharedMesh.vertices; mesh.triangles = sharedMesh.triangles; mesh.RecalculateBounds(); } }
         internal override Mesh LocalMesh() { return sharedMesh; }
-    }
-    public class LineRenderer : Renderer
-    {
-        public int positionCount { get; set; }
-        public float startWidth { get; set; }
-        public float endWidth { get; set; }
-        public bool useWorldSpace { get; set; }
-        public void SetPosition(int index, Vector3 position) { }
     }
 
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
         internal virtual Bounds LocalBounds() { return new Bounds(); }
         public Bounds bounds { get { return Physics.WorldBounds(transform, LocalBounds()); } }
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
@@ -404,7 +313,6 @@ namespace UnityEngine
             hitInfo = new RaycastHit { point = ray.GetPoint(d), distance = d, collider = this };
             return true;
         }
-        public Vector3 ClosestPoint(Vector3 position) { var b = bounds; return Vector3.Max(b.min, Vector3.Min(b.max, position)); }
     }
     public class BoxCollider : Collider
     {
@@ -412,49 +320,26 @@ namespace UnityEngine
         public Vector3 size { get; set; } = Vector3.one;
         internal override Bounds LocalBounds() { return new Bounds(center, size); }
     }
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        internal override Bounds LocalBounds() { return new Bounds(center, Vector3.one * radius * 2); }
-    }
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2;
-        internal override Bounds LocalBounds() { return new Bounds(center, new Vector3(radius * 2, height, radius * 2)); }
-    }
     public class MeshCollider : Collider
     {
         Mesh mesh;
         /// <summary>As added in Unity, it takes its object's MeshFilter mesh until given another.</summary>
         public Mesh sharedMesh { get { return mesh ?? GetComponent<MeshFilter>()?.sharedMesh; } set { mesh = value; } }
-        public bool convex { get; set; }
         internal override Bounds LocalBounds() { return sharedMesh?.bounds ?? new Bounds(); }
-    }
-    public class Rigidbody : Component
-    {
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public Vector3 velocity { get; set; }
     }
 
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
         public Transform transform { get { return collider?.transform; } }
-        public Rigidbody rigidbody { get { return collider?.GetComponent<Rigidbody>(); } }
     }
 
     /// <summary>Ray tests against the world bounds of the enabled colliders of active objects.</summary>
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
-        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
 
         internal static Bounds WorldBounds(Transform t, Bounds local)
         {
@@ -473,7 +358,6 @@ namespace UnityEngine
                 if (c.gameObject.activeInHierarchy && (layerMask & (1 << c.gameObject.layer)) != 0 && c.Raycast(ray, out var hit, maxDistance)) hits.Add(hit);
             return hits.OrderBy(h => h.distance).ToArray();
         }
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return RaycastAll(new Ray(origin, direction), maxDistance, layerMask); }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, Mathf.Infinity); }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { return Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers); }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
@@ -482,39 +366,15 @@ namespace UnityEngine
             hitInfo = hits.FirstOrDefault();
             return hits.Length > 0;
         }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity) { return Raycast(new Ray(origin, direction), out hitInfo, maxDistance); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity) { return Raycast(new Ray(origin, direction), out _, maxDistance); }
     }
-
-    public struct LayerMask
-    {
-        public int value;
-        public static implicit operator int(LayerMask mask) { return mask.value; }
-        public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
-        public static int GetMask(params string[] names) { return -1; }
-        public static int NameToLayer(string name) { return 0; }
-    }
-
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
     public class Camera : Behaviour
     {
         public static Camera main { get { var go = GameObject.FindGameObjectWithTag("MainCamera"); return go != null ? go.GetComponent<Camera>() : null; } }
         public static Camera current { get { return main; } }
-        public static Camera[] allCameras { get { return FindObjectsOfType<Camera>(); } }
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0);
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public float fieldOfView = 60;
-        public float nearClipPlane = 0.3f, farClipPlane = 1000;
-        public bool orthographic;
-        public float orthographicSize = 5;
-        public int cullingMask = -1;
-        public float depth;
         public Rect rect = new Rect(0, 0, 1, 1);
-        public RenderTexture targetTexture;
         public float aspect { get { return (float)Screen.width / Screen.height; } }
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
-        public void Render() { }
 
         /// <summary>A ray from the camera through a screen point (pixels, origin at the bottom left).</summary>
         public Ray ScreenPointToRay(Vector3 pos)
@@ -523,7 +383,6 @@ namespace UnityEngine
             var dir = new Vector3((pos.x / Screen.width * 2 - 1) * y * aspect, (pos.y / Screen.height * 2 - 1) * y, 1);
             return new Ray(transform.position, transform.TransformDirection(dir).normalized);
         }
-        public Ray ViewportPointToRay(Vector3 pos) { return ScreenPointToRay(new Vector3(pos.x * Screen.width, pos.y * Screen.height, pos.z)); }
         public Vector3 WorldToScreenPoint(Vector3 world)
         {
             var local = transform.InverseTransformPoint(world);
@@ -531,48 +390,21 @@ namespace UnityEngine
             if (Mathf.Abs(local.z) < 1e-6f) return new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
             return new Vector3((local.x / (local.z * y * aspect) + 1) * 0.5f * Screen.width, (local.y / (local.z * y) + 1) * 0.5f * Screen.height, local.z);
         }
-        public Vector3 WorldToViewportPoint(Vector3 world) { var s = WorldToScreenPoint(world); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
-        public Vector3 ScreenToWorldPoint(Vector3 pos) { var r = ScreenPointToRay(pos); return r.GetPoint(pos.z); }
         public Vector3 ViewportToScreenPoint(Vector3 pos) { return new Vector3(pos.x * Screen.width, pos.y * Screen.height, pos.z); }
-        public Vector3 ScreenToViewportPoint(Vector3 pos) { return new Vector3(pos.x / Screen.width, pos.y / Screen.height, pos.z); }
-        public Vector3 ViewportToWorldPoint(Vector3 pos) { return ScreenToWorldPoint(new Vector3(pos.x * Screen.width, pos.y * Screen.height, pos.z)); }
-    }
-
-    public enum LightType { Spot, Directional, Point }
-    public class Light : Behaviour
-    {
-        public Color color = Color.white;
-        public float intensity = 1;
-        public LightType type = LightType.Directional;
     }
 
     public static class RenderSettings
     {
         public static Material skybox { get; set; }
-        public static Color ambientLight { get; set; } = Color.grey;
-        public static float ambientIntensity { get; set; } = 1;
     }
-
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public class Font : Object { }
-    public enum TextAlignment { Left, Center, Right }
     public class TextMesh : Component
     {
         public string text { get; set; } = "";
         public Color color { get; set; } = Color.white;
-        public int fontSize { get; set; }
-        public Font font { get; set; }
-        public TextAlignment alignment { get; set; }
     }
-
-    public enum SkinQuality { Auto }
-    public class Gradient { }
 }
 
 namespace UnityEngine.Rendering
 {
-    public enum IndexFormat { UInt16, UInt32 }
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
     public enum BlendMode { Zero, One, DstColor, SrcColor, OneMinusDstColor, SrcAlpha, OneMinusSrcColor, DstAlpha, OneMinusDstAlpha, SrcAlphaSaturate, OneMinusSrcAlpha }
-    public enum CompareFunction { Disabled, Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
 }

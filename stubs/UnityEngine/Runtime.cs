@@ -22,7 +22,6 @@ namespace UnityEngine
         /// <summary>While true, new GameObjects are prefab assets of the start's table.</summary>
         public static bool BuildingAssets { get; set; }
         /// <summary>Set by the start: called at the start of every frame (input, commands).</summary>
-        public static event Action BeforeFrame;
 
         internal static void Register(GameObject go) { if (!go.isAsset) objects.Add(go); }
         internal static IEnumerable<GameObject> SceneObjects() { return objects.Where(g => !g.destroyed).ToArray(); }
@@ -138,7 +137,6 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.Advance();
-            BeforeFrame?.Invoke();
             foreach (var action in nextFrame.ToArray()) { nextFrame.Remove(action); action(); }
             startPending = false;
             var live = SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToArray();
@@ -199,11 +197,6 @@ namespace UnityEngine
         internal static void Forget(Coroutine c) { c.owner.coroutines.Remove(c); }
 
         internal static IEnumerator Later(float time, Action action) { yield return new WaitForSeconds(time); action(); }
-        internal static IEnumerator Repeat(float time, float rate, Action action)
-        {
-            yield return new WaitForSeconds(time);
-            while (true) { action(); yield return new WaitForSeconds(rate); }
-        }
 
         // ---------------------------------------------------------------- find
         internal static GameObject Find(string name)
@@ -419,7 +412,6 @@ namespace UnityEngine
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
         internal bool WaitsOnIO { get { return !done && waitingOn is AsyncOperation op && !op.isDone; } }
-        internal bool Runs(IEnumerator routine) { return stack.Contains(routine); }
         internal void Stop() { done = true; Runtime.Forget(this); }
 
         internal bool Ready(bool endOfFrame)
@@ -461,7 +453,6 @@ namespace UnityEngine
 
     public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -475,25 +466,14 @@ namespace UnityEngine
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting { get { return !predicate(); } }
     }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return predicate(); } }
-    }
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
         readonly DateTime until;
-        public WaitForSecondsRealtime(float time) { until = DateTime.UtcNow.AddSeconds(time); }
         public override bool keepWaiting { get { return DateTime.UtcNow < until; } }
     }
     public class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone { get; internal set; }
         public virtual float progress { get { return isDone ? 1 : 0; } }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed;
-        internal void Complete() { isDone = true; completed?.Invoke(this); }
     }
 }

@@ -9,13 +9,10 @@ namespace cakeslice
     public class Outline : MonoBehaviour
     {
         public int color;
-        public bool eraseRenderer;
     }
 
     /// <summary>The camera's outline pass: draws nothing here.</summary>
     public class OutlineEffect : MonoBehaviour
     {
-        public float lineThickness = 1.25f;
-        public Color lineColor0 = Color.red;
     }
 }

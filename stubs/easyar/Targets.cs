@@ -13,13 +13,9 @@ namespace easyar
 {
     public class Target
     {
-        static int nextId = 1;
-        readonly int id = nextId++;
         readonly string nameValue;
 
         public Target(string name) { nameValue = name ?? ""; }
-        public int runtimeID() { return id; }
-        public string name() { return nameValue; }
     }
 
     public class ImageTarget : Target
@@ -38,8 +34,6 @@ namespace easyar
         /// <summary>When the object is hidden: before it is first seen and whenever it is lost (default), only before, or never.</summary>
         public ActiveControlStrategy ActiveControl = ActiveControlStrategy.HideWhenNotTracking;
 
-        public event Action TargetFound;
-        public event Action TargetLost;
 
         /// <summary>The child shown while the target is seen (the project's far or close contents).</summary>
         public GameObject FarClose { get; set; }
@@ -72,11 +66,9 @@ namespace easyar
                 Debug.Log("easyar: " + name + " is not seen: " + reason);
                 return false;
             }
-            bool was = IsActive;
             IsActive = true;
             if (!gameObject.activeSelf) gameObject.SetActive(true);
             if (FarClose != null && !FarClose.activeSelf) FarClose.SetActive(true);
-            if (!was) TargetFound?.Invoke();
             return true;
         }
 
@@ -87,7 +79,6 @@ namespace easyar
             IsActive = false;
             if (FarClose != null) FarClose.SetActive(false);
             if (ActiveControl == ActiveControlStrategy.HideWhenNotTracking && gameObject != null) gameObject.SetActive(false);
-            TargetLost?.Invoke();
         }
 
         /// <summary>Null when the target can be seen, else why not.</summary>

@@ -21,7 +21,6 @@ namespace easyar
         public static Optional<T> Empty { get { return default(Optional<T>); } }
         public static Optional<T> CreateSome(T value) { return new Optional<T>(value); }
         public bool OnSome { get { return some; } }
-        public bool OnNone { get { return !some; } }
         public T Value
         {
             get
@@ -30,7 +29,6 @@ namespace easyar
                 return value;
             }
         }
-        public static implicit operator Optional<T>(T value) { return value == null ? Empty : CreateSome(value); }
     }
 
     public struct Vec2F
@@ -60,7 +58,6 @@ namespace easyar
 
         public CameraParameters(Vec2I size, CameraDeviceType cameraDeviceType) { sizeValue = size; typeValue = cameraDeviceType; }
         public Vec2I size() { return sizeValue; }
-        public CameraDeviceType cameraDeviceType() { return typeValue; }
     }
 
     /// <summary>An opened camera. The device has a single camera: index 0, at the back.</summary>

@@ -118,8 +118,7 @@ namespace com.pelvania.arvr
         }
 
         /// <summary>
-        /// Multi-touch and touches over UI elements leave the focus mode unchanged. The camera
-        /// device is looked up including inactive objects: outside AR it is off.
+        /// Multi-touch and touches over UI elements leave the focus mode unchanged.
         /// </summary>
         public void Update()
         {
@@ -128,7 +127,7 @@ namespace com.pelvania.arvr
                 //focus everytime touch down to improve performance
                 if (Input.GetTouch(0).phase == TouchPhase.Began && !EventSystem.current.IsPointerOverGameObject())
                 {
-                    easyARHandler.GetComponentInChildren<VideoCameraDevice>(true).FocusMode =
+                    easyARHandler.GetComponentInChildren<VideoCameraDevice>().FocusMode =
                     CameraDeviceFocusMode.Normal;
                 }
             }

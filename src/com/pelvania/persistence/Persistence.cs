@@ -1,4 +1,4 @@
-// The persistence namespace: imported by the media library, it holds nothing yet.
+// The persistence namespace: imported by the media library, it holds nothing.
 namespace com.pelvania.persistence
 {
 }

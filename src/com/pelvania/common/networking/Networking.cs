@@ -1,4 +1,4 @@
-// The networking namespace: imported by the scene editor's view, it holds nothing yet.
+// The networking namespace: imported by the scene editor's view, it holds nothing.
 namespace com.pelvania.common.networking
 {
 }

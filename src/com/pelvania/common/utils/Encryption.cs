@@ -16,44 +16,44 @@ namespace com.pelvania.common.utils
         private const int TagBytes = 32;
 
         /// <summary>Encrypts a UTF8 string and returns the message as Base64.</summary>
-        public static string SimpleEncrypt(string secret, byte[] cryptKey, byte[] authKey, byte[] nonSecretPayload = null)
+        public static string SimpleEncrypt(string _secret, byte[] _cryptKey, byte[] _authKey, byte[] _nonSecretPayload = null)
         {
-            if (string.IsNullOrEmpty(secret)) { throw new ArgumentException("Secret Message Required!", nameof(secret)); }
-            return Convert.ToBase64String(SimpleEncrypt(Encoding.UTF8.GetBytes(secret), cryptKey, authKey, nonSecretPayload));
+            if (string.IsNullOrEmpty(_secret)) { throw new ArgumentException("Secret Message Required!", nameof(_secret)); }
+            return Convert.ToBase64String(SimpleEncrypt(Encoding.UTF8.GetBytes(_secret), _cryptKey, _authKey, _nonSecretPayload));
         }
 
         /// <summary>Decrypts a Base64 message; null when it is malformed or fails the check.</summary>
-        public static string SimpleDecrypt(string encryptedMessage, byte[] cryptKey, byte[] authKey, int nonSecretPayloadLength = 0)
+        public static string SimpleDecrypt(string _encryptedMessage, byte[] _cryptKey, byte[] _authKey, int _nonSecretPayloadLength = 0)
         {
-            CheckKeys(cryptKey, authKey);
-            if (string.IsNullOrWhiteSpace(encryptedMessage)) { return null; }
+            CheckKeys(_cryptKey, _authKey);
+            if (string.IsNullOrWhiteSpace(_encryptedMessage)) { return null; }
             byte[] data;
-            try { data = Convert.FromBase64String(encryptedMessage); }
+            try { data = Convert.FromBase64String(_encryptedMessage); }
             catch (FormatException) { return null; }
-            byte[] plain = SimpleDecrypt(data, cryptKey, authKey, nonSecretPayloadLength);
+            byte[] plain = SimpleDecrypt(data, _cryptKey, _authKey, _nonSecretPayloadLength);
             return plain == null ? null : Encoding.UTF8.GetString(plain);
         }
 
-        /// <summary>Encrypts bytes: nonSecretPayload + IV + ciphertext + tag.</summary>
-        public static byte[] SimpleEncrypt(byte[] secret, byte[] cryptKey, byte[] authKey, byte[] nonSecretPayload = null)
+        /// <summary>Encrypts bytes: _nonSecretPayload + IV + ciphertext + tag.</summary>
+        public static byte[] SimpleEncrypt(byte[] _secret, byte[] _cryptKey, byte[] _authKey, byte[] _nonSecretPayload = null)
         {
-            CheckKeys(cryptKey, authKey);
-            if (secret == null || secret.Length < 1) { throw new ArgumentException("Secret Message Required!", nameof(secret)); }
-            nonSecretPayload ??= Array.Empty<byte>();
+            CheckKeys(_cryptKey, _authKey);
+            if (_secret == null || _secret.Length < 1) { throw new ArgumentException("Secret Message Required!", nameof(_secret)); }
+            _nonSecretPayload ??= Array.Empty<byte>();
 
             byte[] iv = RandomNumberGenerator.GetBytes(BlockBytes);
             byte[] cipher;
             using (Aes aes = Aes.Create())
             {
-                aes.Key = cryptKey;
-                cipher = aes.EncryptCbc(secret, iv, PaddingMode.PKCS7);
+                aes.Key = _cryptKey;
+                cipher = aes.EncryptCbc(_secret, iv, PaddingMode.PKCS7);
             }
 
-            byte[] message = new byte[nonSecretPayload.Length + iv.Length + cipher.Length + TagBytes];
-            Buffer.BlockCopy(nonSecretPayload, 0, message, 0, nonSecretPayload.Length);
-            Buffer.BlockCopy(iv, 0, message, nonSecretPayload.Length, iv.Length);
-            Buffer.BlockCopy(cipher, 0, message, nonSecretPayload.Length + iv.Length, cipher.Length);
-            using (HMACSHA256 hmac = new HMACSHA256(authKey))
+            byte[] message = new byte[_nonSecretPayload.Length + iv.Length + cipher.Length + TagBytes];
+            Buffer.BlockCopy(_nonSecretPayload, 0, message, 0, _nonSecretPayload.Length);
+            Buffer.BlockCopy(iv, 0, message, _nonSecretPayload.Length, iv.Length);
+            Buffer.BlockCopy(cipher, 0, message, _nonSecretPayload.Length + iv.Length, cipher.Length);
+            using (HMACSHA256 hmac = new HMACSHA256(_authKey))
             {
                 byte[] tag = hmac.ComputeHash(message, 0, message.Length - TagBytes);
                 Buffer.BlockCopy(tag, 0, message, message.Length - TagBytes, TagBytes);
@@ -62,35 +62,35 @@ namespace com.pelvania.common.utils
         }
 
         /// <summary>Checks the tag and decrypts; null when the message is too short, damaged or the keys are wrong.</summary>
-        public static byte[] SimpleDecrypt(byte[] encryptedMessage, byte[] cryptKey, byte[] authKey, int nonSecretPayloadLength = 0)
+        public static byte[] SimpleDecrypt(byte[] _encryptedMessage, byte[] _cryptKey, byte[] _authKey, int _nonSecretPayloadLength = 0)
         {
-            CheckKeys(cryptKey, authKey);
-            if (encryptedMessage == null || nonSecretPayloadLength < 0) { return null; }
-            int cipherLength = encryptedMessage.Length - nonSecretPayloadLength - BlockBytes - TagBytes;
+            CheckKeys(_cryptKey, _authKey);
+            if (_encryptedMessage == null || _nonSecretPayloadLength < 0) { return null; }
+            int cipherLength = _encryptedMessage.Length - _nonSecretPayloadLength - BlockBytes - TagBytes;
             if (cipherLength < BlockBytes || cipherLength % BlockBytes != 0) { return null; }
 
-            using (HMACSHA256 hmac = new HMACSHA256(authKey))
+            using (HMACSHA256 hmac = new HMACSHA256(_authKey))
             {
-                byte[] tag = hmac.ComputeHash(encryptedMessage, 0, encryptedMessage.Length - TagBytes);
-                if (!CryptographicOperations.FixedTimeEquals(tag, encryptedMessage.AsSpan(encryptedMessage.Length - TagBytes))) { return null; }
+                byte[] tag = hmac.ComputeHash(_encryptedMessage, 0, _encryptedMessage.Length - TagBytes);
+                if (!CryptographicOperations.FixedTimeEquals(tag, _encryptedMessage.AsSpan(_encryptedMessage.Length - TagBytes))) { return null; }
             }
 
             try
             {
                 using (Aes aes = Aes.Create())
                 {
-                    aes.Key = cryptKey;
-                    return aes.DecryptCbc(encryptedMessage.AsSpan(nonSecretPayloadLength + BlockBytes, cipherLength),
-                        encryptedMessage.AsSpan(nonSecretPayloadLength, BlockBytes), PaddingMode.PKCS7);
+                    aes.Key = _cryptKey;
+                    return aes.DecryptCbc(_encryptedMessage.AsSpan(_nonSecretPayloadLength + BlockBytes, cipherLength),
+                        _encryptedMessage.AsSpan(_nonSecretPayloadLength, BlockBytes), PaddingMode.PKCS7);
                 }
             }
             catch (CryptographicException) { return null; }
         }
 
-        private static void CheckKeys(byte[] cryptKey, byte[] authKey)
+        private static void CheckKeys(byte[] _cryptKey, byte[] _authKey)
         {
-            if (cryptKey == null || cryptKey.Length != KeyBytes) { throw new ArgumentException($"Key needs to be {KeyBytes * 8} bit!", nameof(cryptKey)); }
-            if (authKey == null || authKey.Length != KeyBytes) { throw new ArgumentException($"Key needs to be {KeyBytes * 8} bit!", nameof(authKey)); }
+            if (_cryptKey == null || _cryptKey.Length != KeyBytes) { throw new ArgumentException($"Key needs to be {KeyBytes * 8} bit!", nameof(_cryptKey)); }
+            if (_authKey == null || _authKey.Length != KeyBytes) { throw new ArgumentException($"Key needs to be {KeyBytes * 8} bit!", nameof(_authKey)); }
         }
     }
 }

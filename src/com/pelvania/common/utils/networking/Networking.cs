@@ -1,4 +1,4 @@
-// The utils networking namespace: imported by the scene editor's tool bars, it holds nothing yet.
+// The utils networking namespace: imported by the scene editor's tool bars, it holds nothing.
 namespace com.pelvania.common.utils.networking
 {
 }
