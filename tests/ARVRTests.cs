@@ -41,11 +41,9 @@ namespace Tests
         /// <summary>Past the licence check, with this project only, on the Viewer.</summary>
         internal static void Viewer(string name, int type, params Data.SceneType[] types)
         {
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
+            Play.StartLoggedIn();
             Lesson(name, type, types);
-            Play.Do("click VersionCloseButton", "click ViewerButton");
+            Play.Do("click ViewerButton");
         }
 
         /// <summary>The project in AR, its marker question answered "continue" (marker projects).</summary>
@@ -103,35 +101,27 @@ namespace Tests
         }
 
         [Fact]
-        public void AMarkerProjectInVRShowsOnePageAtATime()
+        public void AMarkerProjectInVRShowsOnePageAtATimePastNineToo()
         {
-            Viewer("Cells", 0, Data.SceneType.Simple, Data.SceneType.Simple, Data.SceneType.Simple);
+            Viewer("Cells", 0, Enumerable.Repeat(Data.SceneType.Simple, 11).ToArray());
             Play.Do("click ViewVRButton");
             Assert.Contains("DialogText: Use the arrows to move between pages.", Play.Show());
             Play.Do("click DontShowToggle", "click AcceptButton", "click AcceptButton");
             string first = Play.Show();
             Assert.Contains("Cells0 c0 far", first);
             Assert.DoesNotContain("Cells1 c0 far", first);
-            Assert.Contains("PageCounter: 1 of 3", first);
+            Assert.Contains("PageCounter: 1 of 11", first);
             Play.Do("click NextSceneButton");
             Assert.Contains("Cells1 c0 far", Play.Show());
             Assert.Same(Data.CurrentProject.scenes[1], Data.CurrentScene);
             Play.Do("click PreviousSceneButton", "click PreviousSceneButton");
             string last = Play.Show();
-            Assert.Contains("Cells2 c0 far", last);
-            Assert.Contains("PageCounter: 3 of 3", last);
-            Play.Do("click MenuButton", "click ViewVRButton");
-            Assert.DoesNotContain("DialogText: Use the arrows", Play.Show());
-        }
-
-        [Fact]
-        public void PagesPastNineCountOnAndWrapAround()
-        {
-            Viewer("Cells", 0, Enumerable.Repeat(Data.SceneType.Simple, 11).ToArray());
-            Play.Do("click ViewVRButton", "click AcceptButton", "click AcceptButton", "click PreviousSceneButton");
-            Assert.Contains("PageCounter: 11 of 11", Play.Show());
+            Assert.Contains("Cells10 c0 far", last);
+            Assert.Contains("PageCounter: 11 of 11", last);
             Play.Do("click NextSceneButton");
             Assert.Contains("PageCounter: 1 of 11", Play.Show());
+            Play.Do("click MenuButton", "click ViewVRButton");
+            Assert.DoesNotContain("DialogText: Use the arrows", Play.Show());
         }
 
         [Fact]

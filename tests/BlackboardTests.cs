@@ -18,7 +18,7 @@ namespace Tests
             Play.LoggedIn();
             Utils.guest = guest;
             Play.Start();
-            Play.Do("click VersionCloseButton", "click InventorButton", "click NewMarkerButton", "click Template" + template);
+            Play.Do("click InventorButton", "click NewMarkerButton", "click Template" + template);
         }
 
         /// <summary>The names of the elements in a marker's far (or close) layer.</summary>

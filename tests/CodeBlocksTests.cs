@@ -37,10 +37,8 @@ namespace Tests
             Assert.Equal("OnMarkerDetection[Far,Close]", Blocks());
             Editor(3);
             Assert.Equal(string.Join(",", Enumerable.Repeat("OnMarkerDetection[Separated,Together]", 3)), Blocks());
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
-            Play.Do("click VersionCloseButton", "click InventorButton", "click NewMarkerlessButton", "click Template5");
+            Play.StartLoggedIn();
+            Play.Do("click InventorButton", "click NewMarkerlessButton", "click Template5");
             Assert.Equal("OnPlaneDetection", Blocks());
         }
 

@@ -14,7 +14,7 @@ namespace Tests
         static string Home()
         {
             Play.Fresh();
-            return Play.Start() + Play.Do("click VersionCloseButton");
+            return Play.Start();
         }
 
         [Fact]
@@ -80,7 +80,7 @@ namespace Tests
             Play.Start();
             Assert.Contains("DialogText: Your code has expired.", Play.Show());
             Assert.False(Utils.logged);
-            Play.Do("click AcceptButton", "click VersionCloseButton");
+            Play.Do("click AcceptButton");
             Assert.Contains("[LoginPanel]", Play.Show());
         }
 
@@ -112,10 +112,8 @@ namespace Tests
         [Fact]
         public void ReleasingTheCodeFailsWithoutCodeFileAndWithTheRefusingServer()
         {
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
-            Play.Do("click VersionCloseButton", "click ReleaseCodeButton");
+            Play.StartLoggedIn();
+            Play.Do("click ReleaseCodeButton");
             Assert.Contains("DialogText: Release the code from this device?", Play.Show());
             Play.Do("click OkButton");
             Assert.Contains("DialogText: The code could not be released.", Play.Show());
@@ -131,10 +129,8 @@ namespace Tests
         [Fact]
         public void EveryLinkOpensItsAddress()
         {
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
-            string printed = Play.Do("click VersionCloseButton", "click LogoButton", "click Banner0", "click Banner1", "click Banner2", "click UnlockButton",
+            Play.StartLoggedIn();
+            string printed = Play.Do("click LogoButton", "click Banner0", "click Banner1", "click Banner2", "click UnlockButton",
                 "click PricingButton", "click WindowsButton", "click AndroidButton", "click ContactButton", "click ExamplesButton", "click InAppsButton",
                 "click SocialButton", "click FacebookButton", "click YouTubeButton", "click TwitterButton", "click InstagramButton", "click LinkedInButton", "click MailButton");
             Assert.Equal(17, printed.Split("OpenURL ").Length - 1);
@@ -145,20 +141,16 @@ namespace Tests
         [Fact]
         public void ExitEndsThePlayer()
         {
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
-            Play.Do("click VersionCloseButton", "click ExitButton");
+            Play.StartLoggedIn();
+            Play.Do("click ExitButton");
             Assert.True(Host.Quit);
         }
 
         [Fact]
         public void ScanProjectsOpensTheViewerToScan()
         {
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
-            Play.Do("click VersionCloseButton", "click ScanButton");
+            Play.StartLoggedIn();
+            Play.Do("click ScanButton");
             Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
             Assert.Contains("[QRPanel]", Play.Show());
         }
@@ -166,10 +158,8 @@ namespace Tests
         [Fact]
         public void CreateAvatarOpensTheMediaLibraryInAvatarMode()
         {
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
-            Play.Do("click VersionCloseButton", "click AvatarButton");
+            Play.StartLoggedIn();
+            Play.Do("click AvatarButton");
             Assert.Equal(5, SceneManager.GetActiveScene().buildIndex);
             Assert.True(Utils.createAvatar);
         }
@@ -179,6 +169,7 @@ namespace Tests
         {
             Play.Fresh();
             Play.LoggedIn();
+            PlayerPrefs.SetInt("version510", 0);
             Play.Start();
             Assert.Contains("[VersionPanel]", Play.Show());
             Assert.Equal(1, PlayerPrefs.GetInt("version510"));

@@ -48,11 +48,9 @@ namespace Tests
         [Fact]
         public void TextsAreTranslatedOnEverySceneLoad()
         {
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
+            Play.StartLoggedIn();
             Assert.Contains("home_title: Create your projects in AR and VR", Play.Show());
-            Play.Do("click VersionCloseButton", "click SettingsButton");
+            Play.Do("click SettingsButton");
             Assert.Contains("settings: Settings", Play.Show());
             Play.Do("click BackButton");
             Assert.Contains("button ScanButton \"Scan projects\"", Play.Show());
@@ -61,10 +59,8 @@ namespace Tests
         [Fact]
         public void SettingsScreenOpensWithItsButtonSelected()
         {
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
-            Play.Do("click VersionCloseButton", "click SettingsButton");
+            Play.StartLoggedIn();
+            Play.Do("click SettingsButton");
             Assert.Equal(6, SceneManager.GetActiveScene().buildIndex);
             Assert.Equal("SettingsTab", EventSystem.current.currentSelectedGameObject.name);
         }

@@ -13,11 +13,9 @@ namespace Tests
         /// <summary>Past the licence check, with saved projects, on the Inventor screen.</summary>
         static void Inventor(params (string name, int type, int concepts)[] projects)
         {
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
+            Play.StartLoggedIn();
             foreach (var p in projects) Make.Project(p.name, p.type, p.concepts);
-            Play.Do("click VersionCloseButton", "click InventorButton");
+            Play.Do("click InventorButton");
         }
 
         [Fact]
@@ -68,9 +66,7 @@ namespace Tests
             Assert.Equal(3, SceneManager.GetActiveScene().buildIndex);
             Assert.Equal(0, Data.CurrentProject.type);
             Play.Do("key Escape");
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start(2);
+            Play.StartLoggedIn(2);
             Play.Do("click NewMarkerlessButton");
             Assert.Equal(1, Data.CurrentProject.type);
             Assert.Equal(-1, Data.CurrentProject.id);
@@ -116,10 +112,12 @@ namespace Tests
             Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(text, "/Subtype\\s*/Image").Count - System.Text.RegularExpressions.Regex.Matches(text, "/SMask").Count);
         }
 
-        static string Exported()
+        /// <summary>A package of Cells and Planets exported from the project list, kept beside the test files.</summary>
+        internal static string Exported()
         {
             Inventor(("Cells", 0, 1), ("Planets", 0, 2));
-            string folder = Path.Combine(Play.DataPath, "exports");
+            string folder = Path.Combine(Make.Folder, "exports");
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
             Directory.CreateDirectory(folder);
             Play.Do("click 1/Toggle", "click 2", "click SendButton", "click AcceptButton");
             Assert.Contains("SimpleFileBrowserCanvas", Play.Show() + string.Join(",", Runtime.Roots().Select(r => r.name)));
@@ -130,39 +128,22 @@ namespace Tests
         }
 
         [Fact]
-        public void ExportedCopyOfTwoProjectsImportsBackWithNewIds()
+        public void AnExportedCopyImportsWithNewIdsAndEachReferenceOnItsOwnItem()
         {
             string package = Exported();
-            Assert.EndsWith(".aclass", package);
-            Play.Do("click CancelButton", "click 1", "click DeleteButton", "click OkButton");
-            int archived = Data.Archive.items.Length;
-
+            Inventor(("Rocks", 0, 1));
             Play.Do("click ImportButton", "pick " + package);
             Assert.Contains("DialogText: 2 projects imported.", Play.Show());
             Play.Do("click AcceptButton");
-            Assert.Equal(new[] { "Planets", "Cells", "Planets" }, Data.AllProjects.projects.Select(p => p.name));
-            Assert.Equal(new[] { 2, 3, 4 }, Data.AllProjects.projects.Select(p => p.id));
-            Assert.Equal(archived + 4 + 6, Data.Archive.items.Length);
-            var imported = Data.AllProjects.projects[2];
-            Assert.True(File.Exists(FilesHelper.GetContentURL(Data.ArchiveConcepts.Single(c => c.id == imported.scenes[0].concepts[1].id))));
-            Assert.Contains("button 4 \"Planets\"", Play.Show());
-        }
-
-        [Fact]
-        public void ImportIntoALibraryThatHoldsItemsMovesEachReferenceToItsOwnItem()
-        {
-            string package = Path.Combine(Make.Folder, "two.aclass");
-            File.Copy(Exported(), package, true);
-            Inventor();
-            Data.CurrentContentType = Data.ContentType.image;
-            FilesHelper.SaveFileToServer(Make.Picture("held"));
-            FilesHelper.SaveFileToServer(Make.Picture("held2"));
-            Play.Do("click ImportButton", "pick " + package);
-            Assert.Contains("DialogText: 2 projects imported.", Play.Show());
-            var planets = Data.AllProjects.projects.Single(p => p.name == "Planets").scenes[0];
+            Assert.Equal(new[] { "Rocks", "Cells", "Planets" }, Data.AllProjects.projects.Select(p => p.name));
+            Assert.Equal(new[] { 1, 2, 3 }, Data.AllProjects.projects.Select(p => p.id));
+            Assert.Equal(4 + 4 + 6, Data.Archive.items.Length);
+            var planets = Data.AllProjects.projects[2].scenes[0];
             Assert.Equal(new[] { "Planets0-marker0", "Planets0-marker1" }, planets.concepts.Select(c => Data.Archive.items.Single(i => i.id == c.id).name));
             Assert.Equal("Planets0-image1", Data.Archive.items.Single(i => i.id == planets.concepts[1].farContents.imageContents[0].id).name);
             Assert.Equal(Data.AllProjects.projects.Select(p => p.scenes[0].id).Distinct(), Data.AllProjects.projects.Select(p => p.scenes[0].id));
+            Assert.True(File.Exists(FilesHelper.GetContentURL(Data.ArchiveConcepts.Single(c => c.id == planets.concepts[1].id))));
+            Assert.Contains("button 3 \"Planets\"", Play.Show());
         }
 
         [Fact]

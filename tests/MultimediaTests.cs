@@ -3,7 +3,6 @@ using System.Linq;
 using com.pelvania.common.server;
 using com.pelvania.common.utils;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests
@@ -13,10 +12,8 @@ namespace Tests
         /// <summary>Past the licence check, on the media library with its intro closed.</summary>
         static string Library()
         {
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
-            Play.Do("click VersionCloseButton", "click MultimediaButton");
+            Play.StartLoggedIn();
+            Play.Do("click MultimediaButton");
             string intro = Play.Show();
             Play.Do("click DontShowToggle", "click AcceptButton");
             return intro;
@@ -100,11 +97,9 @@ namespace Tests
         [Fact]
         public void DeletingRemovesItemsButNotOneAProjectUses()
         {
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
+            Play.StartLoggedIn();
             var used = Make.Project("Cells", 0, 1);
-            Play.Do("click VersionCloseButton", "click MultimediaButton", "click AcceptButton");
+            Play.Do("click MultimediaButton", "click AcceptButton");
             Play.Do("click LoadMarkerButton", "pick " + Make.Picture("leaf"));
             int leaf = Data.ArchiveConcepts.Last().id, concept = used.scenes[0].concepts[0].id;
             Play.Do("hold " + leaf, "click " + concept, "click DeleteButton");
@@ -144,15 +139,9 @@ namespace Tests
                 "type AudioNameInput greeting", "click SaveAudioButton");
             var sound = Data.ArchiveAudios.Single();
             Assert.Equal(("greeting", "wav"), (sound.name, sound.extension));
-            var clip = AudioClipFromWav(FilesHelper.GetContentURL(sound));
-            Assert.Equal(44100 - 6, clip);  // the 8 kHz second at 44.1 kHz, less the silent first sample's six copies
+            // The wav's data size: the 8 kHz second at 44.1 kHz, less the silent first sample's six copies.
+            Assert.Equal((44100 - 6) * 2, System.BitConverter.ToInt32(File.ReadAllBytes(FilesHelper.GetContentURL(sound)), 40));
             Assert.Equal(new[] { "greeting" }, Items(Play.Show()));
-        }
-
-        static int AudioClipFromWav(string path)
-        {
-            var bytes = System.IO.File.ReadAllBytes(path);
-            return System.BitConverter.ToInt32(bytes, 40) / 2;
         }
 
         [Fact]
@@ -197,7 +186,7 @@ namespace Tests
             Play.ServerUp();
             System.IO.File.Copy(Make.Glb("made"), Path.Combine(Play.ServerFiles, "made.glb"), true);
             Play.Start();
-            Play.Do("click VersionCloseButton", "click AvatarButton");
+            Play.Do("click AvatarButton");
             string screen = Play.Show();
             Assert.Contains("[AvatarUrlPanel]", screen);
             Assert.DoesNotContain("Add your own pictures", screen);
@@ -224,7 +213,7 @@ namespace Tests
                 System.IO.File.Copy(f, Path.Combine(Play.ServerFiles, "demo3D", Path.GetFileName(f)), true);
             }
             Play.Start();
-            Play.Do("click VersionCloseButton", "click MultimediaButton", "click AcceptButton", "click ModelsTab", "click StarterKitButton");
+            Play.Do("click MultimediaButton", "click AcceptButton", "click ModelsTab", "click StarterKitButton");
             Assert.DoesNotContain("button cube", Play.Show());
             Play.Do("click StarterKitButton");
             Assert.Contains("button cube", Play.Show());

@@ -64,7 +64,8 @@ namespace Tests
             Data.NextArchiveContentID = -1;
             Utils.logged = Utils.guest = Utils.createAvatar = Utils.showQRScan = false;
             PlayerPrefs.Forget();
-            // The Inventor's beta notice was dismissed for good, as InventorTests.TheBetaNoticeShowsUntilDontShowIsTicked does.
+            // The version panel and the beta notice were seen (their own tests show them).
+            PlayerPrefs.SetInt(Prefs.PPrefs_version500, 1);
             PlayerPrefs.SetInt(Prefs.PPrefs_betaMaxProjects, 1);
         }
 
@@ -74,6 +75,14 @@ namespace Tests
             output.GetStringBuilder().Clear();
             Host.Start(scene);
             return Take();
+        }
+
+        /// <summary>A fresh install started past the licence check, on a screen.</summary>
+        public static string StartLoggedIn(int scene = 0)
+        {
+            Fresh();
+            LoggedIn();
+            return Start(scene);
         }
 
         /// <summary>Runs typed commands; returns what they printed.</summary>

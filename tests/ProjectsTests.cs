@@ -13,11 +13,9 @@ namespace Tests
         /// <summary>Past the licence check, on the project editor with the project of that id (or a new one).</summary>
         static Project Editor(int open, params (string name, int type, int scenes, bool picture)[] projects)
         {
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
+            Play.StartLoggedIn();
             foreach (var p in projects) Make.Project(p.name, p.type, 1, p.scenes, p.picture);
-            Play.Do("click VersionCloseButton", "click InventorButton");
+            Play.Do("click InventorButton");
             Play.Do(open == 0 ? "click NewMarkerButton" : "click " + open, "click EditButton");
             return Data.CurrentProject;
         }
@@ -59,13 +57,11 @@ namespace Tests
         [Fact]
         public void AScenePictureMissingFromTheArchiveIsReportedAndSkipped()
         {
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
+            Play.StartLoggedIn();
             var cells = Make.Project("Cells", 0, 1, 2);
             Data.Archive.items = Data.Archive.items.Where(i => i.id != cells.scenes[0].id).ToArray();
             Data.SaveArchive();
-            Play.Do("click VersionCloseButton", "click InventorButton", "click 1", "click EditButton");
+            Play.Do("click InventorButton", "click 1", "click EditButton");
             string screen = Play.Show();
             Assert.Contains("DialogText: This scene is damaged and cannot be opened.", screen);
             Assert.Contains("button " + cells.scenes[1].id + "\n", screen);

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using com.pelvania.common.utils;
 using TMPro;
@@ -43,14 +42,12 @@ namespace Tests
         [Fact]
         public void LayoutHelpersSizeGridsBarsButtonsAndFonts()
         {
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
+            Play.StartLoggedIn();
             var home = GameObject.Find("View");
             Assert.All(home.GetComponentsInChildren<TextMeshProUGUI>().Where(t => t.name != "aclass"), t => Assert.Equal("LiberationSans SDF", t.font.name));
             Assert.Null(home.transform.Find("aclass").GetComponent<TextMeshProUGUI>().font);
 
-            Play.Do("click VersionCloseButton", "click InventorButton");
+            Play.Do("click InventorButton");
             Assert.Equal((Screen.width - 10f) / 4, GameObject.Find("ProjectsContent").GetComponent<GridLayoutGroup>().cellSize.x, 3);
 
             Play.Do("key Escape", "click MultimediaButton", "click AcceptButton", "click LoadMarkerButton", "pick " + Make.Picture("leaf"), "click 0");
@@ -61,10 +58,8 @@ namespace Tests
         [Fact]
         public void TheRecorderIsFedTheCamerasFrames()
         {
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
-            Play.Do("click VersionCloseButton", "click MultimediaButton", "click AcceptButton");
+            Play.StartLoggedIn();
+            Play.Do("click MultimediaButton", "click AcceptButton");
             Play.Do("click VideosTab", "click VideoRecordButton", "click StartVideoButton", "wait 10", "click StopVideoButton");
             Assert.True(Object.FindObjectOfType<easyar.VideoRecorder>(true).FrameCount >= 10);
         }

@@ -14,40 +14,22 @@ namespace Tests
         /// <summary>Past the licence check, with saved projects, on the Viewer.</summary>
         static void Viewer(params (string name, int type)[] projects)
         {
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
+            Play.StartLoggedIn();
             foreach (var p in projects) Make.Project(p.name, p.type, 1);
-            Play.Do("click VersionCloseButton", "click ViewerButton");
-        }
-
-        /// <summary>A package of one project, "Rocks", exported from the project list.</summary>
-        static string Package()
-        {
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
-            Make.Project("Rocks", 0, 1);
-            string folder = Path.Combine(Make.Folder, "exports");
-            if (Directory.Exists(folder)) Directory.Delete(folder, true);
-            Directory.CreateDirectory(folder);
-            Play.Do("click VersionCloseButton", "click InventorButton", "click 1", "click SendButton", "click AcceptButton", "pick " + folder, "click AcceptButton");
-            return Directory.GetFiles(folder).Single();
+            Play.Do("click ViewerButton");
         }
 
         [Fact]
         public void OpensWithTheNewestProjectSelectedAndRetriesQueuedPdfDeletions()
         {
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
+            Play.StartLoggedIn();
             Make.Project("Cells", 0, 1);
             Make.Project("Planets", 1, 1);
             Make.Project("Rocks", 0, 1);
             string stale = Path.Combine(Play.DataPath, "old_markers.pdf");
             File.WriteAllText(stale, "pdf");
             PlayerPrefs.SetString("PDFToDelete", stale + ";;");
-            Play.Do("click VersionCloseButton", "click ViewerButton");
+            Play.Do("click ViewerButton");
             string screen = Play.Show();
             Assert.True(screen.IndexOf("button 3 \"Rocks\"") < screen.IndexOf("button 2 \"Planets\"") && screen.IndexOf("button 2") < screen.IndexOf("button 1 \"Cells\""), screen);
             Assert.Equal("Rocks", Data.CurrentProject.name);
@@ -102,30 +84,28 @@ namespace Tests
         [Fact]
         public void ImportFromDiskAddsThePackagesProjects()
         {
-            string package = Package();
-            Viewer(("Cells", 0));
+            string package = InventorTests.Exported();
+            Viewer(("Rocks", 0));
             Play.Do("click ImportButton", "pick " + package);
-            Assert.Contains("DialogText: 1 project imported.", Play.Show());
+            Assert.Contains("DialogText: 2 projects imported.", Play.Show());
             Play.Do("click AcceptButton");
-            Assert.Equal(new[] { "Cells", "Rocks" }, Data.AllProjects.projects.Select(p => p.name));
-            Assert.Contains("button 2 \"Rocks\"", Play.Show());
+            Assert.Equal(new[] { "Rocks", "Cells", "Planets" }, Data.AllProjects.projects.Select(p => p.name));
+            Assert.Contains("button 3 \"Planets\"", Play.Show());
         }
 
         [Fact]
         public void ScanFromHomeImportsTheProjectOfTheQrCode()
         {
-            string package = Package();
-            Play.Fresh();
-            Play.LoggedIn();
-            Play.Start();
+            string package = InventorTests.Exported();
+            Play.StartLoggedIn();
             Play.ServerUp();
             File.Copy(package, Path.Combine(Play.ServerFiles, "lesson.aclass"), true);
-            Play.Do("click VersionCloseButton", "click InventorButton", "key Escape", "click ViewerButton", "key Escape");
+            Play.Do("click InventorButton", "key Escape", "click ViewerButton", "key Escape");
             Play.Do("camera " + Make.QR(Utils.server + "lesson.aclass", "qr-lesson"), "click ScanButton", "wait 60", "camera");
-            Assert.Contains("DialogText: 1 project imported.", Play.Show());
+            Assert.Contains("DialogText: 2 projects imported.", Play.Show());
             Play.Do("click AcceptButton");
-            Assert.Equal("Rocks", Data.AllProjects.projects.Single().name);
-            Assert.Contains("\"Rocks\"", Play.Show());
+            Assert.Equal(new[] { "Cells", "Planets" }, Data.AllProjects.projects.Select(p => p.name));
+            Assert.Contains("\"Planets\"", Play.Show());
         }
 
         [Fact]
