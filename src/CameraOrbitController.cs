@@ -50,12 +50,12 @@ public class CameraOrbitController : MonoBehaviour
             float moveY = moveSpeed * Input.GetAxis("Mouse Y");
 
             Vector3 right = transform.forward;
-            right.z = transform.position.z;
+            right.z = 0f;
             right.Normalize();
             // Panning moves the target's first child, not the target or this pivot.
             target.GetChild(0).Translate(right * moveY);
             right = transform.right;
-            right.x = transform.position.x;
+            right.x = 0f;
             right.Normalize();
             target.GetChild(0).Translate(right * moveX);
         }

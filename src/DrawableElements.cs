@@ -347,7 +347,7 @@ public class DrawableElements : MonoBehaviour
                 }
                 else
                 {   //  It's a subdivision vertex
-                    float fraction = i - 1 - index * div;  //  From 1 to div-1
+                    float fraction = (float)(i - 1 - index * div) / div;  //  From 1/div to (div-1)/div
                     currentRadius = radii[index] * fraction + radii[index + 1] * (1 - fraction);
                 }
             }

@@ -50,12 +50,12 @@ public class HLayoutElementResize : MonoBehaviour
             }
             if (removeLeft)
             {
-                _fullWidth -= transform.GetComponentInParent<HorizontalLayoutGroup>().padding.left / transform.parent.childCount;
+                _fullWidth -= transform.GetComponentInParent<HorizontalLayoutGroup>().padding.left / (float)transform.parent.childCount;
 
             }
             if (removeRight)
             {
-                _fullWidth -= transform.GetComponentInParent<HorizontalLayoutGroup>().padding.right / transform.parent.childCount;
+                _fullWidth -= transform.GetComponentInParent<HorizontalLayoutGroup>().padding.right / (float)transform.parent.childCount;
 
             }
         }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -1018,7 +1019,7 @@ public class Painter
 			oldChain = atoms[count].chain;
 			oldResi = atoms[count].resi;
 		}
-		drawableElement.DrawSmoothCurve(points, colors, curveWidth * 1.5f, 1);
+		drawableElement.DrawSmoothCurve(points, colors, curveWidth, 1);
 	}
 
 	/// <summary>
@@ -1086,7 +1087,7 @@ public class Painter
 			{
 				int order = kvp.Value;
 				if (order < 1) continue;
-				if (kvp.Key < i + 20) continue;
+				if (atomlist.IndexOf(kvp.Key) < i + 20) continue;
 
 				bool found = false;
 				int k;
@@ -1140,19 +1141,19 @@ public class Painter
 			int Lother = -1;
 			// For double and triple bonds, a third bonded heavy atom is looked for to set the
 			// plane in which the parallel lines are offset.
-			for (int i = 0, ii = atoms[count1].bonds.Count; i < ii && Lother != -1; i++)
+			for (int i = 0, ii = atoms[count1].bonds.Count; i < ii && Lother == -1; i++)
 			{
-				var bonds1 = atoms[count1].bonds[i];
-				if (atoms[bonds1].valid && atoms[bonds1].serial != atoms[count2].serial
+				var bonds1 = atoms[count1].bonds.Keys.ElementAt(i);
+				if (atoms[count1].bonds[bonds1] > 0 && atoms[bonds1].valid && atoms[bonds1].serial != atoms[count2].serial
 				 && atoms[bonds1].elem != "H")
 				{
 					Lother = bonds1;
 				}
 			}
-			for (int i = 0, ii = atoms[count2].bonds.Count; i < ii && Lother != -1; i++)
+			for (int i = 0, ii = atoms[count2].bonds.Count; i < ii && Lother == -1; i++)
 			{
-				var bonds2 = atoms[count2].bonds[i];
-				if (atoms[bonds2].valid && atoms[bonds2].serial != atoms[count1].serial
+				var bonds2 = atoms[count2].bonds.Keys.ElementAt(i);
+				if (atoms[count2].bonds[bonds2] > 0 && atoms[bonds2].valid && atoms[bonds2].serial != atoms[count1].serial
 				 && atoms[bonds2].elem != "H")
 				{
 					Lother = bonds2;
@@ -1758,12 +1759,12 @@ public class Painter
 						newMat.m[11] += protein.az * x + protein.bz * y + protein.cz * z;
 
 						var matrix = new Matrix4x4();
-						// The rows are filled from the columns of m, so this matrix is the
-						// transpose of the layout used in the BIOMT path.
-						matrix.SetRow(0, new Vector4(newMat.m[0], newMat.m[4], newMat.m[8], newMat.m[12]));
-						matrix.SetRow(1, new Vector4(newMat.m[1], newMat.m[5], newMat.m[9], newMat.m[13]));
-						matrix.SetRow(2, new Vector4(newMat.m[2], newMat.m[6], newMat.m[10], newMat.m[14]));
-						matrix.SetRow(3, new Vector4(newMat.m[3], newMat.m[7], newMat.m[11], newMat.m[15]));
+						// SMTRY matrices are stored row-major, as in the BIOMT path, so the
+						// shifted m[3], m[7] and m[11] stay in the translation column.
+						matrix.SetRow(0, new Vector4(newMat.m[0], newMat.m[1], newMat.m[2], newMat.m[3]));
+						matrix.SetRow(1, new Vector4(newMat.m[4], newMat.m[5], newMat.m[6], newMat.m[7]));
+						matrix.SetRow(2, new Vector4(newMat.m[8], newMat.m[9], newMat.m[10], newMat.m[11]));
+						matrix.SetRow(3, new Vector4(newMat.m[12], newMat.m[13], newMat.m[14], newMat.m[15]));
 						drawableElement.DuplicateMatrix(matrix);
 					}
 				}

@@ -25,7 +25,7 @@ namespace VideoRecording
                         // destroys it and the next check builds one at the new size.
                         if (rt.width != source.width || rt.height != source.height)
                         {
-                            Destroy (rt);
+                            DestroyImmediate (rt);
                         }
                     }
                     if (!rt)
