@@ -394,6 +394,9 @@ namespace UnityEngine
                     var list = (IList)Activator.CreateInstance(value.GetType());
                     foreach (var item in l) list.Add(CopyValue(item, map));
                     return list;
+                case ValueType v when v.GetType().IsSerializable && !v.GetType().IsEnum && !IsStandIn(v.GetType()):
+                    CopyFields(v, v, map);   // the project's serializable structs: their references too point into the copy
+                    return v;
                 default: return value;
             }
         }
