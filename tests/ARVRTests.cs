@@ -91,6 +91,28 @@ namespace Tests
         }
 
         [Fact]
+        public void ACopyOfARepeatedMarkerCountsBesideItsNeighbourAndGoesFarWithItsGroup()
+        {
+            Play.StartLoggedIn();
+            var project = Lesson("Cells", 0, Data.SceneType.Interaction2, Data.SceneType.Interaction2, Data.SceneType.Simple);
+            // Scene 1 holds marker b of scene 0 twice: its second one is the copy Target2_b.
+            int b = project.scenes[0].concepts[1].id;
+            project.scenes[1].concepts[0].id = project.scenes[1].concepts[1].id = b;
+            Data.SaveProjects();
+            Play.Do("click ViewerButton", "click ViewARButton", "click OkButton");
+            Play.Do("see Cells0-marker0 Target2_" + b);
+            Assert.Contains("Cells0 c1 close", Play.Show());
+            Play.Do("see Cells0-marker0 lost");
+            string far = Play.Show();
+            Assert.Contains("Cells0 c1 far", far);
+            Assert.DoesNotContain("Cells0 c1 close", far);
+            Play.Do("see Cells0-marker0 Cells2-marker0 Target2_" + b + " Target1_" + b);
+            string apart = Play.Show();
+            Assert.DoesNotContain("Cells0 c0 close", apart);
+            Assert.Contains("Cells1 c1 close", apart);
+        }
+
+        [Fact]
         public void WithTheFrontCameraFarAndCloseFollowTheDistanceAndOrderAsBefore()
         {
             InAR("Cells", Data.SceneType.Camera, Data.SceneType.Interaction2);

@@ -16,6 +16,11 @@ namespace com.pelvania.arvr
         private List<GameObject> foundTargets;
         private List<List<GameObject>> farGroups;
         private List<List<GameObject>> closeGroups;
+        /// <summary>
+        /// The markers each group's close contents were last shown on, which may be copies of its
+        /// members; they are the ones set back to far.
+        /// </summary>
+        private Dictionary<List<GameObject>, List<GameObject>> shownOn = new Dictionary<List<GameObject>, List<GameObject>>();
 
         public List<GameObject> Targets { get; set; }
         public List<List<GameObject>> Groups { get; set; }
@@ -63,6 +68,7 @@ namespace com.pelvania.arvr
             IsFar = new List<bool>();
             RepeatedTargets = new Dictionary<GameObject, int>();
             RepeatedCloseContents = new Dictionary<List<GameObject>, Dictionary<GameObject, GameObject>>();
+            shownOn = new Dictionary<List<GameObject>, List<GameObject>>();
         }
 
         /// <summary>
@@ -228,6 +234,12 @@ namespace com.pelvania.arvr
                                         firstTarget.Add(tc);
                                         find = true;
                                     }
+                                    else
+                                    {
+                                        // A marker too far from its neighbour is not matched, so
+                                        // the next one is measured from that neighbour.
+                                        firstGroup.Remove(tc);
+                                    }
                                 }
                             }
                         }
@@ -267,7 +279,7 @@ namespace com.pelvania.arvr
                     Debug.LogWarning("mostrar far: " + Groups.IndexOf(farGroup));
                     IsFar[Groups.IndexOf(farGroup)] = true;
 
-                    foreach (GameObject go in farGroup)
+                    foreach (GameObject go in shownOn[farGroup])
                     {
                         easyar.TargetController tc;
                         tc = go.GetComponent<easyar.TargetController>();
@@ -286,6 +298,7 @@ namespace com.pelvania.arvr
                 {
                     Debug.LogWarning("mostrar close: " + Groups.IndexOf(closeGroup));
                     IsFar[Groups.IndexOf(closeGroup)] = false;
+                    shownOn[closeGroup] = firstGroup;
 
                     foreach (GameObject go in closeGroup)
                     {
