@@ -219,6 +219,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ContentsWithoutAnOrderAreShownAfterTheOrderedOnes()
+        {
+            Viewer("Band", 0, Data.SceneType.Simple);
+            Data.AllProjects.projects[0].scenes[0].concepts[0].farContents = new Contents
+            {
+                textContents = new[] { new TextContent { text = "bell" }, new TextContent { text = "drum", order = 1, interaction = 30 } }
+            };
+            Data.SaveProjects();
+            Play.Do("click ViewARButton", "click OkButton", "see Band0-marker0", "wait 400");
+            string shown = Play.Show();
+            Assert.Contains("drum", shown);
+            Assert.Contains("bell", shown);
+        }
+
+        [Fact]
         public void CloseContentsGoingOnStartTheirOrderOnce()
         {
             Band(Data.SceneType.Camera);

@@ -273,5 +273,17 @@ namespace Tests
             Assert.Contains("[MainPanel]", Play.Show());
             Assert.True(GameObject.Find("Scene3D") != null);
         }
+
+        [Fact]
+        public void AnElementAddedToASceneWithoutOrdersIsPreviewedWithItsElements()
+        {
+            Play.StartLoggedIn();
+            var project = ARVRTests.Lesson("Cells", 0, Data.SceneType.Simple);
+            Play.Do("click InventorButton", "click " + project.id, "click EditButton", "click " + project.scenes[0].id, "click EditSceneButton");
+            Play.Do("click NextButton", "click text_b", "click AntonSDF_b", "click PreviewARButton", "see Cells0-marker0");
+            string shown = Play.Show();
+            Assert.Contains("-1_text(Clone): Cells0 c0 far", shown);
+            Assert.Contains("-3_text(Clone): Text", shown);
+        }
     }
 }

@@ -305,6 +305,7 @@ namespace com.pelvania.arvr
                 go.transform.SetParent(RootGO.transform, false);
                 SetContentsHandlerParams(go, go.GetComponent<ElementDataHandler>());
             }
+            contentsHandler.order?.RemoveAll(go => go == null);
             loadingFinished.Invoke();
         }
 
@@ -482,13 +483,17 @@ namespace com.pelvania.arvr
         /// </summary>
         public TMP_FontAsset FindFont(string _fontName)
         {
-            TMP_FontAsset tmp_font = ScriptableObject.CreateInstance<TMP_FontAsset>();
+            TMP_FontAsset tmp_font = null;
             foreach (TMP_FontAsset font in fonts)
             {
                 if(font.name.Contains(_fontName))
                 {
                     tmp_font = font;
                 }
+            }
+            if (tmp_font == null)
+            {
+                tmp_font = ScriptableObject.CreateInstance<TMP_FontAsset>();
             }
 
             Material mat = null;
@@ -531,12 +536,12 @@ namespace com.pelvania.arvr
             foreach (KeyValuePair<GameObject, Content> pair in goContentDictionary)
             {
                 // An order of -1 means the item has no fixed place; it is appended after whatever
-                // the list already holds.
+                // the list already holds, which is at least the slots of the ordered items.
                 if (pair.Value.order == -1)
                 {
                     if (contentsHandler.order == null)
                     {
-                        contentsHandler.order = new List<GameObject>();
+                        contentsHandler.order = new List<GameObject>(totalGameObjects);
                     }
                     contentsHandler.order.Add(pair.Key);
                 }
@@ -545,16 +550,14 @@ namespace com.pelvania.arvr
                     if (contentsHandler.order == null || contentsHandler.order.Count == 0)
                     {
                         // A list built from an array copies its elements, so this gives
-                        // totalContents null slots that the indexed assignment below can fill. If
-                        // an unordered (-1) item was added first, the list is no longer empty and
-                        // is not resized, so a later ordered item indexes that short list.
+                        // totalContents null slots that the indexed assignment below can fill.
                         contentsHandler.order = new List<GameObject>(totalGameObjects);
                     }
 
                     // Order values index a list pre-sized to totalContents slots, so each must lie
-                    // in 0..totalContents-1; a larger value throws. Slots with no content stay
-                    // null, and a duplicate order value overwrites the earlier object in that
-                    // slot.
+                    // in 0..totalContents-1; a larger value throws. Slots with no content are
+                    // dropped once every item is placed, and a duplicate order value overwrites
+                    // the earlier object in that slot.
                     contentsHandler.order[pair.Value.order] = pair.Key;
                 }
 
@@ -582,6 +585,7 @@ namespace com.pelvania.arvr
                 }
                 contentsHandler.visibleDic.val.Add(pair.Value.visible);
             }
+            contentsHandler.order?.RemoveAll(go => go == null);
         }
         private void SetContentsHandlerParams(GameObject _go, ElementDataHandler _handler)
         {
@@ -589,7 +593,7 @@ namespace com.pelvania.arvr
             {
                 if (contentsHandler.order == null)
                 {
-                    contentsHandler.order = new List<GameObject>();
+                    contentsHandler.order = new List<GameObject>(totalGameObjects);
                 }
                 contentsHandler.order.Add(_go);
             }
@@ -603,7 +607,8 @@ namespace com.pelvania.arvr
                 }
 
                 // Same indexing rule as the freshly loaded scene: Order must be below the copied
-                // root's child count, and a repeated Order replaces the earlier object.
+                // root's child count, empty slots are dropped once every copy is placed, and a
+                // repeated Order replaces the earlier object.
                 contentsHandler.order[_handler.Order] = _go;
             }
 
