@@ -370,7 +370,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public static Camera main { get { var go = GameObject.FindGameObjectWithTag("MainCamera"); return go != null ? go.GetComponent<Camera>() : null; } }
-        public static Camera current { get { return main; } }
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0);
         public float fieldOfView = 60;
         public Rect rect = new Rect(0, 0, 1, 1);

@@ -28,8 +28,8 @@ namespace com.pelvania.arvr
 		private ARSession arSession;
 
 		/// <summary>
-		/// Mode of the current session: 0 is AR target, 1 is AR surface, 3 is VR. Both VR modes
-		/// share 3, so going from one to the other keeps the old session.
+		/// Mode of the current session: 0 is AR target, 1 is AR surface, 2 is standalone VR, 3 is
+		/// VR on surfaces.
 		/// </summary>
 		private int lastScene = -1;
 
@@ -122,7 +122,7 @@ namespace com.pelvania.arvr
 			// Standalone VR runs without the camera feed: the frame source stays off and only the
 			// left camera renders, filling the screen.
 			var isStandalone = true;
-			var index = 3;
+			var index = 2;
 
 			SetCameraParams(true, isStandalone);
 			if(lastScene != index)

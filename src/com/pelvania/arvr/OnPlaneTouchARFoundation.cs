@@ -86,7 +86,7 @@ namespace com.pelvania.arvr
 
         void UpdatePlacementPose()
         {
-            var screenCenter = UnityEngine.Camera.current.ViewportToScreenPoint(new Vector3(0.5f, 0.5f));
+            var screenCenter = UnityEngine.Camera.main.ViewportToScreenPoint(new Vector3(0.5f, 0.5f));
             var hits = new List<ARRaycastHit>();
             raycastManager.Raycast(screenCenter, hits, UnityEngine.XR.ARSubsystems.TrackableType.Planes);
 
@@ -95,7 +95,7 @@ namespace com.pelvania.arvr
             {
                 placementPose = hits[0].pose;
 
-                var cameraRotation = UnityEngine.Camera.current.transform.forward;
+                var cameraRotation = UnityEngine.Camera.main.transform.forward;
                 // Flattening to the horizontal plane keeps the indicator upright while it faces
                 // away from the camera. A camera looking straight down gives a zero vector here.
                 var cameraBearing = new Vector3(cameraRotation.x, 0, cameraRotation.z).normalized;
