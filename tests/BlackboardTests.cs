@@ -259,6 +259,21 @@ namespace Tests
         }
 
         [Fact]
+        public void AMarkerJoiningThreeLinkedOnesKeepsEveryCopyMoving()
+        {
+            Editor(4);
+            Play.Do("click LoadMarkerButton", "pick " + Make.Picture("leaf"), "tap Marker0/Concept");
+            Play.Do("click concept_b", "click 0", "click AcceptButton", "tap Marker1/Concept", "click concept_b", "click 0", "click AcceptButton", "tap Marker2/Concept");
+            Play.Do("click concept_b", "click LoadMarkerButton", "pick " + Make.Picture("root"), "tap Marker3/Concept");
+            Play.Do("click LoadImageButton", "pick " + Make.Picture("cell"), "tap Marker0/0_concept");
+            Play.Do("click concept_b", "click 0", "click AcceptButton", "tap Marker3/1_concept");
+            Assert.Equal(new[] { "2.2_image" }, Layer(3));
+
+            Play.Do("tap 2_image", "drag 2_image 350,400");
+            Assert.Equal(Element<Transform>("2_image").localPosition.x, Element<Transform>("2.0_image", 1).localPosition.x, 3);
+        }
+
+        [Fact]
         public void TheSceneIsPreviewedInARAndVRAndTheEditorComesBack()
         {
             Editor(0);

@@ -38,7 +38,7 @@ namespace com.pelvania.blackboard
 
                 repeatedMarkers.Add(_marker);
 
-                // First link the new last marker to the one before it, then close the ring from
+                // First link the marker before the new last one to it, then close the ring from
                 // the last marker back to index 0.
                 int previousIndex = repeatedMarkers.Count - 2;
                 int nextIndex = repeatedMarkers.Count - 1;
@@ -166,8 +166,9 @@ namespace com.pelvania.blackboard
         }
 
         /// <summary>
-        /// Sets links by position only: element i of the _next marker gets element i of the
-        /// _previous marker; an index error from unequal counts is caught and logged.
+        /// Sets links by position only: element i of the _previous marker gets element i of the
+        /// _next marker, forward as AddElementToMarker links; an index error from unequal counts is
+        /// caught and logged.
         /// </summary>
         private void AssignNextElements(List<GameObject> repeatedMarkers, int _previous, int _next)
         {
@@ -178,7 +179,7 @@ namespace com.pelvania.blackboard
 
                 for (int i = 0; i < elementsPrevMarker.Length; i++)
                 {
-                    elementsNextMarker[i].NextElement = elementsPrevMarker[i].gameObject;
+                    elementsPrevMarker[i].NextElement = elementsNextMarker[i].gameObject;
                 }
 
             }
