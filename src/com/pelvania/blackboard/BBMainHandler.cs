@@ -302,7 +302,7 @@ namespace com.pelvania.blackboard
             for (int i = 0; i < view3DHandler.MarkerCount; i++)
                 markers.Add(view3DHandler.markers[i]);
 
-            StartCoroutine(arvrSceneHandler.InitializeBBARScene(markers, 0));
+            StartCoroutine(arvrSceneHandler.InitializeBBARScene(markers, _camIndex));
             arPreview = true;
         }
 
@@ -610,7 +610,10 @@ namespace com.pelvania.blackboard
                 newName = Path.GetFileNameWithoutExtension(Data.LastVideo);
             string path = Path.GetFullPath(Path.GetDirectoryName(Data.LastVideo)) + "/" + newName + ".mp4";
             // File.Move throws an IOException if a file with that name already exists in the
-            // folder.
+            // folder, so a leftover recording of that name (the folder is emptied after each
+            // save) is deleted first.
+            if (!string.Equals(newName, Path.GetFileNameWithoutExtension(Data.LastVideo), StringComparison.OrdinalIgnoreCase))
+                File.Delete(path);
             File.Move(Data.LastVideo, path);
             Data.LastVideo = path;
             elementLoader.SaveVideo();

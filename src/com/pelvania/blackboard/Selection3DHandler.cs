@@ -250,11 +250,11 @@ namespace com.pelvania.blackboard
         public float CheckTranslateBelowMarker(float _movement)
         {
             // A move that would take the target below its original world height returns
-            // target.position.y - originalPosW.y instead of the requested move. A move that stays
-            // at or above that height is passed through unchanged.
+            // originalPosW.y - target.position.y instead of the requested move, so the target stops
+            // at that height. A move that stays at or above that height is passed through unchanged.
             if (target.position.y + _movement < elementDataHandler.originalPosW.y)
             {
-                return target.position.y - elementDataHandler.originalPosW.y;
+                return elementDataHandler.originalPosW.y - target.position.y;
             }
 
             return _movement;

@@ -775,6 +775,7 @@ namespace com.pelvania.blackboard
                 // CONCEPT
                 marker.transform.GetChild(2).GetComponent<Renderer>().material.mainTexture = null;
                 marker.transform.GetChild(2).localScale = Vector3.one;
+                marker.transform.GetChild(2).name = "Concept";
             }
 
             RemoveSceneConcepts();
@@ -998,6 +999,7 @@ namespace com.pelvania.blackboard
         {
             UsedConceptsInScene = new List<UsedConcept>();
             blockedFarContents = new List<bool>() { false, false, false, false };
+            MarkersInScene = new List<bool>() { false, false, false, false };
         }
 
         bool CheckIfNameExists(string _name)

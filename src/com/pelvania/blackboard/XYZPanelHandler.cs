@@ -295,6 +295,8 @@ namespace com.pelvania.blackboard
 		{
 			if(!UserSelected) return;
 
+			ShowPanel();
+
 			if(Single.TryParse(_if.text, out float value))
 			{
 				// scale refers to S,M,L size buttons and defines the scale value and with/height refers to our box
