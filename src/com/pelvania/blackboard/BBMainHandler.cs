@@ -1067,8 +1067,8 @@ namespace com.pelvania.blackboard
                     selection3DHandler.Target.GetComponent<TextDataHandler>().FontSize = Mathf.CeilToInt(size);
                 else if (selection3DHandler.Target.GetComponent<ModelDataHandler>() != null)
                 {
-                    // A size of 0 is ignored, because it would flatten the model to zero height.
-                    if (size == 0) return;
+                    // A size of 0 or less is ignored, because it would flatten or flip the model.
+                    if (size <= 0) return;
                     Vector3 newScale = selection3DHandler.Target.GetComponent<ModelDataHandler>().ScaleXYZ;
                     // Only the Y scale changes, as a multiple of the original Y. For example, size
                     // 2 with originalScale.y 0.5 gives y = 1.

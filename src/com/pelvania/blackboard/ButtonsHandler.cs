@@ -118,8 +118,10 @@ namespace com.pelvania.blackboard
                 if (!found) return false;
             }
 
-            // Runs even when the button was not active, so a repeated release shifts the colors a
-            // second time.
+            // A button that is not active keeps its colors; shifting them again would lose its
+            // normal color.
+            if (!activeButtons.Contains(_button)) return false;
+
             ColorBlock colorBlock = _button.colors;
             colorBlock.pressedColor = colorBlock.normalColor;
             colorBlock.normalColor = colorBlock.selectedColor = colorBlock.highlightedColor;

@@ -525,6 +525,8 @@ namespace com.pelvania.blackboard
 
                     Singleton<MultimediaHelper>.Instance.DeletePreviousVideos();
                 }
+                else
+                    CancelLoading();
             }));
         }
 
@@ -572,6 +574,8 @@ namespace com.pelvania.blackboard
                             }
                         }));
                     }
+                    else
+                        CancelLoading();
                 }));
             }, LanguageHandler.Instance.GetString("select_video"), "video/mp4");
         }
@@ -610,6 +614,8 @@ namespace com.pelvania.blackboard
                             }
                         }));
                     }
+                    else
+                        CancelLoading();
                 }));
             }
             else
@@ -803,7 +809,7 @@ namespace com.pelvania.blackboard
 
         /// <summary>
         /// Writes the scene preview as a JPG into the archive's scenes folder. It returns false on
-        /// any exception, which is only logged.
+        /// any exception, which is only logged, and when a new scene's preview is not archived.
         /// </summary>
         public bool SaveSceneThumbnail(Texture2D _scenePic)
         {
@@ -850,6 +856,12 @@ namespace com.pelvania.blackboard
                     if (tid != -1)
                     {
                         Data.CurrentScene.id = tid;
+                    }
+                    else
+                    {
+                        // Not archived: the scene stays new, and the save reports the failure.
+                        Data.CurrentScene.id = -1;
+                        return false;
                     }
 
                 }
@@ -1047,6 +1059,7 @@ namespace com.pelvania.blackboard
                     && !path.ToLower().EndsWith(".pdb"))
                     {
                         ModalWindowHandler.Instance.ShowAcceptWindow(LanguageHandler.Instance.GetString("error"), LanguageHandler.Instance.GetString("error_format") + LanguageHandler.Instance.GetString("message_format_models"), () => { return; });
+                        File.Delete(path);
                         return;
                     }
 
@@ -1056,6 +1069,7 @@ namespace com.pelvania.blackboard
                         UnityEngine.Debug.LogError("Error loading model");
                         ModalWindowHandler.Instance.ShowAcceptWindow(LanguageHandler.Instance.GetString("error"), LanguageHandler.Instance.GetString("error_loading_check_model"), () => { return; });
                         CancelLoading();
+                        File.Delete(path);
                         return;
                     }
 
@@ -1111,6 +1125,7 @@ namespace com.pelvania.blackboard
                     if (!path.ToLower().EndsWith(".glb"))
                     {
                         ModalWindowHandler.Instance.ShowAcceptWindow(LanguageHandler.Instance.GetString("error"), LanguageHandler.Instance.GetString("error_format") + LanguageHandler.Instance.GetString("message_format_avatars"), () => { return; });
+                        File.Delete(path);
                         return;
                     }
 
@@ -1120,6 +1135,7 @@ namespace com.pelvania.blackboard
                         UnityEngine.Debug.LogError("Error loading model");
                         ModalWindowHandler.Instance.ShowAcceptWindow(LanguageHandler.Instance.GetString("error"), LanguageHandler.Instance.GetString("error_loading_check"), () => { return; });
                         CancelLoading();
+                        File.Delete(path);
                         return;
                     }
 

@@ -730,7 +730,7 @@ namespace com.pelvania.blackboard
 				children.Add(tr);
 			children = children.Cast<Transform>().OrderBy(go => go.GetComponent<ElementDataHandler>().Order).ToList();
 			for(int j = children.Count - 1; j >= 0; j--) 
-				view3DHandler.FarClose.transform.Find(children[j].name).SetAsFirstSibling();
+				children[j].SetAsFirstSibling();
 		}
 
 		/// <summary>

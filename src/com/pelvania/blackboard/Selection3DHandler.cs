@@ -570,7 +570,7 @@ namespace com.pelvania.blackboard
                     }
                     else
                     {
-                        return Vector3.right;
+                        return Vector3.left;
                     }
                 case VIEW.bottomRight:
                     if (_vertical)

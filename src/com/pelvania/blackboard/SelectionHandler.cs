@@ -125,6 +125,8 @@ namespace com.pelvania.blackboard
 
         public void UpdateSelectionSV()
         {
+            // A thumbnail load still running would add its items after the reset.
+            selectionPHandler.StopAllCoroutines();
             selectionPHandler.FillThumbnailGrid();
         }
 

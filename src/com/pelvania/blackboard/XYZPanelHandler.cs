@@ -332,8 +332,10 @@ namespace com.pelvania.blackboard
 		{
 			isPanelActive = true;
 
-			// Restarts the auto-hide countdown so only the latest interaction counts.
+			// Restarts the auto-hide countdown so only the latest interaction counts, and stops a
+			// fade-out already running.
 			CancelInvoke("OnUnselected");
+			StopAllCoroutines();
 
 			GetComponent<CanvasGroup>().alpha = 1f;
 			GetComponent<CanvasGroup>().blocksRaycasts = true;
