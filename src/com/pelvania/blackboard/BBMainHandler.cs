@@ -225,8 +225,13 @@ namespace com.pelvania.blackboard
                 delegate { Debug.Log("canceled deleting scene"); },
                 delegate
                 {
-                    // A new scene of the same type (id -1) and reloading the Blackboard scene makes
-                    // Start treat it as new; the saved copy stays in the project as it was.
+                    // A saved scene is removed from the project. A new scene of the same type (id -1)
+                    // and reloading the Blackboard scene makes Start treat it as new.
+                    if (Data.CurrentScene.id != -1 && Data.CurrentProject.scenes != null)
+                    {
+                        Data.CurrentProject.scenes = Array.FindAll(Data.CurrentProject.scenes, s => s.id != Data.CurrentScene.id);
+                        Data.SaveProjects();
+                    }
                     Data.CurrentScene = new com.pelvania.common.server.Scene() { type = Data.CurrentScene.type };
                     viewHandler.LoadScene(ViewHandler.SCENES.Blackboard);
                 },
@@ -297,7 +302,7 @@ namespace com.pelvania.blackboard
             for (int i = 0; i < view3DHandler.MarkerCount; i++)
                 markers.Add(view3DHandler.markers[i]);
 
-            StartCoroutine(arvrSceneHandler.InitializeBBARScene(markers, 0));
+            StartCoroutine(arvrSceneHandler.InitializeBBARScene(markers, _camIndex));
             arPreview = true;
         }
 
@@ -605,7 +610,10 @@ namespace com.pelvania.blackboard
                 newName = Path.GetFileNameWithoutExtension(Data.LastVideo);
             string path = Path.GetFullPath(Path.GetDirectoryName(Data.LastVideo)) + "/" + newName + ".mp4";
             // File.Move throws an IOException if a file with that name already exists in the
-            // folder.
+            // folder, so a leftover recording of that name (the folder is emptied after each
+            // save) is deleted first.
+            if (!string.Equals(newName, Path.GetFileNameWithoutExtension(Data.LastVideo), StringComparison.OrdinalIgnoreCase))
+                File.Delete(path);
             File.Move(Data.LastVideo, path);
             Data.LastVideo = path;
             elementLoader.SaveVideo();
@@ -1059,8 +1067,8 @@ namespace com.pelvania.blackboard
                     selection3DHandler.Target.GetComponent<TextDataHandler>().FontSize = Mathf.CeilToInt(size);
                 else if (selection3DHandler.Target.GetComponent<ModelDataHandler>() != null)
                 {
-                    // A size of 0 is ignored, because it would flatten the model to zero height.
-                    if (size == 0) return;
+                    // A size of 0 or less is ignored, because it would flatten or flip the model.
+                    if (size <= 0) return;
                     Vector3 newScale = selection3DHandler.Target.GetComponent<ModelDataHandler>().ScaleXYZ;
                     // Only the Y scale changes, as a multiple of the original Y. For example, size
                     // 2 with originalScale.y 0.5 gives y = 1.

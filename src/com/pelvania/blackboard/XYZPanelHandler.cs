@@ -295,6 +295,8 @@ namespace com.pelvania.blackboard
 		{
 			if(!UserSelected) return;
 
+			ShowPanel();
+
 			if(Single.TryParse(_if.text, out float value))
 			{
 				// scale refers to S,M,L size buttons and defines the scale value and with/height refers to our box
@@ -330,8 +332,10 @@ namespace com.pelvania.blackboard
 		{
 			isPanelActive = true;
 
-			// Restarts the auto-hide countdown so only the latest interaction counts.
+			// Restarts the auto-hide countdown so only the latest interaction counts, and stops a
+			// fade-out already running.
 			CancelInvoke("OnUnselected");
+			StopAllCoroutines();
 
 			GetComponent<CanvasGroup>().alpha = 1f;
 			GetComponent<CanvasGroup>().blocksRaycasts = true;
