@@ -115,14 +115,13 @@ namespace Tests
         }
 
         [Fact]
-        public void StartingASavedSceneAgainDeletesIt()
+        public void StartingASavedSceneAgainLeavesItAsItWas()
         {
             SimpleScene();
             int scene = Data.CurrentScene.id;
-            Play.Do("click DeleteSceneButton", "click OkButton", "click BackButton");
-            Assert.Equal(3, SceneManager.GetActiveScene().buildIndex);
-            Assert.DoesNotContain("button " + scene + "\n", Play.Show());
-            Assert.Empty(Data.CurrentProject.scenes);
+            Play.Do("click DeleteSceneButton", "click OkButton", "click BackButton", "type ProjectNameInput Cells", "click ProjectNameSaveButton");
+            Assert.Contains("button " + scene, Play.Show());
+            Assert.Equal("cube", Saved().shapeContents.Single().name);
         }
 
         [Fact]

@@ -225,13 +225,8 @@ namespace com.pelvania.blackboard
                 delegate { Debug.Log("canceled deleting scene"); },
                 delegate
                 {
-                    // A saved scene is removed from the project. A new scene of the same type (id -1)
-                    // and reloading the Blackboard scene makes Start treat it as new.
-                    if (Data.CurrentScene.id != -1 && Data.CurrentProject.scenes != null)
-                    {
-                        Data.CurrentProject.scenes = Array.FindAll(Data.CurrentProject.scenes, s => s.id != Data.CurrentScene.id);
-                        Data.SaveProjects();
-                    }
+                    // A new scene of the same type (id -1) and reloading the Blackboard scene makes
+                    // Start treat it as new; the saved copy stays in the project as it was.
                     Data.CurrentScene = new com.pelvania.common.server.Scene() { type = Data.CurrentScene.type };
                     viewHandler.LoadScene(ViewHandler.SCENES.Blackboard);
                 },
