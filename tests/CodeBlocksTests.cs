@@ -121,7 +121,10 @@ namespace Tests
             Editor(0);
             var palette = GameObject.Find("FromPanel").transform;
             Assert.Equal(new[] { "OnTimer", "OnTouch", "KeepVisible", "HideOnNext" }, palette.Cast<Transform>().Select(t => t.name));
-            Assert.Equal(20 + 4 * 80 + 3 * 10 + 20, ((RectTransform)palette).sizeDelta.y);
+            // The timer block is wider than the palette inside its padding: it shrinks whole, to its parts' height.
+            var timer = (RectTransform)palette.GetChild(0);
+            Assert.Equal(((RectTransform)timer.GetChild(0)).rect.height, timer.rect.height, 3);
+            Assert.Equal(20 + timer.rect.height + 3 * 80 + 3 * 10 + 20, ((RectTransform)palette).sizeDelta.y, 3);
             Assert.False(palette.GetComponentInChildren<TMP_InputField>().enabled);
             var menu = Resources.Load<GameObject>("Code/Show").GetComponentInChildren<TMP_Dropdown>();
             Assert.Equal(new[] { "Image", "Audio", "Video", "Model", "Text", "Shape", "Avatar" }, menu.options.Select(o => o.text));

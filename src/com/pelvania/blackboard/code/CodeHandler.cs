@@ -329,6 +329,7 @@ namespace com.pelvania.blackboard.code
             // rebuild in Update.
             foreach(var marker in markers) DestroyImmediate( marker );
 
+            sceneInitialized = false;
             dragDropHandler.IsInitialized = true;
         }
 
@@ -482,7 +483,7 @@ namespace com.pelvania.blackboard.code
         void DropElement(GameObject _element)
         {
             // OnDrop puts the block at the guide's index; the guide goes to the end of the target
-            // first, so the block is appended (its index in the canvas would misplace it).
+            // first, so the block is appended.
             dragDropHandler.guideGO.transform.SetParent(_element.transform, false);
             dragDropHandler.OnDrop(_element);
             dragDropHandler.OnEndDrag();

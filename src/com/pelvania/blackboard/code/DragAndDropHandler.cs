@@ -145,6 +145,7 @@ namespace com.pelvania.blackboard.code
             // replaced.
             if(!CanBeDroppedHere() || (ChildLimitReached() && !onlyUpdate)) {
                 DropGO = null;
+                onPointerEnter = false;
                 return;
             }
             
@@ -203,9 +204,10 @@ namespace com.pelvania.blackboard.code
 
             // drop element in new parent
             DragGO.transform.SetParent(DropGO.transform, false);
-            // The guide's index is the chosen slot; it must be read before HideGuide moves the
-            // guide away.
-            DragGO.transform.SetSiblingIndex(guideGO.transform.GetSiblingIndex());
+            // The guide's index is the chosen slot when the guide is in this container; it must be
+            // read before HideGuide moves the guide away. Otherwise the block stays last.
+            if(guideGO.transform.parent == DropGO.transform)
+                DragGO.transform.SetSiblingIndex(guideGO.transform.GetSiblingIndex());
             
             // Activate children drop again
             if(DragGO.GetComponentInChildren<Drop>() != null)

@@ -53,13 +53,13 @@ namespace com.pelvania.blackboard.code
         }
 
         /// <summary>
-        /// Every child must have a distinct Drag: Add throws on a duplicate key, and a second child
-        /// with no Drag adds a second null key.
+        /// Only children with a Drag are mapped; others, such as the guide, are left out.
         /// </summary>
         public void UpdateChildrenDictionary() {
             droppedElements = new Dictionary<Drag, float>();
             foreach(Transform child in transform) {
-                droppedElements.Add(child.GetComponent<Drag>(), child.position.y);
+                if(child.GetComponent<Drag>() != null)
+                    droppedElements.Add(child.GetComponent<Drag>(), child.position.y);
             }
         }
     }

@@ -93,12 +93,12 @@ namespace com.pelvania.blackboard.code
             if(childCount == 0) {
                 height = startHeight;
             } else {
+                int shown = 0;
                 foreach(Transform child in transform) {
                     if(child.gameObject.activeSelf) {
                         height += child.GetComponent<RectTransform>().rect.height;
-                        // Spacing is skipped only when the child is last in the transform, hidden
-                        // ones included, so a hidden last child leaves extra spacing.
-                        if(child.GetSiblingIndex() != transform.childCount - 1)
+                        // Spacing goes between active children only, so none follows the last one.
+                        if(++shown < childCount)
                             height += GetComponent<VerticalLayoutGroup>().spacing;
                     }
                 }

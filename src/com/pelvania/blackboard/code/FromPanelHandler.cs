@@ -82,7 +82,7 @@ namespace com.pelvania.blackboard.code
 
                 tmp.GetComponent<RectTransform>().sizeDelta = new Vector2(
                     newWidth,
-                    tmp.GetComponent<RectTransform>().sizeDelta.y
+                    newHeight
                 );
 
                 height += tmp.GetComponent<RectTransform>().sizeDelta.y;

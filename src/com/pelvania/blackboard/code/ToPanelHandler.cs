@@ -81,7 +81,8 @@ namespace com.pelvania.blackboard.code
         }
 
         /// <summary>
-        /// Sets the panel to the size of its parent and records the margins around the container child object.
+        /// Sets the panel to the size of its parent, records the margins around the container child object,
+        /// and fits the panel to any options already there.
         /// </summary>
         private void Initialize()
         {
@@ -97,6 +98,7 @@ namespace com.pelvania.blackboard.code
             // The margins are the gap between panel and container. For example, a 1000 wide panel
             // with an 800 wide container gives wMargin 200.
             hMargin = startHeight - container.GetComponent<RectTransform>().rect.height;
+            ResizeContainer();
 
             onToPanelInitialized.Invoke();
         }
