@@ -222,6 +222,8 @@ namespace Tests
             Play.Do("type Y 45", "click SaveButton");
             Assert.Equal(-2, Saved().imageContents.Single().x);
             Assert.Equal(45, Saved().imageContents.Single().ry, 3);
+            Play.Do("tap 1_image", "click DuplicateButton", "tap 1.0_image", "turn x 10", "type X 20");
+            Assert.Equal(45, Element<Transform>("1.0_image").localEulerAngles.y, 3);
         }
 
         [Fact]
@@ -237,6 +239,11 @@ namespace Tests
             Assert.Equal(Data.ArchiveAudios.Select(a => a.id), avatar.TalkAudios);
             Play.Do("click SaveButton");
             Assert.Equal(new[] { 2, 3 }, Saved().avatarContents.Single().talkAudios);
+            // Without the default entry the first pick plays first (clips by name: Clapping, Idle, ...); with none, nothing plays.
+            Play.Do("click AnimationsButton", "click idle_b", "click dance_b");
+            var animator = avatar.GetComponentInChildren<Animator>();
+            Assert.Contains("Idle", Enumerable.Range(0, 130).Select(_ => { Runtime.Frame(); return animator.GetCurrentAnimatorStateInfo(0).stateName; }));
+            Assert.DoesNotContain("Exception", Play.Do("click wave_b", "click dance_b"));
 
             Play.Do("click TalkButton", "click LoadAudioForAvatarButton", "pick cancel", "click PreviousButton", "click audio_b", "click LoadAudioButton", "pick " + MultimediaTests.Wav("bell"));
             Assert.Contains("5_audio", Layer());
@@ -253,6 +260,9 @@ namespace Tests
             Play.Do("click LoadImageButton", "pick " + Make.Picture("cell"), "tap Marker0/0_concept");
             Assert.Equal(new[] { "1_image" }, Layer(0));
             Assert.Equal(new[] { "1.0_image" }, Layer(1));
+            Play.Do("click NextButton", "click avatar_b", "click LoadAvatarButton", "click AcceptButton", "pick " + Make.Glb("robot"), "tap Marker0/0_concept");
+            Play.Do("click AnimationsButton", "click wave_b", "click PreviousButton");
+            Assert.Equal(new[] { 0, 1 }, Element<AvatarDataHandler>(Layer(1)[1], 1).Animations);
 
             Play.Do("tap 1_image", "click MirrorButton", "click MirrorYButton");
             Assert.Equal(-1, Element<ElementDataHandler>("1.0_image", 1).ScaleXYZ.y);

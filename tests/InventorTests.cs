@@ -187,6 +187,8 @@ namespace Tests
             Inventor(("Cells", 0, 1));
             Play.Do("camera " + Make.QR("hello world", "qr-text"), "click ScanQRButton", "wait 60");
             Assert.Contains("DialogText: This QR code is not a project address.", Play.Show());
+            Play.Do("click AcceptButton", "click StopQRButton", "wait 60");
+            Assert.DoesNotContain("DialogText", Play.Show());
             Play.Do("camera");
         }
 

@@ -61,6 +61,9 @@ namespace Tests
             Play.Do("click ModelsTab", "click LoadModelButton", "pick " + Utils.shapes_folder + "cube/cube.obj", "click LoadModelButton", "pick " + Utils.shapes_folder + "sphere/sphere.obj");
             Assert.Equal(new[] { "sphere", "cube" }, Items(Play.Show()));
             Assert.Equal("sphere.png", Data.ArchiveModels.Last().thumbnail);
+            // A huge model whose first part is small is resized whole.
+            Play.Do("click LoadModelButton", "pick " + Make.File("huge.obj", System.Text.Encoding.ASCII.GetBytes("o small\nv 0 0 0\nv 1 0 0\nv 0 1 0\nf 1 2 3\no big\nv 0 0 0\nv 20000 0 0\nv 0 20000 0\nf 4 5 6\n")));
+            Assert.Equal(new[] { "huge", "sphere", "cube" }, Items(Play.Show()));
             Play.Do("click MarkersTab");
             Assert.Equal(new[] { "root", "leaf" }, Items(Play.Show()));
         }
@@ -129,6 +132,14 @@ namespace Tests
             // The 1280 x 720 screen shows the checker 20 times larger; the square photo is its middle.
             Assert.Equal((720, 720), (picture.width, picture.height));
             Assert.Equal((Color.black, Color.white), (picture.GetPixel(360, 360), picture.GetPixel(520, 360)));
+
+            // On a portrait screen the square photo is cut at the top and bottom.
+            (Screen.width, Screen.height) = (720, 1280);
+            try { Play.Do("click MarkerPictureButton", "click Ratio1", "click TakePictureButton", "click SavePictureButton"); }
+            finally { (Screen.width, Screen.height) = (1280, 720); }
+            Assert.NotEqual(marker.id, Data.ArchiveConcepts.Last().id);
+            picture.LoadImage(System.IO.File.ReadAllBytes(FilesHelper.GetContentURL(Data.ArchiveConcepts.Last())));
+            Assert.Equal((720, 720), (picture.width, picture.height));
         }
 
         [Fact]

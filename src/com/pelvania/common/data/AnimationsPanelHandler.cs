@@ -78,6 +78,8 @@ namespace com.pelvania.common.data
                 // Badge numbers start at 0, so the first picked animation shows "0".
                 _animation.transform.GetChild(4).GetComponentInChildren<TextMeshProUGUI>().text = (handler.Animations.Count - 1).ToString();
             }
+            // Set again through the property so the linked copies get the new selection too.
+            handler.Animations = handler.Animations;
         }
 
         private void InitializeAnimations()

@@ -199,9 +199,12 @@ namespace com.pelvania.common.data
             animationInProgress = -1;
             animationFinished = -1;
 
-            // With more than one entry, a restart begins at index 1, so index 0 is played only
-            // when it is the sole entry; e.g. {0,3,5} plays 3, 5, 3, 5 when looping.
-            if (animations.Count == 1)
+            // With more than one entry and the default entry 0 first, a restart begins at index 1,
+            // so the default is played only when it is the sole entry; e.g. {0,3,5} plays 3, 5,
+            // 3, 5 when looping, and {3,5} plays 3, 5. An empty list plays nothing.
+            if (animations.Count == 0)
+                return;
+            if (animations.Count == 1 || animations[0] != 0)
                 StartCoroutine(PlayAnimation(0));
             else
                 StartCoroutine(PlayAnimation(1));

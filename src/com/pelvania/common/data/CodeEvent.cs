@@ -10,6 +10,7 @@ namespace com.pelvania.common.data
     /// <summary>
     /// UnityEvent that carries a GameObject, so it can be wired in the Inspector.
     /// </summary>
+    [System.Serializable]
     public class CodeEvent : UnityEngine.Events.UnityEvent<GameObject>
     {
     }

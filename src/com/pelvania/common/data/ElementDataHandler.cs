@@ -221,9 +221,12 @@ namespace com.pelvania.common.data
 	        originalScale = transform.localScale;
 	        originalPosW = transform.position;
 	        
-	        // Assigned to the fields directly, so position and scale are not sent on to the other
-	        // copies.
+	        // Assigned to the fields directly, so position, rotation and scale are not sent on to
+	        // the other copies.
 	        positionxyz = transform.localPosition;
+	        rotationx = transform.localEulerAngles.x;
+	        rotationy = transform.localEulerAngles.y;
+	        rotationz = transform.localEulerAngles.z;
 	        scalexyz = transform.localScale;
 	        Interaction = 0;
 	        Order = transform.GetSiblingIndex();
@@ -445,13 +448,13 @@ namespace com.pelvania.common.data
 	        if(_val < scaleMin || _val * Math.Abs(transform.localScale.y) / Mathf.Abs(transform.localScale.x) < scaleMin || _val * Math.Abs(transform.localScale.z) / Mathf.Abs(transform.localScale.x) < scaleMin)
 	        {
 		        _val = scaleMin;
-		        if (transform.localScale.x <= transform.localScale.y && transform.localScale.x <= transform.localScale.z)
+		        if (Mathf.Abs(transform.localScale.x) <= Mathf.Abs(transform.localScale.y) && Mathf.Abs(transform.localScale.x) <= Mathf.Abs(transform.localScale.z))
 		        {
 			        transform.localScale = new Vector3(_val * transform.localScale.x/(Math.Abs(transform.localScale.x)),
 				        transform.localScale.y * _val / Mathf.Abs(transform.localScale.x),
 				        transform.localScale.z * _val / Mathf.Abs(transform.localScale.x));
 		        }
-		        else if(transform.localScale.y < transform.localScale.x && transform.localScale.y <= transform.localScale.z)
+		        else if(Mathf.Abs(transform.localScale.y) < Mathf.Abs(transform.localScale.x) && Mathf.Abs(transform.localScale.y) <= Mathf.Abs(transform.localScale.z))
 		        {
 			        transform.localScale = new Vector3(transform.localScale.x * _val / Mathf.Abs(transform.localScale.y),
 				        _val * transform.localScale.y/(Math.Abs(transform.localScale.y)),

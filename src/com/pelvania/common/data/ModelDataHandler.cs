@@ -52,13 +52,12 @@ namespace com.pelvania.common.data
 				    animation = GetComponentInChildren<Animation>();
 				    animation.wrapMode = WrapMode.Once;
 				    states = new List<AnimationState>(animation.Cast<AnimationState>());
-				    // Assumes the Animation has at least one clip. If it has none, this line
-				    // throws.
-				    currentState = states[0];
+				    // An Animation with no clips leaves currentState null, and nothing is played.
+				    currentState = states.FirstOrDefault();
 			    }
 		    }
 
-		    if (animation != null)
+		    if (animation != null && currentState != null)
 		    {
 			    if (!animation.isPlaying)
 			    {

@@ -1,6 +1,9 @@
+using System;
+
 namespace com.pelvania.common.server
 {
 	// ************************************************************************************
+	[Serializable]
     public class Content
 	{
 		public int id;

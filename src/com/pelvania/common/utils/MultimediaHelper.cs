@@ -484,10 +484,10 @@ namespace com.pelvania.common.utils
             // scaleF is always positive once MaxD is non-zero.
             float scaleF = 7f / MaxD;
 
-            // Resize the mesh vertices in case it's too small
-            if (scaleF > 0 && scaleF < 0.001f)
+            // Resize the mesh vertices in case it's too small; when that leaves the bounds as they
+            // were, the transform is scaled instead
+            if (scaleF > 0 && scaleF < 0.001f && ResizeMesh(_gameObject))
             {
-                ResizeMesh(_gameObject);
                 // Correct the pivot again after the resizing 
                 CorrectPivotAndPosition(_gameObject);
             }
@@ -501,39 +501,44 @@ namespace com.pelvania.common.utils
 
 
         /// <summary>
-        /// Rescales the vertices of the first MeshFilter found in the hierarchy by 0.01. Reading
-        /// .mesh gives that renderer its own mesh copy, so shared assets are left unchanged.
+        /// Rescales the vertices of every MeshFilter in the hierarchy by 0.01. Reading .mesh gives
+        /// each renderer its own mesh copy, so shared assets are left unchanged. Returns false
+        /// when the bounds stay as they were, for example when skinned meshes make them large.
         /// </summary>
-        private void ResizeMesh(GameObject _gameObject)
+        private bool ResizeMesh(GameObject _gameObject)
         {
             MeshFilter[] meshFilters = _gameObject.GetComponentsInChildren<MeshFilter>();
+            Vector3 sizeBefore = CalculateBounds(_gameObject).size;
 
-            //Find the Main mesh (could be more than one child, we take only first level)
-            MeshFilter child = _gameObject.GetComponentInChildren<MeshFilter>();
-            if (child == null || child.mesh == null || child.mesh.vertices.Length == 0)
-                return;
-
-            Mesh theMesh = child.mesh;
-
-            float scale_factor = 0.01f;
-
-            Vector3[] meshVertices = theMesh.vertices;
-            Vector3[] verticesResized = new Vector3[meshVertices.Length];
-            for (int i = 0; i < verticesResized.Length; i++)
+            // Every mesh is resized, since any of them can be the one that makes the bounds large
+            foreach (MeshFilter child in meshFilters)
             {
-                // Calculate new dimensions
-                Vector3 newVector = meshVertices[i];
-                newVector.x = newVector.x * scale_factor;
-                newVector.y = newVector.y * scale_factor;
-                newVector.z = newVector.z * scale_factor;
-                verticesResized[i] = newVector;
-            }
+                if (child.mesh == null || child.mesh.vertices.Length == 0)
+                    continue;
 
-            // Apply the vertices to the mesh
-            theMesh.vertices = verticesResized;
-            // Bounds must be recomputed or the renderer keeps the old size, and the next bounds
-            // pass would measure the same size again.
-            theMesh.RecalculateBounds();
+                Mesh theMesh = child.mesh;
+
+                float scale_factor = 0.01f;
+
+                Vector3[] meshVertices = theMesh.vertices;
+                Vector3[] verticesResized = new Vector3[meshVertices.Length];
+                for (int i = 0; i < verticesResized.Length; i++)
+                {
+                    // Calculate new dimensions
+                    Vector3 newVector = meshVertices[i];
+                    newVector.x = newVector.x * scale_factor;
+                    newVector.y = newVector.y * scale_factor;
+                    newVector.z = newVector.z * scale_factor;
+                    verticesResized[i] = newVector;
+                }
+
+                // Apply the vertices to the mesh
+                theMesh.vertices = verticesResized;
+                // Bounds must be recomputed or the renderer keeps the old size, and the next bounds
+                // pass would measure the same size again.
+                theMesh.RecalculateBounds();
+            }
+            return CalculateBounds(_gameObject).size != sizeBefore;
         }
 
         /// <summary>
@@ -651,10 +656,13 @@ namespace com.pelvania.common.utils
             switch (_val)
             {
                 case 1: // Square
-                    // Assumes landscape. For 1920 x 1080 each side band is (1920-1080)/2 = 420. In
-                    // portrait the value becomes negative.
+                    // The longer side is cut. For 1920 x 1080 each side band is (1920-1080)/2 = 420;
+                    // for 1080 x 1920 the top and bottom bands are 420.
                     int max = Screen.width - Screen.height;
-                    BlackPanelsWidth = (int)((float)max / 2);
+                    if (max >= 0)
+                        BlackPanelsWidth = (int)((float)max / 2);
+                    else
+                        BlackPanelsHeight = (int)((float)-max / 2);
                     break;
 
                 case 2: // 4:3
@@ -1075,6 +1083,7 @@ namespace com.pelvania.common.utils
 
                 if (videoFailed)
                 {
+                    Destroy(videoGO);
                     callback.Invoke("error");
                     yield break;
                 }
@@ -1123,6 +1132,8 @@ namespace com.pelvania.common.utils
                     File.WriteAllBytes(archivePath, bytes);
 
                     RenderTexture.active = null;
+                    Destroy(renderTexture);
+                    Destroy(imageTexture);
                     Destroy(videoGO);
                     callback.Invoke(thumbName);
                 }
@@ -1167,11 +1178,11 @@ namespace com.pelvania.common.utils
         {
             int tileSize = texture.width / 4;
             Cubemap cubemap = new Cubemap(tileSize, TextureFormat.ARGB32, false);
-            cubemap.SetPixels(texture.GetPixels(0, tileSize, tileSize, tileSize), CubemapFace.PositiveX);
+            cubemap.SetPixels(texture.GetPixels(tileSize * 2, tileSize, tileSize, tileSize), CubemapFace.PositiveX);
             cubemap.SetPixels(texture.GetPixels(tileSize, tileSize * 2, tileSize, tileSize), CubemapFace.PositiveY);
             cubemap.SetPixels(texture.GetPixels(tileSize, tileSize, tileSize, tileSize), CubemapFace.PositiveZ);
             cubemap.SetPixels(texture.GetPixels(tileSize, 0, tileSize, tileSize), CubemapFace.NegativeY);
-            cubemap.SetPixels(texture.GetPixels(tileSize * 2, tileSize, tileSize, tileSize), CubemapFace.NegativeX);
+            cubemap.SetPixels(texture.GetPixels(0, tileSize, tileSize, tileSize), CubemapFace.NegativeX);
             cubemap.SetPixels(texture.GetPixels(tileSize * 3, tileSize, tileSize, tileSize), CubemapFace.NegativeZ);
             cubemap.Apply();
             return cubemap;
@@ -1318,6 +1329,7 @@ namespace com.pelvania.common.utils
                 // of 420 gives a 1080 x 1080 image.
                 Texture2D screenshot = new Texture2D(Screen.width - BlackPanelsWidth * 2, Screen.height - BlackPanelsHeight * 2);
                 Color[] pixels = originalScreenshot.GetPixels(BlackPanelsWidth, BlackPanelsHeight, Screen.width - BlackPanelsWidth * 2, Screen.height - BlackPanelsHeight * 2);
+                Destroy(originalScreenshot);
                 screenshot.SetPixels(pixels);
                 screenshot.Apply();
 
@@ -1362,6 +1374,7 @@ namespace com.pelvania.common.utils
             catch (Exception e)
             {
                 Debug.LogError(e.Message);
+                callback(null);
             }
         }
 

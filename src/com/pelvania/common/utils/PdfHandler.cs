@@ -97,6 +97,7 @@ namespace com.pelvania.common.utils
             // Waiting one frame lets the message window draw before the blocking PDF work starts.
             yield return null;
 
+            FileStream fs = null;
             try
             {
                 if (!Directory.Exists(Utils.pdf_path))
@@ -115,7 +116,7 @@ namespace com.pelvania.common.utils
                 // A4 with zero margins. Positions below are absolute, in points, with the origin
                 // at the bottom-left.
                 Document document = new Document(PageSize.A4, 0, 0, 0, 0);
-                FileStream fs = new FileStream(tempPdfName, FileMode.Create);
+                fs = new FileStream(tempPdfName, FileMode.Create);
                 PdfWriter.GetInstance(document, fs);
 
                 document.Open();
@@ -196,6 +197,9 @@ namespace com.pelvania.common.utils
                 // Finished is set on success and on failure, so the waiting message window can
                 // close either way.
                 ModalWindowHandler.Instance.Finished = true;
+                // Close shuts the stream; after a failure it is closed here.
+                if (fs != null)
+                    fs.Close();
             }
         }
 

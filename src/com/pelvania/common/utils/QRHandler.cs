@@ -40,6 +40,8 @@ namespace com.pelvania.common.utils
                 if (texture)
                 {
                     quadRenderer.material.mainTexture = texture;
+                    if (texture2D != null)
+                        Destroy(texture2D);
                     texture2D = new Texture2D(texture.width, texture.height, TextureFormat.RGB24, false);
 
                     scanning = true;
@@ -124,6 +126,7 @@ namespace com.pelvania.common.utils
         public void StopScanning()
         {
             cameraRenderer.DropTargetTexture(targetTextureEventHandler);
+            scanning = false;
         }
         #endregion
     }
@@ -132,6 +135,7 @@ namespace com.pelvania.common.utils
     /// Subclass of UnityEvent&lt;string&gt; so the event can be serialized and wired up in the
     /// inspector.
     /// </summary>
+    [Serializable]
     public class QRFoundEvent : UnityEvent<string>
     {
     }
