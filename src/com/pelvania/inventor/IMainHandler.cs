@@ -692,7 +692,8 @@ namespace com.pelvania.inventor
             {
                 byte[] contents = File.ReadAllBytes(shareZip);
                 // The .aclass package is the whole zip encrypted again. Only this file outlives
-                // the method, and the callback's consumer deletes it.
+                // the method, and the callback's consumer deletes it (a declined size warning
+                // deletes it here).
                 shareName = shareZip.Replace(".zip", ".aclass");
                 byte[] encryptedContents = Encryption.SimpleEncrypt(contents, Utils.encryption_key_aclass, Utils.encryption_auth_aclass);
                 
@@ -712,6 +713,7 @@ namespace com.pelvania.inventor
 
                                         delegate ()
                                         {
+                                            File.Delete(shareName);
                                             callback(null);
                                         },
                                         delegate ()
@@ -831,7 +833,7 @@ namespace com.pelvania.inventor
                                                             }
                                                         );
                                        },
-                                       () => { ModalWindowHandler.Instance.Finished = true; },
+                                       () => { ModalWindowHandler.Instance.Finished = true; File.Delete(_shareName); },
                                        FileBrowser.PickMode.Files, false, Environment.GetFolderPath(Environment.SpecialFolder.Desktop), null, LanguageHandler.Instance.GetString("save_project"), LanguageHandler.Instance.GetString("select"), LanguageHandler.Instance.GetString("cancel"), LanguageHandler.Instance.GetString("pick_folder"));
             // This runs after the dialog is opened so the field exists. It prefills the save name
             // with the package's file name.

@@ -34,6 +34,9 @@ namespace com.pelvania.inventor
 
         private int selectedProjCount = 0;
 
+        // The grid load still running, stopped when a reload starts so only one fills the grid.
+        private Coroutine loadGrid;
+
         // Initialise of the sceen structure of the app.
         private IEnumerator Start()
         {
@@ -43,7 +46,7 @@ namespace com.pelvania.inventor
             //start not multiple
             IsMultiple = false;
 
-            StartCoroutine(LoadProjectGridCoroutine());
+            loadGrid = StartCoroutine(LoadProjectGridCoroutine());
 
             // The beta limit notice appears only when the max is 2 and the user has not ticked
             // "don't show". The flag is stored only when dontShow is true.
@@ -79,7 +82,11 @@ namespace com.pelvania.inventor
 
         public void LoadProjectGrid()
         {
-            StartCoroutine(LoadProjectGridCoroutine());
+            if (loadGrid != null)
+            {
+                StopCoroutine(loadGrid);
+            }
+            loadGrid = StartCoroutine(LoadProjectGridCoroutine());
         }                            
 
 		#region pressed_events
@@ -267,10 +274,10 @@ namespace com.pelvania.inventor
                 {
                     // Waits for each thumbnail before creating the next button, so buttons show up
                     // one at a time in order. If the texture comes back null, the RawImage stays
-                    // disabled for that button.
+                    // disabled for that button. A reload may have destroyed the button meanwhile.
                     yield return StartCoroutine(Singleton<MultimediaHelper>.Instance.LoadImage(imgUrl, delegate (Texture2D texture)
                     {
-                        if (texture != null)
+                        if (texture != null && proj_button != null)
                         {
                             //and then put material as first image
                             proj_button.GetComponentInChildren<RawImage>().texture = texture;
