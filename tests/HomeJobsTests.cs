@@ -29,6 +29,15 @@ namespace Tests
             Play.Start();
             Assert.Contains("DialogTitle: Update available", Play.Show());
             Assert.Contains("OpenURL " + Utils.standalone_app, Play.Do("click OkButton"));
+
+            // A reply that is no version is logged as a failed request is, not thrown.
+            var logged = new System.Collections.Generic.List<LogType>();
+            var sink = Debug.Sink;
+            Debug.Sink = (type, text) => logged.Add(type);
+            Play.ServerUp("<html>Moved</html>");
+            Play.Start();
+            Debug.Sink = sink;
+            Assert.DoesNotContain(LogType.Exception, logged);
         }
 
         [Fact]

@@ -231,27 +231,35 @@ namespace com.pelvania.home
 				else
 				{
 					// Each part is padded to two digits and joined, e.g. "1.2.10" becomes 010210.
-					// A part above 99 breaks the ordering, a non-numeric part throws, and versions
-					// with different part counts are compared by length as well as value.
-					string[] current = Application.version.Split('.');
-					string[] version = uwr.downloadHandler.text.Split('.');
-
-					string c = "";
-					foreach (var l in current)
+					// A part above 99 breaks the ordering, and versions with different part counts
+					// are compared by length as well as value. A reply that is no such version
+					// throws and is only logged, as a failed request is.
+					try
 					{
-						c += int.Parse(l).ToString("D2");
+						string[] current = Application.version.Split('.');
+						string[] version = uwr.downloadHandler.text.Split('.');
+
+						string c = "";
+						foreach (var l in current)
+						{
+							c += int.Parse(l).ToString("D2");
+						}
+
+						string v = "";
+						foreach (var l in version)
+						{
+							v += int.Parse(l).ToString("D2");
+						}
+
+						if (int.Parse(v) > int.Parse(c))
+						{
+							ModalWindowHandler.Instance.ShowCancelOkWindow(LanguageHandler.Instance.GetString("update_available"), LanguageHandler.Instance.GetString("update_download"), 
+							() => { }, () => { Application.OpenURL(Utils.standalone_app); }, "", "");
+						}
 					}
-
-					string v = "";
-					foreach (var l in version)
+					catch (System.Exception e)
 					{
-						v += int.Parse(l).ToString("D2");
-					}
-
-					if (int.Parse(v) > int.Parse(c))
-					{
-						ModalWindowHandler.Instance.ShowCancelOkWindow(LanguageHandler.Instance.GetString("update_available"), LanguageHandler.Instance.GetString("update_download"), 
-						() => { }, () => { Application.OpenURL(Utils.standalone_app); }, "", "");
+						Debug.LogError(e.Message);
 					}
 				}
 			}
@@ -424,9 +432,11 @@ namespace com.pelvania.home
 			// request; plain paths are read directly.
 			if (_path.Contains("://") || _path.Contains(":///"))
 			{
-				UnityWebRequest www = UnityWebRequest.Get(_path);
-				yield return www.SendWebRequest();
-				File.WriteAllBytes(_copyPath, www.downloadHandler.data);
+				using (UnityWebRequest www = UnityWebRequest.Get(_path))
+				{
+					yield return www.SendWebRequest();
+					File.WriteAllBytes(_copyPath, www.downloadHandler.data);
+				}
 			}
 			else
 			{
@@ -476,7 +486,7 @@ namespace com.pelvania.home
                         {
 							code = uwr.downloadHandler.text.Split(';');
 							// The server replies "OK;..." on success; otherwise the text after ';'
-							// is logged, which throws if there is none.
+							// is logged, or the whole reply if there is none.
 							if (code[0] == "OK")
 							{
 								ModalWindowHandler.Instance.ShowAcceptWindow("", LanguageHandler.Instance.GetString("release_code_success"), 
@@ -486,7 +496,7 @@ namespace com.pelvania.home
 							{
 								ModalWindowHandler.Instance.ShowAcceptWindow(LanguageHandler.Instance.GetString("error"), LanguageHandler.Instance.GetString("release_code_error"), 
 									() => { });
-								Debug.LogError(code[1]);
+								Debug.LogError(code.Length > 1 ? code[1] : code[0]);
 							}
                         }
 					}
