@@ -517,6 +517,10 @@ namespace com.pelvania.multimedia
                                 onElementLoaded.Invoke();
                             }
                         }
+                        else
+                        {
+                            ModalWindowHandler.Instance.Finished = true;
+                        }
                     }
                 ));
             }, LanguageHandler.Instance.GetString("select_video"), "video/mp4");
@@ -553,6 +557,10 @@ namespace com.pelvania.multimedia
                             {
                                 onElementLoaded.Invoke();
                             }
+                        }
+                        else
+                        {
+                            ModalWindowHandler.Instance.Finished = true;
                         }
                     }
                 ));
@@ -624,7 +632,7 @@ namespace com.pelvania.multimedia
             if (PlayerPrefs.GetInt(Prefs.PPrefs_modelTypes, 0) == 0)
             {
                 ModalWindowHandler.Instance.ShowAcceptWindowWithButton(
-                    LanguageHandler.Instance.GetString("rememeber"),
+                    LanguageHandler.Instance.GetString("remember"),
                     LanguageHandler.Instance.GetString("message_format_models"),
                     (dontShow) =>
                     {

@@ -193,12 +193,14 @@ namespace com.pelvania.projects
 
         /// <summary>
         /// Loops down to 1 and leaves child 0 in place, so that first child is kept across
-        /// rebuilds. Destroy is deferred to the end of the frame.
+        /// rebuilds. Each removed button's thumbnail texture, made by LoadScenesGrid, goes with
+        /// it. Destroy is deferred to the end of the frame.
         /// </summary>
         void EmptyGrid()
         {
             for (int i = scenesSV.transform.childCount - 1; i > 0; i--)
             {
+                Destroy(scenesSV.transform.GetChild(i).GetComponentInChildren<RawImage>().texture);
                 Destroy(scenesSV.transform.GetChild(i).gameObject);
             }
         }

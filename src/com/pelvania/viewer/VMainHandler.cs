@@ -410,8 +410,7 @@ namespace com.pelvania.viewer {
                     fileObject = uriClass.CallStatic<AndroidJavaObject>("fromFile", javaFile);
                 }
 
-                intentObject.Call<AndroidJavaObject>("setType", "application/pdf");
-                intentObject.Call<AndroidJavaObject>("setData", fileObject);
+                intentObject.Call<AndroidJavaObject>("setDataAndType", fileObject, "application/pdf");
                 currentActivity.Call("startActivity", intentObject);
             }
         }
