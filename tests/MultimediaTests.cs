@@ -168,7 +168,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AModelThatCannotBeReadIsRemovedAgain()
+        public void AModelOrSoundThatCannotBeReadIsNotKept()
         {
             Library();
             Play.Do("click ModelsTab", "click LoadModelButton", "pick " + Make.File("engine.fbx", new byte[] { 1, 2, 3 }));
@@ -176,6 +176,10 @@ namespace Tests
             Play.Do("click AcceptButton");
             Assert.Empty(Data.ArchiveModels);
             Assert.False(Directory.Exists(Utils.local_server_archive + "models/fbx/engine"));
+            Play.Do("click AudiosTab", "click LoadAudioButton", "pick " + Make.File("noise.mp3", new byte[] { 1, 2, 3 }));
+            Assert.Contains("DialogText: The file could not be loaded.", Play.Show());
+            Play.Do("click AcceptButton");
+            Assert.Empty(Data.ArchiveAudios);
         }
 
         [Fact]

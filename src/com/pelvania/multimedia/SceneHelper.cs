@@ -359,7 +359,7 @@ namespace com.pelvania.multimedia
             if (FileBrowser.Success)
             {
                 // The file is decoded as an AudioClip before upload, and only a clip that loads is
-                // uploaded. If it fails to load, nothing is uploaded and no error window is shown.
+                // uploaded. If it fails to load, nothing is uploaded; LoadAudio shows the error window.
                 StartCoroutine(Singleton<MultimediaHelper>.Instance.LoadAudio(FileBrowser.Result[0],
                     (audioClip) =>
                     {

@@ -164,13 +164,26 @@ namespace com.pelvania.common.utils
                     if (www.result == UnityWebRequest.Result.Success)
                     { 
                         byte[] fileData = www.downloadHandler.data;
-                        // The whole file is held in memory and decoded at once, so a long MP3
-                        // costs its full decoded float array.
-                        MpegFile mpegFile = new MpegFile(new MemoryStream(fileData));
+                        MpegFile mpegFile;
+                        float[] samples;
+                        try
+                        {
+                            // The whole file is held in memory and decoded at once, so a long MP3
+                            // costs its full decoded float array.
+                            mpegFile = new MpegFile(new MemoryStream(fileData));
 
-                        // Length is in bytes, four a float sample.
-                        float[] samples = new float[mpegFile.Length / 4];
-                        mpegFile.ReadSamples(samples, 0, samples.Length);
+                            // Length is in bytes, four a float sample.
+                            samples = new float[mpegFile.Length / 4];
+                            mpegFile.ReadSamples(samples, 0, samples.Length);
+                        }
+                        catch (Exception e)
+                        {
+                            // A file that is no MP3 fails as a failed request does.
+                            Debug.LogError(e.Message);
+                            ModalWindowHandler.Instance.ShowAcceptWindow(LanguageHandler.Instance.GetString("error"),
+                                   LanguageHandler.Instance.GetString("error_loading_check"), delegate { callback.Invoke(null); });
+                            yield break;
+                        }
 
                         // The clip is created non-streaming so SetData can fill it with the whole
                         // decoded buffer at once.
