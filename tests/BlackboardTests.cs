@@ -266,6 +266,8 @@ namespace Tests
 
             Play.Do("tap 1_image", "click MirrorButton", "click MirrorYButton");
             Assert.Equal(-1, Element<ElementDataHandler>("1.0_image", 1).ScaleXYZ.y);
+            Play.Do("tap " + Layer(0)[1], "click TalkButton", "click LoadAudioForAvatarButton", "pick " + MultimediaTests.Wav("hello"));
+            Assert.Equal(Data.ArchiveAudios.Select(a => a.id), Element<AvatarDataHandler>(Layer(1)[1], 1).TalkAudios);
         }
 
         [Fact]

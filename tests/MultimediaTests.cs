@@ -161,6 +161,8 @@ namespace Tests
             Library();
             Play.Do("click VideosTab", "click VideoRecordButton", "click StartVideoButton", "wait 10", "click StopVideoButton");
             Assert.Contains("[VideoPreviewPanel]", Play.Show());
+            // A leftover recording of the name typed is replaced.
+            System.IO.File.WriteAllBytes(Utils.video_path + "experiment.mp4", new byte[] { 1 });
             Play.Do("type VideoNameInput experiment", "click SaveVideoButton");
             var video = Data.ArchiveVideos.Single();
             Assert.Equal(("experiment", "mp4"), (video.name, video.extension));

@@ -289,8 +289,11 @@ namespace com.pelvania.multimedia
 
             string _newPath = System.IO.Path.GetFullPath(System.IO.Path.GetDirectoryName(Data.LastVideo))
                 + "/" + _newName + ".mp4";
-            // File.Move throws if a file with the new name already exists. Data.LastVideo is only
-            // updated after the move succeeds.
+            // File.Move throws if a file with the new name already exists, so a leftover recording
+            // of that name (the folder is emptied after each save) is deleted first. Data.LastVideo
+            // is only updated after the move succeeds.
+            if (!string.Equals(_newName, System.IO.Path.GetFileNameWithoutExtension(Data.LastVideo), System.StringComparison.OrdinalIgnoreCase))
+                System.IO.File.Delete(_newPath);
             System.IO.File.Move(Data.LastVideo, _newPath);
 
             Data.LastVideo = _newPath;

@@ -88,6 +88,8 @@ namespace com.pelvania.common.data
                 // Audio badges start at 1, unlike the animation panel, which starts at 0.
                 _audio.transform.GetChild(4).GetComponentInChildren<TextMeshProUGUI>().text = handler.TalkAudios.Count.ToString();
             }
+            // Set again through the property so the linked copies get the new selection too.
+            handler.TalkAudios = handler.TalkAudios;
         }
 
         private void RefreshPanel()
