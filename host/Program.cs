@@ -34,13 +34,13 @@ namespace Player
         /// <summary>Runs frames until no coroutine, destroy or scene load is pending (or a frame cap).</summary>
         public static void Settle(int minFrames = 1)
         {
-            // Frames spent waiting for a request (up to 30 s) don't count against the frame cap.
+            // While a request is in flight (up to 30 s) no frame runs, so a slow disk or server
+            // lets no timer run out: game time stands still as if the request were instant.
             var started = DateTime.UtcNow;
-            for (int i = 0, idle = 0; (i < minFrames || Runtime.Pending) && !Quit; i++)
+            for (int i = 0; (i < minFrames || Runtime.Pending) && !Quit; i++)
             {
-                bool io = Runtime.WaitingOnIO && DateTime.UtcNow - started < TimeSpan.FromSeconds(30);
-                if (io) Thread.Sleep(1);
-                else if (idle++ >= MaxFrames && i >= minFrames) break;
+                while (Runtime.WaitingOnIO && DateTime.UtcNow - started < TimeSpan.FromSeconds(30)) Thread.Sleep(1);
+                if (i >= MaxFrames && i >= minFrames) break;
                 Runtime.Frame();
             }
         }

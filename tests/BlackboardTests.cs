@@ -245,7 +245,7 @@ namespace Tests
             Assert.Contains("Idle", Enumerable.Range(0, 130).Select(_ => { Runtime.Frame(); return animator.GetCurrentAnimatorStateInfo(0).stateName; }));
             Assert.DoesNotContain("Exception", Play.Do("click wave_b", "click dance_b"));
 
-            Play.Do("click TalkButton", "click LoadAudioForAvatarButton", "pick cancel", "click PreviousButton", "click audio_b", "click LoadAudioButton", "pick " + MultimediaTests.Wav("bell"));
+            Play.Do("click LoadAudioForAvatarButton", "pick cancel", "click PreviousButton", "click audio_b", "click LoadAudioButton", "pick " + MultimediaTests.Wav("bell"));
             Assert.Contains("5_audio", Layer());
         }
 
